@@ -1,0 +1,9 @@
+namespace EasyLink.Program.Summary.Paralellity
+{
+    /// <summary>
+    /// Adds nothing and takes all its behaviour from RollParallelityParserBase.
+    /// </summary>
+    class RollParallelityParserB : RollParallelityParserBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Measurements.RollParallelity {
+    public enum ParallelismToleranceType {
+        None,
+        Custom
+    }
+}

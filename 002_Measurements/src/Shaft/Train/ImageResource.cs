@@ -1,0 +1,16 @@
+namespace Measurements.Shaft.Train {
+    /// <summary>
+    /// Pairs a resource name with a flag saying whether it must be drawn mirrored.
+    /// </summary>
+    public class ImageResource
+    {
+        public string resource;
+        public bool needmirror;
+
+        public ImageResource(string a, bool b)
+        {
+            resource = a;
+            needmirror = b;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Measurements.Straightness
+{
+    /// <summary>
+    /// Supplies the size of the table.
+    /// </summary>
+    public interface ITableSizeProvider
+    {
+        double TableSize { get; }
+    }
+}
