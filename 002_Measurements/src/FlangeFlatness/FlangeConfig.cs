@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Measurements.Utilities.GeneticAlgorithm;
 using YAXLibCE;
 using System.Linq;
 

@@ -359,7 +359,7 @@ namespace Measurements.FlangeFlatness
                     // Points marked as overlap for the next section are skipped, because the next
                     // section supplies the same positions as its previous-overlap points. This way
                     // each flange index is written once.
-                    List<FlangePoint> points = s.Sections[i].PointsRaw;
+                    IList<FlangePoint> points = s.Sections[i].PointsRaw;
                     int overlapPointcount = 0;
                     for (int j = 0; j < points.Count; j++)
                     {

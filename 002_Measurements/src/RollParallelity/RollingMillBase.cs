@@ -2,7 +2,6 @@ using System;
 using Measurements.Common;
 using System.Collections.Generic;
 using System.Linq;
-using Measurements.DetectorSystems;
 using YAXLibCE;
 
 

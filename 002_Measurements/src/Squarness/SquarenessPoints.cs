@@ -9,7 +9,7 @@ namespace Measurements.Squarness
 {
     [YAXSerializableType(FieldsToSerialize = YAXSerializationFields.PublicPropertiesOnly)]
     [YAXSerializeAs("squareness_points")]
-    public class SquarenessPoints : IStraightnessMeasurementPoints<SquarenessPoint>
+    public class SquarenessPoints : IStraightnessMeasurementPoints<SquarenessPoint>, IEnumerable<SquarenessPoint>
     {
         /// <summary>
         /// Raw values of the profiles

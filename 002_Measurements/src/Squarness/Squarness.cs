@@ -6,7 +6,7 @@ using Measurements.Straightness;
 namespace Measurements.Squarness
 {
     [YAXSerializableType(FieldsToSerialize = YAXSerializationFields.PublicPropertiesOnly)]
-    public class Squarness : Common.Measurement
+    public class Squarness : Measurement
     {
         public virtual string DetectorType { get; set; }
         public virtual string MeasurementID { get; set; }

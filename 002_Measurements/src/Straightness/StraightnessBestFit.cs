@@ -654,7 +654,7 @@ namespace Measurements.Straightness
                     }
                 }
                 //Solve result using LS vector regession.
-                Matrix mTest = Matrix.Regress(mtemp.Data, bMatrix.Data);
+                Matrix mTest = Matrix.Regress(mtemp, bMatrix);
 
                 // First row of the solution is the slope, second the intercept, matching the
                 // column order x, 1.

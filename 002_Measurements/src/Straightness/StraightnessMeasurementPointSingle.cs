@@ -1,5 +1,4 @@
 using System;
-using YAXLib;
 namespace Measurements.Straightness
 {
     /// <summary>

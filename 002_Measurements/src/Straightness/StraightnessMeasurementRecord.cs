@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using YAXLib;
 using System.Xml.Serialization;
 
 namespace Measurements.Straightness

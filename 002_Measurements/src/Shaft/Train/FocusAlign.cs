@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Measurements.Common;
-using Measurements.Common.BaseClasses;
 
 namespace Measurements.Shaft.Train
 {

@@ -1068,7 +1068,7 @@ namespace Measurements.Shaft.Train
                             distanceTotal -= trainMachine.Feet(f);
                         }
                     }
-                    Feet foot = machine.AddFoot();
+                    TrainFoot foot = machine.AddFoot();
                     foot.Distance = distanceTotal;
                 }
 

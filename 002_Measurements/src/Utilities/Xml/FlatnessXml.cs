@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-using YAXLib;
 using Measurements.Common;
 using Measurements.Flatness;
 using Measurements.Values;

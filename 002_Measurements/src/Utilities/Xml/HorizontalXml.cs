@@ -6,7 +6,6 @@ using Measurements;
 using Measurements.Common;
 using Measurements.Shaft;
 using Measurements.Shaft.Horizontal;
-using Measurements.Utilities.Base;
 using Measurements.Utilities.Xml;
 
 namespace Measurements.Utilities.Xml

@@ -1,7 +1,6 @@
 using System;
 using Measurements.Common;
 using System.Xml;
-using Measurements.Defaults;
 
 namespace Measurements.Utilities.Xml
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using System.Collections.Generic;
 
-using YAXLib;
 
 using Measurements.Shaft;
 using Measurements.Shaft.Cardan;

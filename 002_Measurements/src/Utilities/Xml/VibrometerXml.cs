@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 
-using YAXLib;
 
 using Measurements.Vibrometer;
 using Measurements.Common;
