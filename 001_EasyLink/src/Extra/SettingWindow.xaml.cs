@@ -11,10 +11,8 @@ using System.Windows.Shapes;
 
 using EasyLink.Information;
 using EasyLink.Message;
-using EasyLink.Communications.Sources;
 using EasyLink.Extra;
 
-using MessageBox = EasyLink.Information.MessageBox;
 
 namespace EasyLink.Extra
 {

@@ -7,10 +7,8 @@ using System.Windows.Media;
 
 using EasyLink.Information;
 using EasyLink.Message;
-using EasyLink.Communications.Sources;
 using EasyLink.Extra;
 
-using MessageBox = EasyLink.Information.MessageBox;
 
 namespace EasyLink.Extra
 {	

@@ -20,12 +20,7 @@ using Measurements.UnitConverter.Data;
 
 using Measurements.Utilities.Xml;
 using Measurements.Utilities;
-using Measurements.Utilities.General;
-using Measurements.Utilities.LocalRegistry;
 
-using Measurements.XyFunction;
-using Measurements.OutlierFilter;
-using Measurements.Utilities.Extensions;
 using EasyLink;
 
 

@@ -3,10 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using EasyLink.Information;
 using EasyLink;
-using E_Serie;
-using EasyLink.Configuration;
 using EasyLink.Message;
-using D_Serie;
 
 namespace EasyLink.Extra
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Xml;
 
-using EasyLink.Common;
 
 using Measurements.Utilities.Xml;
 using Measurements.Common;

@@ -10,7 +10,6 @@ namespace EasyLink.Program.Summary
 
     using Measurements.Common;
     using Measurements;
-    using Measurements.UserDialog;
 
     using EasyLink.Message;
     using EasyLink.Extra;

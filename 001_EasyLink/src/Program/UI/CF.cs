@@ -4,7 +4,6 @@ using Measurements;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
-using UI.Resources;
 
 namespace EasyLink.Program.UI
 {

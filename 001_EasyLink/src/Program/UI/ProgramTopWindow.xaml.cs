@@ -27,7 +27,6 @@ using Microsoft.Win32;
 using Measurements;
 using Measurements.Common;
 using EasyLink.Information;
-using EasyLink.Drawing.Helixtoolkit.Geometry;
 using EasyLink.Program.Summary;
 namespace EasyLink.Program.UI
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml;
 
-using Model;
 
 namespace EasyLink.Program.Import.XML
 {

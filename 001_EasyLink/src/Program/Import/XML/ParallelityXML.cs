@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 
-using Model;
 
 namespace EasyLink.Program.Import.XML
 {

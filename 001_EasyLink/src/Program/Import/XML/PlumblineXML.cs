@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml;
 
 using Measurements;
-using Model;
 
 namespace EasyLink.Program.Import.XML
 {

@@ -11,8 +11,6 @@ using Measurements.FlangeFlatness;
 using Measurements.Flatness;
 
 using EasyLink.Program.UI.FlangeFlatness;
-using EasyLink.Program.UI.FlangeFlatness.ViewDiagram;
-using EasyLink.Program.UI.ProgramMainWindow;
 using System.Windows.Media.Imaging;
 
 namespace EasyLink.Program.Summary.Flange

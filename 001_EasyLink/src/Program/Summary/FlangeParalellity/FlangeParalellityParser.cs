@@ -3,8 +3,6 @@ using System.Linq;
 using EasyLink.Program.Summary;
 using Microsoft.Office.Interop.Excel;
 using Measurements.FlangeParallelity;
-using EasyLink.Program.Statistics;
-using EasyLink.Points;
 using Measurements;
 
 namespace EasyLink.Program.Summary.FlangeParalellity

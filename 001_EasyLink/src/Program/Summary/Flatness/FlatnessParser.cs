@@ -10,7 +10,6 @@ using EasyLink.Program.UI.Flatness;
 using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
-using Measurements.Profile;
 using Microsoft.CSharp.RuntimeBinder;
 
 namespace EasyLink.Program.Summary.Flatness {

@@ -6,7 +6,6 @@ namespace EasyLink.Program.Summary.Paralellity
     using System.Linq;
     using System.Reflection;
     using System.Windows.Forms;
-    using EasyLink.Program.Common;
     using EasyLink.Program.UI;
     using EasyLink.Program.UI.Paralellity;
     using Measurements;

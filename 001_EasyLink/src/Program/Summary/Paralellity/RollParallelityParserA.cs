@@ -1,12 +1,7 @@
 using Microsoft.Office.Interop.Excel;
-using EasyLink.Program.Statistics;
 using EasyLink.Program.UI;
 using Measurements;
 using Measurements.RollParallelity;
-using EasyLink.Program.Summary.Paralellity.Enums;
-using EasyLink.Points;
-using Measurements.Utilities.XML;
-using MeasurementsApp.RollParallelity;
 using EasyLink.Program.UI.Paralellity;
 
 namespace EasyLink.Program.Summary.Paralellity

@@ -3,7 +3,6 @@ using Measurements;
 using Measurements.Plumbline;
 using Measurements.Utilities.Xml;
 using Microsoft.Office.Interop.Excel;
-using NodeSummaryConfigControls;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

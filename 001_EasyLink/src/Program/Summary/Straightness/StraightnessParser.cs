@@ -2,7 +2,6 @@ using System;
 using Microsoft.Office.Interop.Excel;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
-using Program.Resx;
 using Measurements;
 using Measurements.Straightness;
 using OxyPlot;

@@ -4,7 +4,6 @@ namespace EasyLink.Program.Summary.Twist
   using EasyLink.Program.UI;
   using EasyLink.Program.UI.Straightness;
   using Measurements;
-  using Microsoft.Office.Core;
   using Microsoft.Office.Interop.Excel;
   using Measurements.Values;
   using System.Windows;

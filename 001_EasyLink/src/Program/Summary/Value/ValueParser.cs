@@ -4,7 +4,6 @@ namespace EasyLink.Program.Summary.Value
   using System.Linq;
   using EasyLink.Program.UI.Value;
   using Measurements.Values;
-  using Microsoft.Office.Core;
   using Microsoft.Office.Interop.Excel;
 
     /// <summary>

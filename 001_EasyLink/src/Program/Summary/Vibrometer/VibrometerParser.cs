@@ -1,9 +1,4 @@
-using EasyLink.Program.Statistics;
-using EasyLink.Program.Summary.Vibrometer.Calculations;
 using EasyLink.Program.UI;
-using EasyLink.Program.UI.DataView;
-using EasyLink.Program.UI.Diagrams;
-using EasyLink.Program.UI.Translation;
 using EasyLink.Program.UI.Vibrometer;
 using OxyPlot;
 using System;
@@ -13,13 +8,9 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Excel = Microsoft.Office.Interop.Excel;
-using EasyLink.Program.Diagrams;
-using ViewControl.OxyPlot.Wpf;
-using Measurements.Utilities.Extensions;
 using Measurements.Vibrometer;
 using Measurements.Utilities.Xml;
 using Measurements;
-using EasyLink.Program.Summary.Vibrometer.Texts;
 
 namespace EasyLink.Program.Summary.Vibrometer
 {
