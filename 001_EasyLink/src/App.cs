@@ -48,7 +48,7 @@ namespace EasyLink
 
                 // The folder values logged below are read after this call, so it must stay ahead
                 // of them.
-                Customization.Init();
+                Extra.Customization.Init();
 
                 LogFile.PrintToLogFile("workingdir:  " + Info.get("workingdir", "", null));
                 LogFile.PrintToLogFile("datatopdir:  " + Info.get("datatopdir", "", null));
@@ -117,7 +117,7 @@ namespace EasyLink
                 //----
 
                 sem = CL.get("factoryreset");
-                if (sem != null)
+                if (sem != null || FactoryReset.FactoryResetNextStart)
                 {
                     // The reset is followed by a restart, so the version check and batch mode
                     // below are not reached in this run.

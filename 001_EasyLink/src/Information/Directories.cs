@@ -13,6 +13,8 @@ namespace EasyLink.Information
         #region
         public const string DEFAULT_LOGO_FILENAME = "PRIVIBEX_shiny_rgb.png";
         public const string DEFAULT_BACKGROUND_FILENAME = "Background.png";
+        public const string DATATOPDIR = "datatopdir";
+        public const string WORKINGDIR = "workingdir";
         #endregion
 
         #region

@@ -571,6 +571,41 @@ namespace EasyLink.Information
     {
         public enum TYPE { USER, SYSTEM, BOTH };
 
+        // Setting keys, as Info.get and Info.set take them.
+        public const string ADDRESS1 = "address1";
+        public const string APPLICATIONINFORMATIONURL = "applicationinformationurl";
+        public const string APPLICATIONNAME = "applicationname";
+        public const string COMPANYADDRESS1 = "companyaddress1";
+        public const string COMPANYADDRESS2 = "companyaddress2";
+        public const string COMPANYADDRESS3 = "companyaddress3";
+        public const string COMPANYCOUNTRY = "companycountry";
+        public const string COMPANYEMAIL = "companyemail";
+        public const string COMPANYFAXNUMBER = "companyfaxnumber";
+        public const string COMPANYHOMEPAGE = "companyhomepage";
+        public const string COMPANYNAME = "companyname";
+        public const string COMPANYPHONENUMBER = "companyphonenumber";
+        public const string COPYRIGHT = "copyright";
+        public const string CUSTOMLINK = "customlink";
+        public const string DISPLAYSERIALNUMBER = "displayserialnumber";
+        public const string DISTANCE = "distance";
+        public const string INSTALLATIONDATE = "installationdate";
+        public const string LANGUAGE = "language";
+        public const string LICENSENUMBER = "licensenumber";
+        public const string NONETWORKACCESS = "nonetworkaccess";
+        public const string TEMPERATURE = "temperature";
+        public const string USERADDRESS1 = "useraddress1";
+        public const string USERADDRESS2 = "useraddress2";
+        public const string USERADDRESS3 = "useraddress3";
+        public const string USERCOMPANY = "usercompanyname";
+        public const string USERCOUNTRY = "usercountry";
+        public const string USEREMAIL = "useremail";
+        public const string USEREXTRAINFORMATION = "userextrainformation";
+        public const string USERFAXNUMBER = "userfaxnumber";
+        public const string USERHOMEPAGE = "userhomepage";
+        public const string USERNAME = "username";
+        public const string USERPHONENUMBER = "userphonenumber";
+        public const string VERSIONLOGDIR = "versionlogdir";
+
         public static string get(string key, string defaultValue = null, string subgroup = null)
         {
             string res = null;

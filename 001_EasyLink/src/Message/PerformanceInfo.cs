@@ -5,6 +5,7 @@ namespace EasyLink.Message
     /// </summary>
     public enum CHANNEL
     {
+        NONE,
         STDOUT,
         STDOUTGUI
     }
