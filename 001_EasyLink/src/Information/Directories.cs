@@ -733,10 +733,10 @@ namespace EasyLink.Information
         {
             if (File.Exists(fileName) == true)
             {
-                myLogo = new BitmapImage();
-                myLogo.BeginInit();
-                myLogo.UriSource = new Uri(fileName, UriKind.Absolute);
-                myLogo.EndInit();
+                Images.myLogo = new BitmapImage();
+                Images.myLogo.BeginInit();
+                Images.myLogo.UriSource = new Uri(fileName, UriKind.Absolute);
+                Images.myLogo.EndInit();
             }
         }
         #endregion
@@ -744,14 +744,14 @@ namespace EasyLink.Information
         #region public static BitmapImage GetLogoImage()
         public static BitmapImage GetLogoImage()
         {
-            if (myLogo == null)
+            if (Images.myLogo == null)
             {
                 // The default logo is looked up every call until one loads. A missing file
                 // therefore means a file check on each call.
                 SetLogoFileName(Information.Info.get("logodir", null, null) + Path.DirectorySeparatorChar + DEFAULT_LOGO_FILENAME);
             }
 
-            return myLogo;
+            return Images.myLogo;
         }
         #endregion
 
@@ -763,10 +763,10 @@ namespace EasyLink.Information
         {
             if (File.Exists(fileName) == true)
             {
-                myBackground = new BitmapImage();
-                myBackground.BeginInit();
-                myBackground.UriSource = new Uri(fileName, UriKind.Absolute);
-                myBackground.EndInit();
+                Images.myBackground = new BitmapImage();
+                Images.myBackground.BeginInit();
+                Images.myBackground.UriSource = new Uri(fileName, UriKind.Absolute);
+                Images.myBackground.EndInit();
             }
         }
         #endregion
@@ -774,12 +774,12 @@ namespace EasyLink.Information
         #region public static BitmapImage GetBackgroundImage()
         public static BitmapImage GetBackgroundImage()
         {
-            if (myBackground == null)
+            if (Images.myBackground == null)
             {
                 SetBackgroundFileName(Information.Info.get("backgrounddir", null, null) + Path.DirectorySeparatorChar + DEFAULT_BACKGROUND_FILENAME);
             }
 
-            return myBackground;
+            return Images.myBackground;
         }
         #endregion
 
@@ -876,15 +876,22 @@ namespace EasyLink.Information
         }
         #endregion
 
-        #region private static BitmapImage myLogo = null;
         /// <summary>
-        /// Cached logo. Null until a file has loaded successfully.
+        /// The cached images live in their own class, so that the folder and settings lookups
+        /// load without the WPF imaging assemblies.
         /// </summary>
-        private static BitmapImage myLogo = null;
-        #endregion
+        private static class Images
+        {
+            #region private static BitmapImage myLogo = null;
+            /// <summary>
+            /// Cached logo. Null until a file has loaded successfully.
+            /// </summary>
+            public static BitmapImage myLogo = null;
+            #endregion
 
-        #region private static BitmapImage myBackground = null;
-        private static BitmapImage myBackground = null;
-        #endregion
+            #region private static BitmapImage myBackground = null;
+            public static BitmapImage myBackground = null;
+            #endregion
+        }
     }
 }
