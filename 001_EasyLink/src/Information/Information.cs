@@ -148,7 +148,7 @@ namespace EasyLink.Information
                 case "copyright": res = "Copyright (c) 1997 - 2012"; break;
                 case "distance": res = "Metric"; break;
                 case "language": res = "en-GB"; break;
-                case "temperature": res = "Celcius"; break;
+                case "temperature": res = "Celsius"; break;
 
                 case "username":
                     try
