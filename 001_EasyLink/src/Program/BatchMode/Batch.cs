@@ -543,12 +543,10 @@ namespace EasyLink.Program.BatchMode
             {  // Potential hit
                if (Chosen != null)
                {
-                  // This keeps tmp only when it is older than the current choice, and then stops
-                  // scanning. With a single matching drive, that drive's newest file is used.
-                  if (Chosen.Creation.CompareTo(tmp.Creation) > 0)
+                  // The newest matching file over all drives is kept.
+                  if (tmp.Creation.CompareTo(Chosen.Creation) > 0)
                   {
                      Chosen = tmp;
-                     break;
                   }
                }
                else
