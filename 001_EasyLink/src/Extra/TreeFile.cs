@@ -3,7 +3,7 @@ using System;
 using Measurements;
 using Measurements.Utilities;
 using System.Windows;
-using Measurements.UnitConverter;
+using static Measurements.UnitConverter;
 using EasyLink.Message;
 using EasyLink.Information;
 using Measurements.Utilities.Xml;

@@ -15,8 +15,7 @@ using System.Drawing.Printing;
 using System.Drawing;
 using EasyLink.Extra;
 
-using Measurements.UnitConverter;
-using Measurements.UnitConverter.Data;
+using static Measurements.UnitConverter;
 
 using Measurements.Utilities.Xml;
 using Measurements.Utilities;
@@ -887,7 +886,7 @@ namespace EasyLink.Extra
             // The unit path is printed relative to datadir by cutting the datadir length plus one
             // separator. This assumes the folder lies under datadir; otherwise Substring can throw
             // or produce a wrong path.
-            string path=this.myPrintUnitNode.LPath.Substring(Info.get("datadir", "", null).Length+1);
+            string path=TreeImportedFile.myPrintUnitNode.LPath.Substring(Info.get("datadir", "", null).Length+1);
 
             PrintHelperUnitHelper(strings.UnitType, path, e);
 
@@ -938,7 +937,7 @@ namespace EasyLink.Extra
                     e.Graphics.DrawString(programName, myPrintFont, Brushes.Black, xPos, yPrint);
                     yPrint+=yPrintStep;
 
-                    e.Graphics.DrawString(XmlUtils.CreateDateTime(myPrintNode.FDate), myPrintFont, Brushes.Black, xPos, yPrint);
+                    e.Graphics.DrawString(XmlUtils.CreateDateTime(myPrintNode.FDate, XmlUtils.DATETYPE.LONG), myPrintFont, Brushes.Black, xPos, yPrint);
 
                     xPos+=width;
                     e.Graphics.DrawString(myPrintNode.FName, myPrintFont, Brushes.Black, xPos, yPrint);

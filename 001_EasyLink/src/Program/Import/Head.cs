@@ -803,10 +803,11 @@ namespace EasyLink.Program.Import
                 comment = xdoc.CreateComment(" Created by " + EasyLink.Information.Info.get("applicationname") + "   " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + " " + EasyLink.Information.Info.get("copyright") + " " + EasyLink.Information.Info.get("companyname"));
                 xdoc.AppendChild(comment);
 
-                // The machine-train format alone uses a namespaced root element.
+                // The machine-train format alone uses a namespaced root element, in the namespace
+                // TrainMeasurementXml reads.
                 if (Program.ToLower().Equals("mac")) //if machinetrain 
                 {
-                    Root = xdoc.CreateElement("mt", "measurements", "http://www.jaldevo.se/machinetrain");
+                    Root = xdoc.CreateElement("mt", "measurements", TrainMeasurementXml.XmlSchemaURI);
                 }
                 else
                 {

@@ -48,7 +48,7 @@ namespace EasyLink.Program.Import.XML
         /// Index p selects both the detector serial and, shifted by one, the detector temperature
         /// for this point.
         /// </summary>
-        public static XmlElement Addunit(Head myHead, XmlDocument xdoc, int p, EasyLink.Head.PAR_t.PARPoint_t point)
+        public static XmlElement Addunit(Head myHead, XmlDocument xdoc, int p, Head.PAR_t.PARPoint_t point)
         {
             XmlElement unitNode = null;
 

@@ -1,17 +1,68 @@
-using EasyLink.Information;
 using System;
 using System.IO;
 using System.Windows;
 using System.Xml;
 
-namespace EasyLink.Information
+namespace EasyLink.Extra
 {
     /// <summary>
     /// Per-folder details kept in a small XML file: a root "info" element holding IsExpanded and
     /// BarCode, followed by "image" and "text" groups.
     /// </summary>
-    internal class DirectoryLevelInformation
+    internal class TreeLevelInformation
     {
+        /// <summary>
+        /// Name of the info file inside each folder; the trees leave it out of their file lists.
+        /// </summary>
+        public const string UniqueFileName = "levelinfo.xml";
+
+        private string _Path = "";
+
+        /// <summary>
+        /// path is the folder the info file belongs to.
+        /// </summary>
+        public TreeLevelInformation(string path)
+        {
+            _Path = path;
+        }
+
+        /// <summary>
+        /// Reads the info file of the folder, or filename when one is given. False when the file
+        /// is missing or cannot be read.
+        /// </summary>
+        public bool ReadInfoFile(string filename)
+        {
+            if (string.IsNullOrEmpty(filename)) filename = Path.Combine(_Path, UniqueFileName);
+            if (!File.Exists(filename)) return false;
+            try
+            {
+                Load(filename);
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the info file of the folder, or filename when one is given. False when it cannot
+        /// be written (for example a missing or read-only folder).
+        /// </summary>
+        public bool SaveInfoFile(string filename)
+        {
+            if (string.IsNullOrEmpty(filename)) filename = Path.Combine(_Path, UniqueFileName);
+            try
+            {
+                Save(filename);
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
+        }
+
         private string _BarCode = "";
         private string _IconImageFileName = "";
         private string _TagImageFileName = "";
