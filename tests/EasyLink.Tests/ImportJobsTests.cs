@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using EasyLink.Program.Import;
+using EasyLink.Program.Import.DU.DSerie;
+using EasyLink.Program.Import.VBDB;
+using Measurements;
+using Measurements.Common;
+using Measurements.Utilities.Xml;
+using Xunit;
+
+namespace EasyLink.Tests
+{
+    /// <summary>
+    /// A D-series dump or an old-database (.csd) line turned by HeadDbox / HeadCSD and Head into
+    /// a measurement file, read back by the Measurements loaders as the tree and viewers do.
+    /// The straightness writer reports errors through MainWindow (WPF), so it is not run here.
+    /// </summary>
+    public class ImportJobsTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "ImportJobsTests_" + Guid.NewGuid().ToString("N"));
+
+        public ImportJobsTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// A dump as the unit sends it after ESC 'A': two lead bytes, a header, a rule, the data.
+        /// </summary>
+        private static byte[] Dump(string program, params string[] data)
+        {
+            string text = "Serial no: 1234 / D1 D2\r\n"
+                + "Date: 20.01.02     03:04\r\n"
+                + "Program: " + program + "\r\n"
+                + "Operator: Tester\r\n"
+                + "Filename: pump1\r\n"
+                + "S-M: 300\r\n"
+                + "S-center: 150\r\n"
+                + "Distance: 500\r\n"
+                + "Temp: 21\r\n"
+                + "______________\r\n"
+                + string.Join("\r\n", data) + "\r\n";
+            return Encoding.ASCII.GetBytes("\x1b" + "A" + text);
+        }
+
+        private string Write(Head head)
+        {
+            XmlDocument xdoc = new XmlDocument();
+            Assert.True(head.Read(xdoc));
+            string file = Path.Combine(dir, head.fileName);
+            xdoc.Save(file);
+            return file;
+        }
+
+        [Theory]
+        [InlineData("Horizontal", DCF_ApplicationID.AppId_ShaftHorizontal, new[] { "H 0.10 0.05 0.2 0.3", "V 0.20 0.02 0.1 0.1" })]
+        [InlineData("Vertical", DCF_ApplicationID.AppId_ShaftVertical, new[] { "3-9 0.10 0.05", "6-12 0.20 0.02" })]
+        [InlineData("Cardan", DCF_ApplicationID.AppId_ShaftCardan, new[] { "H 0.05 0.1 0.2", "V 0.05 0.1 0.2" })]
+        [InlineData("BTA", DCF_ApplicationID.AppId_BTA, new[] { "Vertical angle: 0.1", "Horizontal angle: 0.2", "Offset : 0.3" })]
+        [InlineData("Vibrometer", DCF_ApplicationID.AppId_Vibrometer, new[] { "Vibration level HP: 1.5", "Bearing condition: 0.3" })]
+        [InlineData("Squareness", DCF_ApplicationID.AppId_Squareness, new[] { "1000 1000 0.05" })]
+        [InlineData("Spindle", DCF_ApplicationID.AppId_SpindleDirection, new[] { "H 0.10", "V 0.20" })]
+        public void DSerieDump_BecomesMeasurementFile_WithItsHeader(string program, DCF_ApplicationID appId, string[] data)
+        {
+            HeadDbox head = new HeadDbox();
+            Assert.True(head.Clean(Dump(program, data), dir));
+
+            Measurement m = MeasurementXml.Load(Write(head));
+
+            Assert.Equal(appId, m.AppId);
+            Assert.Equal("Tester", m.Operator);
+            Assert.Equal("pump1", m.MeasurementName);
+            Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 0), m.Time);
+        }
+
+        [Fact]
+        public void DSerieSpindleDump_ReadBackBySpindleLoader_WithTheSameAngles()
+        {
+            HeadDbox head = new HeadDbox();
+            Assert.True(head.Clean(Dump("Spindle", "H 0.10", "V 0.20"), dir));
+
+            Measurements.Spindle.Spindle s = new SpindleXml().Load(Write(head));
+
+            Assert.Equal(0.001, s.HorizontalAngle, 9);
+            Assert.Equal(0.002, s.VerticalAngle, 9);
+            Assert.Equal(500, s.Distance, 9);
+        }
+
+        [Fact]
+        public void OldDatabaseLine_BecomesSpindleFile()
+        {
+            HeadCSD head = new HeadCSD();
+            bool isXml;
+            Assert.True(head.Clean("db,1,pump2,SPI,20.01.02,03:04,mm,1234 / D1,20,,,0.10,0.20", dir, out isXml));
+            Assert.True(isXml);
+
+            string file = Write(head);
+            Measurements.Spindle.Spindle s = new SpindleXml().Load(file);
+
+            Assert.Equal(DCF_ApplicationID.AppId_SpindleDirection, s.AppId);
+            Assert.Equal("pump2", s.MeasurementName);
+            Assert.Equal(0.001, s.VerticalAngle, 9);
+            Assert.Equal(0.002, s.HorizontalAngle, 9);
+        }
+
+        [Fact]
+        public void DSerieDump_WithoutDateLine_IsRefused()
+        {
+            byte[] broken = Encoding.ASCII.GetBytes("\x1b" + "AProgram: Spindle\r\nOperator: Tester\r\n____\r\nH 0.10\r\n");
+            Assert.False(new HeadDbox().Clean(broken, dir));
+        }
+
+        [Fact]
+        public void DSerieDump_OfUnknownProgram_IsRefused()
+        {
+            Assert.False(new HeadDbox().Clean(Dump("Teleporter", "H 0.10"), dir));
+        }
+
+        [Fact]
+        public void Head_WithUnknownProgram_WritesNoFile()
+        {
+            Head head = new Head();
+            head.SetProgram("xyz");
+            Assert.False(head.Read(new XmlDocument()));
+        }
+    }
+}
