@@ -43,8 +43,9 @@ namespace EasyLink
         }
 
         /// <summary>
-        /// Creates path if missing and adds it as a top node of the archive tree. Returns null
-        /// when the folder cannot be created.
+        /// Creates path if missing and adds it, with what it already holds, as a top node of the
+        /// archive tree (replacing a top node of the same name). Returns null when the folder
+        /// cannot be created.
         /// </summary>
         public TreeLevel CreateTopNode(string path, TreeEasyLink.LEVELTYPE type)
         {
@@ -52,6 +53,7 @@ namespace EasyLink
             Dispatcher.Invoke(new Action(() =>
             {
                 node = myTreeImportedFile.AddItem(null, null, path, type) as TreeLevel;
+                if (node != null && Directory.Exists(path)) myTreeImportedFile.LoadImportedLevelClear(path, node);
             }));
             if (node == null || !Directory.Exists(path)) return null;
             return node;
