@@ -29,6 +29,7 @@ namespace EasyLink
         {
             InitializeComponent();
             myInstance = this;
+            Message.Stdout.ShowMessageToUser = ShowMessageToUser;
         }
 
         /// <summary>

@@ -9,6 +9,12 @@ namespace EasyLink.Message
    class Stdout
    {
       /// <summary>
+      /// The main window's status line (MainWindow.ShowMessageToUser), set when the main window
+      /// opens. Until then, and in batch mode, messages go to the console and the log only.
+      /// </summary>
+      public static Action<string> ShowMessageToUser;
+
+      /// <summary>
       /// Print  
       /// </summary>
       /// <param name="prio">Importance of the message</param>
@@ -27,7 +33,7 @@ namespace EasyLink.Message
             if (channel != CHANNEL.NONE)
             {
                // A message is shown in the main window unless the channel is NONE.
-               MainWindow.ShowMessageToUser(text);
+               if (ShowMessageToUser != null) ShowMessageToUser(text);
             }
             
             return true;
@@ -42,7 +48,7 @@ namespace EasyLink.Message
                System.Console.WriteLine(text);
                if (channel != CHANNEL.NONE)
                {
-                  MainWindow.ShowMessageToUser(text);
+                  if (ShowMessageToUser != null) ShowMessageToUser(text);
                }
                
                return true;
@@ -54,7 +60,7 @@ namespace EasyLink.Message
                   System.Console.WriteLine(text);
                   if (channel != CHANNEL.NONE)
                   {
-                     MainWindow.ShowMessageToUser(text);
+                     if (ShowMessageToUser != null) ShowMessageToUser(text);
                   }
                
                   return true;

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using EasyLink.Extra;
+using EasyLink.Information;
+using Xunit;
+
+namespace EasyLink.Tests
+{
+    /// <summary>
+    /// Settings, factory reset and the licence check, as App and the settings windows call them.
+    /// The registry is Mono's file store here.
+    /// </summary>
+    [Collection("Settings")]
+    public class CoreTests : IDisposable
+    {
+        private readonly string dataTop = Path.Combine(Path.GetTempPath(), "el-core-" + Guid.NewGuid().ToString("N"));
+
+        public CoreTests()
+        {
+            // Registry.get reads the processor architecture, which only Windows sets.
+            if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
+                Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
+        }
+
+        public void Dispose()
+        {
+            Registry.set("companyhomepage", "", Info.TYPE.USER);
+            EasyLink.Information.Customization.set("companyhomepage", null);
+            if (Directory.Exists(dataTop)) Directory.Delete(dataTop, true);
+        }
+
+        [Fact]
+        public void InfoGet_TakesCustomizationOverRegistryOverDefault()
+        {
+            Registry.set("companyhomepage", "", Info.TYPE.USER);
+            Assert.Equal("http://www.instruments.example", Info.get(Info.COMPANYHOMEPAGE));
+
+            Info.set(Info.COMPANYHOMEPAGE, "http://registry.example", Info.TYPE.USER);
+            Assert.Equal("http://registry.example", Info.get(Info.COMPANYHOMEPAGE));
+
+            EasyLink.Information.Customization.set(Info.COMPANYHOMEPAGE, "http://customized.example");
+            Assert.Equal("http://customized.example", Info.get(Info.COMPANYHOMEPAGE));
+
+            Assert.Equal("fallback", Info.get("nosuchsetting", "fallback"));
+        }
+
+        [Fact]
+        public void FactoryReset_RemovesDataFoldersAndClearsFlag()
+        {
+            Directories.SetDataTopDir(dataTop);
+            string[] removed = { Directories.get("earlierdbdir"), Directories.get("dseriedir"), Directories.get("datatempdir") };
+            string kept = Directories.get("datafactorydir");
+            foreach (string dir in removed) Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(kept);
+            FactoryReset.FactoryResetNextStart = true;
+
+            FactoryReset.DoFactoryReset();
+
+            foreach (string dir in removed) Assert.False(Directory.Exists(dir), dir);
+            Assert.True(Directory.Exists(kept));
+            Assert.False(FactoryReset.FactoryResetNextStart);
+        }
+
+        [Fact]
+        public void LicenseNumber_RefusesWrongKey()
+        {
+            string key = "01 23 45 67";
+            Assert.False(LicenseNumber.Check(ref key));
+            Assert.False(LicenseNumber.Save("01234567"));
+        }
+    }
+}
