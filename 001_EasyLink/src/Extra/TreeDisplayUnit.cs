@@ -717,11 +717,11 @@ namespace EasyLink.Extra
                     EasyLink.Information.Default.GetProgramName(myPrintNode.FProgram, out name, out desc);
                     e.Graphics.DrawString( name, myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
                     yPrint += yPrintStep;
-                    e.Graphics.DrawString(Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myPrintNode.FDate, Measurements.Utilities.Xml.XmlUtils.DATETYPE.LONG), myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
+                    e.Graphics.DrawString(Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myPrintNode.FDate, Measurements.Utilities.Xml.XmlUtils.DATETYPE.HEADER), myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
                     left += sepWidth;
                     e.Graphics.DrawString(myPrintNode.FName , myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
                     left += sepWidth ;
-                    if (myPrintNode.FUnit == Measurements.UnitConverter.UnitSystems.IMPERIAL)
+                    if (myPrintNode.FUnit == Measurements.UnitConverter.UnitSystems.Imperial)
                     {
                         e.Graphics.DrawString(strings.Imperial , myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
                         left += sepWidth ;

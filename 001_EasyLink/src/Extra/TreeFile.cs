@@ -3,7 +3,7 @@ using System;
 using Measurements;
 using Measurements.Utilities;
 using System.Windows;
-using Measurements.UnitConverter;
+using static Measurements.UnitConverter;
 using EasyLink.Message;
 using EasyLink.Information;
 using Measurements.Utilities.Xml;
@@ -20,9 +20,9 @@ namespace EasyLink.Extra
 
         private string _FOperator = "";
         private DateTime _FDate = System.DateTime.Now;
-        private Measurements.Common.DCF_ApplicationID _FProgram = Measurements.Common.DCF_ApplicationID.NONE;
+        private Measurements.Common.DCF_ApplicationID _FProgram = Measurements.Common.DCF_ApplicationID.AppId_None;
         private string _FName = "";
-        private UnitSystems _FUnit = UnitSystems.METRIC;
+        private UnitSystems _FUnit = UnitSystems.Metric;
         private string _FBarcode = "";
         private string _FMeasureID = "";
         private string _FBoxID = "";

@@ -15,8 +15,7 @@ using System.Drawing.Printing;
 using System.Drawing;
 using EasyLink.Extra;
 
-using Measurements.UnitConverter;
-using Measurements.UnitConverter.Data;
+using static Measurements.UnitConverter;
 
 using Measurements.Utilities.Xml;
 using Measurements.Utilities;

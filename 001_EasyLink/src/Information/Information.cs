@@ -33,44 +33,44 @@ namespace EasyLink.Information
             }
         }
         public static readonly PrgStrTrans_t[] PrgStrTrans = new PrgStrTrans_t[] {
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.NOT_USED,       "",     0,   "Unused",                            "Unused"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.TEST_BENCH,     "",     1,   "Test bench",                        "TestBench.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_VERTICAL, "VER",  2,   "Shaft vertical",                    "ShaftVertical.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_TRAIN,    "MAC",  3,   "Shaft machine train",               "ShaftMachineTrain.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_TRAIN_SLAVE,"MAC", 23,   "Shaft machine train",               "ShaftMachineTrain.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.VALUES,         "VAL",  4,   "Values",                            "Values.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_HORIZONTAL,"HOR", 5,   "Shaft horizontal",                  "ShaftHorizontal.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.FLANGE_FLATNESS,"FLX",  6,   "Flange flatness",                   "FlangeFlatness.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.FLANGE_PARALLELLITY,"PAR",7,"Flange parallellity",                "FlangeParallellity.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_CARDAN,   "CAR",  8,   "ShaftCardan",                       "ShaftCardan.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.BTA,            "BTA",  9,   "BTA",                               "BTA.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.VIBROMETER,     "VIB", 10,   "Vibrometer",                        "Vibrometer.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SQUARNESS,      "SQU", 11,   "Squarness",                         "Squareness.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SPINDLE,        "SPI", 12,   "SpindleDirection",                  "SpindleDirection.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PLUMBLINE,      "PLU", 13,   "Plumb line",                        "PlumbLine.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.HALFCIRCLE,     "",    14,   "Half circle",                       "HalfCircle.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.CENTEROFCIRCLE, "CEN", 15,   "Center of circle",                  "CenterOfCircle.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PARALELLITY,    "PAR", 16,   "Parallelity",                       "Parallelity.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.FLATNESS,       "FLA", 17,   "Flatness",                          "Flatness.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.STRAIGHTNESS,   "STR", 18,   "Straightness",                      "Straightness.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.STRAIGHTNESS_FOUR_POINTS,"",19,"Straightness four points",        "StraightnessFourPoints.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.STRAIGHTNESS_MULTI_POINTS,"", 20,"Straightness multi points",      "StraightnessMultiPoints.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.ROUNDNESS,      "",    37,   "Roundness",                         "StraightnessMultiPoints.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.OFFSET_AND_ANGLE, "OAA",21,  "Offset and angle",                  "OffsetAndAngle.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.SHAFT_HORIZONTAL_AX3,"HA3", 22, "Shaft horizontal AX3",           "ShaftHorizontal.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.TWIST,          "",   32,     "Twist",                            "Twist.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PARALLELITY_B,  "",   35,     "Parallelity B",                    "Paralign.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PARALLELITY_A,  "",   36,     "Parallelity A",                    "Paralign.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Unused,       "",     0,   "Unused",                            "Unused"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_TestBench,     "",     1,   "Test bench",                        "TestBench.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftVertical, "VER",  2,   "Shaft vertical",                    "ShaftVertical.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftMachineTrain,    "MAC",  3,   "Shaft machine train",               "ShaftMachineTrain.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftMachineTrainSmall,"MAC", 23,   "Shaft machine train",               "ShaftMachineTrain.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Values,         "VAL",  4,   "Values",                            "Values.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal,"HOR", 5,   "Shaft horizontal",                  "ShaftHorizontal.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_FlangeFlatness,"FLX",  6,   "Flange flatness",                   "FlangeFlatness.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_FlangeParallellity,"PAR",7,"Flange parallellity",                "FlangeParallellity.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftCardan,   "CAR",  8,   "ShaftCardan",                       "ShaftCardan.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_BTA,            "BTA",  9,   "BTA",                               "BTA.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Vibrometer,     "VIB", 10,   "Vibrometer",                        "Vibrometer.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Squareness,      "SQU", 11,   "Squarness",                         "Squareness.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_SpindleDirection,        "SPI", 12,   "SpindleDirection",                  "SpindleDirection.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Plumbline,      "PLU", 13,   "Plumb line",                        "PlumbLine.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_HalfCircle,     "",    14,   "Half circle",                       "HalfCircle.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_CenterOfCircle, "CEN", 15,   "Center of circle",                  "CenterOfCircle.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Parallelity,    "PAR", 16,   "Parallelity",                       "Parallelity.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Flatness,       "FLA", 17,   "Flatness",                          "Flatness.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Straightness,   "STR", 18,   "Straightness",                      "Straightness.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_StraightnessFourPoints,"",19,"Straightness four points",        "StraightnessFourPoints.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_StraightnessMultiPoints,"", 20,"Straightness multi points",      "StraightnessMultiPoints.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Roundness,      "",    37,   "Roundness",                         "StraightnessMultiPoints.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_OffsetAndAngle, "OAA",21,  "Offset and angle",                  "OffsetAndAngle.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal_AX3,"HA3", 22, "Shaft horizontal AX3",           "ShaftHorizontal.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Twist,          "",   32,     "Twist",                            "Twist.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Paralens,  "",   35,     "Parallelity B",                    "Paralign.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Paraprism,  "",   36,     "Parallelity A",                    "Paralign.png"),
                                                                                         
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.BATTERY_MONITOR,"BAT",  99,  "Battery monitor",                        "BatteryMonitor.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.RATE_MOD,       "",    100,  "Rate mod",                               "RateMod.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PARALIGN,       "",    101,  "Paralign",                               "Paralign.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.MID_RANGE,      "",    102,  "Mid range",                              "MidRange.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_BatteryMonitor,"BAT",  99,  "Battery monitor",                        "BatteryMonitor.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_RateMod,       "",    100,  "Rate mod",                               "RateMod.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Paraline,       "",    101,  "Paralign",                               "Paralign.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_Midrange,      "",    102,  "Mid range",                              "MidRange.png"),
 
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.NONE,           "",    200,  "None",                                   "None.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PROG710,        "",    200,  "710",                                    "None.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PROG910,        "",    200,  "910",                                    "None.png"),
-            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.PROG950,        "",    200,  "950",                                    "None.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_None,           "",    200,  "None",                                   "None.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_710,        "",    200,  "710",                                    "None.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_910,        "",    200,  "910",                                    "None.png"),
+            new PrgStrTrans_t(Measurements.Common.DCF_ApplicationID.AppId_950,        "",    200,  "950",                                    "None.png"),
         };
 
         public struct SupportedLanguages_t
@@ -293,84 +293,84 @@ namespace EasyLink.Information
 
             switch (did)
             {
-                case Measurements.Common.DCF_ApplicationID.SHAFT_VERTICAL:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftVertical:
                     templateDir = Info.get("verticalshafttemplatedir");
                     defaultTemplateDir = Info.get("verticalshafttemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SHAFT_HORIZONTAL_AX3:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal_AX3:
                     templateDir = Info.get("horizontalshaftax3templatedir");
                     defaultTemplateDir = Info.get("horizontalshaftax3templatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SHAFT_TRAIN:
-                case Measurements.Common.DCF_ApplicationID.SHAFT_TRAIN_SLAVE:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftMachineTrain:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftMachineTrainSmall:
                     templateDir = Info.get("machinetraintemplatedir");
                     defaultTemplateDir = Info.get("machinetraintemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.VALUES:
+                case Measurements.Common.DCF_ApplicationID.AppId_Values:
                     templateDir = Info.get("valuetemplatedir");
                     defaultTemplateDir = Info.get("valuetemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SHAFT_HORIZONTAL:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal:
                     templateDir = Info.get("horizontalshafttemplatedir");
                     defaultTemplateDir = Info.get("horizontalshafttemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.FLANGE_FLATNESS:
+                case Measurements.Common.DCF_ApplicationID.AppId_FlangeFlatness:
                     templateDir = Info.get("flangetemplatedir");
                     defaultTemplateDir = Info.get("flangetemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.FLANGE_PARALLELLITY:
+                case Measurements.Common.DCF_ApplicationID.AppId_FlangeParallellity:
                     templateDir = Info.get("flangeparalellitytemplatedir");
                     defaultTemplateDir = Info.get("flangeparalellitytemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SHAFT_CARDAN:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftCardan:
                     templateDir = Info.get("cardanshafttemplatedir");
                     defaultTemplateDir = Info.get("cardanshafttemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.BTA:
+                case Measurements.Common.DCF_ApplicationID.AppId_BTA:
                     templateDir = Info.get("btatemplatedir");
                     defaultTemplateDir = Info.get("btatemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.VIBROMETER:
+                case Measurements.Common.DCF_ApplicationID.AppId_Vibrometer:
                     templateDir = Info.get("vibrometertemplatedir");
                     defaultTemplateDir = Info.get("vibrometertemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SQUARNESS:
+                case Measurements.Common.DCF_ApplicationID.AppId_Squareness:
                     templateDir = Info.get("squarnesstemplatedir");
                     defaultTemplateDir = Info.get("squarnesstemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.SPINDLE:
+                case Measurements.Common.DCF_ApplicationID.AppId_SpindleDirection:
                     templateDir = Info.get("spindletemplatedir");
                     defaultTemplateDir = Info.get("spindletemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.PLUMBLINE:
+                case Measurements.Common.DCF_ApplicationID.AppId_Plumbline:
                     templateDir = Info.get("plumblinetemplatedir");
                     defaultTemplateDir = Info.get("plumblinetemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.PARALELLITY:
+                case Measurements.Common.DCF_ApplicationID.AppId_Parallelity:
                     templateDir = Info.get("paralellitytemplatedir");
                     defaultTemplateDir = Info.get("paralellitytemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.PARALLELITY_A:
+                case Measurements.Common.DCF_ApplicationID.AppId_Paraprism:
                     templateDir = Info.get("parallelityAtemplatedir");
                     defaultTemplateDir = Info.get("paralellityAtemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.PARALLELITY_B:
+                case Measurements.Common.DCF_ApplicationID.AppId_Paralens:
                     templateDir = Info.get("parallelityBtemplatedir");
                     defaultTemplateDir = Info.get("paralellitytemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.FLATNESS:
+                case Measurements.Common.DCF_ApplicationID.AppId_Flatness:
                     templateDir = Info.get("flatnesstemplatedir");
                     defaultTemplateDir = Info.get("flatnesstemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.STRAIGHTNESS:
+                case Measurements.Common.DCF_ApplicationID.AppId_Straightness:
                     templateDir = Info.get("straightnesstemplatedir");
                     defaultTemplateDir = Info.get("straightnesstemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.ROUNDNESS:
+                case Measurements.Common.DCF_ApplicationID.AppId_Roundness:
                     templateDir = Info.get("roundnesstemplatedir");
                     defaultTemplateDir = Info.get("roundnesstemplatedefaultdir");
                     break;
-                case Measurements.Common.DCF_ApplicationID.TWIST:
+                case Measurements.Common.DCF_ApplicationID.AppId_Twist:
                     templateDir = Info.get("twisttemplatedir");
                     defaultTemplateDir = Info.get("twisttemplatedefaultdir");
                     break;

@@ -13,23 +13,23 @@ namespace EasyLink.Program
         {
             string result = " ";
 
-            if (unitSystem == Measurements.UnitConverter.UnitSystems.English)
+            if (unitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
             {
                 if (showNominatorUnit)
                 {
                     result += strings.mils;
                 }
 
-                if (angleUnitType == Measurements.UnitType.AnglePer100MilliDegree || angleUnitType == Measurements.UnitType.AnglePerMilliDegree)
+                if (angleUnitType == Measurements.UnitType.AngleFractionShaftDefault || angleUnitType == Measurements.UnitType.AngleFraction1000)
                     result += "/" + strings.Inch;
-                else if (angleUnitType == Measurements.UnitType.AnglePer1000MilliDegree || angleUnitType == Measurements.UnitType.AnglePer1000MilliRadian)
+                else if (angleUnitType == Measurements.UnitType.AngleFractionSpindleDefault || angleUnitType == Measurements.UnitType.AngleFractionSquarenessDefault)
                 {
                     if (!double.IsNaN(baseLength))
                         result += "/" + baseLength.ToString() + strings.Inch;
                     else
                         result += "/" + strings.Inch;
                 }
-                else if (angleUnitType == Measurements.UnitType.AnglePerBaseLengthDegree && !double.IsNaN(baseLength))
+                else if (angleUnitType == Measurements.UnitType.AngleCustomRefLength && !double.IsNaN(baseLength))
                     result += "/" + baseLength.ToString() + strings.Inch;
                 else
                     result += "/" + strings.Inch;
@@ -41,18 +41,18 @@ namespace EasyLink.Program
                     result += strings.mm;
                 }
 
-                if (angleUnitType == Measurements.UnitType.AnglePer100MilliDegree)
+                if (angleUnitType == Measurements.UnitType.AngleFractionShaftDefault)
                     result += "/100" + strings.mm;
-                else if (angleUnitType == Measurements.UnitType.AnglePer1000MilliDegree || angleUnitType == Measurements.UnitType.AnglePer1000MilliRadian)
+                else if (angleUnitType == Measurements.UnitType.AngleFractionSpindleDefault || angleUnitType == Measurements.UnitType.AngleFractionSquarenessDefault)
                 {
                     if (!double.IsNaN(baseLength))
                         result += "/" + baseLength.ToString() + strings.mm;
                     else
                         result += "/1000" + strings.mm;
                 }
-                else if (angleUnitType == Measurements.UnitType.AnglePerMilliDegree)
+                else if (angleUnitType == Measurements.UnitType.AngleFraction1000)
                     result += "/1000" + strings.mm;
-                else if (angleUnitType == Measurements.UnitType.AnglePerBaseLengthDegree && !double.IsNaN(baseLength))
+                else if (angleUnitType == Measurements.UnitType.AngleCustomRefLength && !double.IsNaN(baseLength))
                     result += "/" + baseLength.ToString() + strings.mm;
                 else
                     result += "/100" + strings.mm;
@@ -67,11 +67,11 @@ namespace EasyLink.Program
             // The single '&' still evaluates both sides, and since '==' binds tighter it acts as a
             // logical and here. The same holds below.
             if (angleBase == SummaryParser.ANGLEBASE.GAP & hasDiameter && diameter > 0)
-                result = unitConverter.ToOutputString(Measurements.UnitType.AnglePerBaseLengthDegree, angleRadians, diameter);
+                result = unitConverter.ToOutputString(Measurements.UnitType.AngleCustomRefLength, angleRadians, diameter);
             else if (angleBase == SummaryParser.ANGLEBASE.CUSTOM && !double.IsNaN(angleBaseLength))
-                result = unitConverter.ToOutputString(Measurements.UnitType.AnglePerBaseLengthDegree, angleRadians, angleBaseLength);
+                result = unitConverter.ToOutputString(Measurements.UnitType.AngleCustomRefLength, angleRadians, angleBaseLength);
             else
-                result = unitConverter.ToOutputString(Measurements.UnitType.AnglePer100MilliDegree, angleRadians);
+                result = unitConverter.ToOutputString(Measurements.UnitType.AngleFractionShaftDefault, angleRadians);
 
             result += GetAngleUnitStringShaft(angleBase, unitConverter, hasDiameter, diameter, angleBaseLength);
 
@@ -85,11 +85,11 @@ namespace EasyLink.Program
             // The base length is converted from millimetres to the output system, so an imperial
             // label shows inches.
             if (angleBase == SummaryParser.ANGLEBASE.GAP & hasDiameter && diameter > 0)
-                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AnglePerBaseLengthDegree, true, unitConverter.ToOutput(Measurements.UnitType.LinearMillimeter, diameter));
+                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AngleCustomRefLength, true, unitConverter.ToOutput(Measurements.UnitType.LargeDistance, diameter));
             else if (angleBase == SummaryParser.ANGLEBASE.CUSTOM && !double.IsNaN(angleBaseLength))
-                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AnglePerBaseLengthDegree, true, unitConverter.ToOutput(Measurements.UnitType.LinearMillimeter, angleBaseLength));
+                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AngleCustomRefLength, true, unitConverter.ToOutput(Measurements.UnitType.LargeDistance, angleBaseLength));
             else
-                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AnglePer100MilliDegree, true);
+                result += GetAngleUnitString(unitConverter.UnitSystem, Measurements.UnitType.AngleFractionShaftDefault, true);
 
             return result;
         }

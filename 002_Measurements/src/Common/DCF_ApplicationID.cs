@@ -52,6 +52,7 @@ namespace Measurements.Common {
         AppId_Roundness = 37,
 
         AppId_FlangeFlatness_3_PartOfFlange = 38,
+        AppId_RoundnessXY = 39,
 
         AppId_Wind_turbine = 50,
 
@@ -61,6 +62,8 @@ namespace Measurements.Common {
 
         AppId_GE = 55,
         AppId_Priredor = 56,
+        AppId_Angu200c = 57,
+        AppId_Angu200f = 58,
 
         AppId_FilterSettings = 98,
         AppId_BatteryMonitor = 99,

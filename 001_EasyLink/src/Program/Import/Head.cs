@@ -1011,7 +1011,7 @@ namespace EasyLink.Program.Import
             }
             DCF.AddXMLChild(xdoc, Element, "operator", Operator);
             DCF.AddXMLChild(xdoc, Element, "company", Company);
-            DCF.AddXMLChild(xdoc, Element, "time", XmlUtils.CreateDateTime(date, XmlUtils.DATETYPE.XML));
+            DCF.AddXMLChild(xdoc, Element, "time", XmlUtils.CreateDateTime(date, XmlUtils.DATETYPE.HEADER));
             DCF.AddXMLChild(xdoc, Element, "program", progNumber.ToString() ?? "");
             DCF.AddXMLChild(xdoc, Element, "name", originalFileName);
             DCF.AddXMLChild(xdoc, Element, "unit_system", "millimeter");

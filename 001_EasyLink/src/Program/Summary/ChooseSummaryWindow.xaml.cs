@@ -76,7 +76,7 @@ namespace EasyLink.Program.Summary
     /// On OK the result name is a full path; on NEW it is the typed name; on EDIT it is the path
     /// last opened. Any exception gives CANCEL with an empty name.
     /// </summary>
-    public RESULTBUTTON ShowMeL(out string myChosenFileName, Measurements.Common.DCF_ApplicationID did = Measurements.Common.DCF_ApplicationID.GeneralApplication )
+    public RESULTBUTTON ShowMeL(out string myChosenFileName, Measurements.Common.DCF_ApplicationID did = Measurements.Common.DCF_ApplicationID.AppId_None )
     {
         string dDir="";
         chosenFileName = "";
@@ -97,7 +97,7 @@ namespace EasyLink.Program.Summary
         }
     }
 
-    public static RESULTBUTTON ShowMe(Window parentWindow, out string myChosenFileName, Measurements.Common.DCF_ApplicationID did = Measurements.Common.DCF_ApplicationID.GeneralApplication )
+    public static RESULTBUTTON ShowMe(Window parentWindow, out string myChosenFileName, Measurements.Common.DCF_ApplicationID did = Measurements.Common.DCF_ApplicationID.AppId_None )
     {
         ChooseSummaryWindow ChooseWindow = new ChooseSummaryWindow(parentWindow, MODE.CHOOSE );
         return ChooseWindow.ShowMeL(out myChosenFileName, did );

@@ -63,24 +63,24 @@ namespace EasyLink.Program.Summary
         /// </summary>
         readonly ListChoice_t[] ListChoice = new ListChoice_t[]
         {
-            new ListChoice_t(DCF_ApplicationID.BTA, strings.BTA),
-            new ListChoice_t(DCF_ApplicationID.Cardan, strings.Cardan),
-            new ListChoice_t(DCF_ApplicationID.FlangeFlatness, strings.FlangeFlatness),
-            new ListChoice_t(DCF_ApplicationID.FlangeParallellity, strings.FlangeParallellity),
-            new ListChoice_t(DCF_ApplicationID.Flatness, strings.Flatness),
-            new ListChoice_t(DCF_ApplicationID.HorizontalShaft, strings.HorizontalShaft),
-            new ListChoice_t(DCF_ApplicationID.MachineTrain, strings.MachineTrain),
-            new ListChoice_t(DCF_ApplicationID.Parallellity, strings.Parallellity),
-            new ListChoice_t(DCF_ApplicationID.Plumbline, strings.Plumbline),
-            new ListChoice_t(DCF_ApplicationID.Spindle, strings.Spindle),
-            new ListChoice_t(DCF_ApplicationID.Squarness, strings.Squarness),
-            new ListChoice_t(DCF_ApplicationID.Straightness, strings.Straightness),
-            new ListChoice_t(DCF_ApplicationID.Roundness, strings.Roundness),
-            new ListChoice_t(DCF_ApplicationID.Value, strings.Value),
-            new ListChoice_t(DCF_ApplicationID.Verticalshaft, strings.Verticalshaft),
-            new ListChoice_t(DCF_ApplicationID.Vibrometer, strings.Vibrometer),
-            new ListChoice_t(DCF_ApplicationID.ParallelityB, "ParallelityB"),
-            new ListChoice_t(DCF_ApplicationID.ParallelityA, "ParallelityA")
+            new ListChoice_t(DCF_ApplicationID.AppId_BTA, strings.BTA),
+            new ListChoice_t(DCF_ApplicationID.AppId_ShaftCardan, strings.Cardan),
+            new ListChoice_t(DCF_ApplicationID.AppId_FlangeFlatness, strings.FlangeFlatness),
+            new ListChoice_t(DCF_ApplicationID.AppId_FlangeParallellity, strings.FlangeParallellity),
+            new ListChoice_t(DCF_ApplicationID.AppId_Flatness, strings.Flatness),
+            new ListChoice_t(DCF_ApplicationID.AppId_ShaftHorizontal, strings.HorizontalShaft),
+            new ListChoice_t(DCF_ApplicationID.AppId_ShaftMachineTrain, strings.MachineTrain),
+            new ListChoice_t(DCF_ApplicationID.AppId_Parallelity, strings.Parallellity),
+            new ListChoice_t(DCF_ApplicationID.AppId_Plumbline, strings.Plumbline),
+            new ListChoice_t(DCF_ApplicationID.AppId_SpindleDirection, strings.Spindle),
+            new ListChoice_t(DCF_ApplicationID.AppId_Squareness, strings.Squarness),
+            new ListChoice_t(DCF_ApplicationID.AppId_Straightness, strings.Straightness),
+            new ListChoice_t(DCF_ApplicationID.AppId_Roundness, strings.Roundness),
+            new ListChoice_t(DCF_ApplicationID.AppId_Values, strings.Value),
+            new ListChoice_t(DCF_ApplicationID.AppId_ShaftVertical, strings.Verticalshaft),
+            new ListChoice_t(DCF_ApplicationID.AppId_Vibrometer, strings.Vibrometer),
+            new ListChoice_t(DCF_ApplicationID.AppId_Paralens, "ParallelityB"),
+            new ListChoice_t(DCF_ApplicationID.AppId_Paraprism, "ParallelityA")
         };
 
         public CreateSummaryWindow(System.Windows.Window newmyP = null, SUMMARYTYPE newType = SUMMARYTYPE.EDIT)
@@ -143,7 +143,7 @@ namespace EasyLink.Program.Summary
             string fileName = "";
             string templateFile = "";
 
-            DCF_ApplicationID did = DCF_ApplicationID.Undefined;
+            DCF_ApplicationID did = DCF_ApplicationID.AppId_None;
 
             // This instance is used for the input-line prompt; getInputLine reads what was typed
             // into it.
@@ -175,7 +175,7 @@ namespace EasyLink.Program.Summary
 
                 // Reached only if the selected text matches no entry, which cannot happen while
                 // the list box is filled solely from ListChoice.
-                if (did == DCF_ApplicationID.Undefined) return;
+                if (did == DCF_ApplicationID.AppId_None) return;
 
                 Default.GetTemplateDirectories(did, out srcDir, out dstDir);
 
@@ -285,7 +285,7 @@ namespace EasyLink.Program.Summary
             string dstFile = "";
             string fileName = "";
 
-            DCF_ApplicationID did = DCF_ApplicationID.Undefined;
+            DCF_ApplicationID did = DCF_ApplicationID.AppId_None;
 
             MessageBox d = new MessageBox(this);
 
@@ -320,7 +320,7 @@ namespace EasyLink.Program.Summary
 
                 }
 
-                if (did == DCF_ApplicationID.Undefined) return;
+                if (did == DCF_ApplicationID.AppId_None) return;
 
                 Default.GetTemplateDirectories(did, out srcDir, out dstDir);
 
@@ -449,7 +449,7 @@ namespace EasyLink.Program.Summary
         {
             string selection = "";
 
-            DCF_ApplicationID did = DCF_ApplicationID.Undefined;
+            DCF_ApplicationID did = DCF_ApplicationID.AppId_None;
 
             if (myListBox.SelectedIndex < 0)
             {
@@ -470,7 +470,7 @@ namespace EasyLink.Program.Summary
 
                 }
 
-                if (did != DCF_ApplicationID.Undefined)
+                if (did != DCF_ApplicationID.AppId_None)
                 {
                     EditSummaryWindow ew = null;
                     // The editor gets no parent window, so it is not positioned relative to myP.

@@ -155,7 +155,7 @@ namespace EasyLink.Program.Summary
             this.aMax = 0.0;
             this.P2P = 0.0;
             this.AVG = 0.0;
-            CalculatedOutPutUnitType = UnitType.NoUnit;
+            CalculatedOutPutUnitType = UnitType.None;
             return true;
         }
 
@@ -412,7 +412,7 @@ namespace EasyLink.Program.Summary
             // check for distance setting overwrite
             if (Info.get("distance", "", null).Equals(strings.Metric))
             {
-                if (myAppId == DCF_ApplicationID.angu200c || myAppId == DCF_ApplicationID.angu200f)
+                if (myAppId == DCF_ApplicationID.AppId_Angu200c || myAppId == DCF_ApplicationID.AppId_Angu200f)
                 {
                     fileUnit = "mm/m";
                     this.myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
@@ -425,7 +425,7 @@ namespace EasyLink.Program.Summary
             }
             else if (Info.get("distance", "", null).Equals(strings.Imperial))
             {
-                if (myAppId == DCF_ApplicationID.angu200c || myAppId == DCF_ApplicationID.angu200f)
+                if (myAppId == DCF_ApplicationID.AppId_Angu200c || myAppId == DCF_ApplicationID.AppId_Angu200f)
                 {
                     fileUnit = "in/ft";
                     this.myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Imperial;
@@ -439,12 +439,12 @@ namespace EasyLink.Program.Summary
             else //  keep the value from file
             {
                 if (newMeasurement.UnitConverter.UnitSystem == UnitConverter.UnitSystems.Imperial &&
-                    (myAppId == DCF_ApplicationID.angu200c || myAppId == DCF_ApplicationID.angu200f))
+                    (myAppId == DCF_ApplicationID.AppId_Angu200c || myAppId == DCF_ApplicationID.AppId_Angu200f))
                 {
                     fileUnit = "in/ft";
                     this.myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Imperial;
                 }
-                else if (myAppId == DCF_ApplicationID.angu200c || myAppId == DCF_ApplicationID.angu200f)
+                else if (myAppId == DCF_ApplicationID.AppId_Angu200c || myAppId == DCF_ApplicationID.AppId_Angu200f)
                 {
                     fileUnit = "mm/m";
                     this.myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
@@ -921,7 +921,7 @@ namespace EasyLink.Program.Summary
                     if (!DoCalculations()) return false;
                     if (calculatedOutPut != null)
                     {
-                        sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.Distance, P2P);
+                        sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.SmallDistance, P2P);
                     }
                     break;
                 case "#BFITPOS":
@@ -1428,7 +1428,7 @@ namespace EasyLink.Program.Summary
                     strBaseLength = strBaseLength.Replace(',', '.');
                     bool didParse = Double.TryParse(strBaseLength, NumberStyles.Any, CultureInfo.InvariantCulture, out BaseLength);
                 }
-                AngleBaseLength = unitConverter.ToInput(UnitType.NoUnit, BaseLength);
+                AngleBaseLength = unitConverter.ToInput(UnitType.None, BaseLength);
             }
             else
             {

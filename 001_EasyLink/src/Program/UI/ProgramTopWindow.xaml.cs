@@ -42,7 +42,7 @@ namespace EasyLink.Program.UI
             // path is swallowed and leaves the title unchanged.
             set { _FilePath = value; try { this.Title = System.IO.Path.GetFileNameWithoutExtension(_FilePath); }  catch { } }
         }
-        DCF_ApplicationID _myAppID = DCF_ApplicationID.NoMatterWhich;
+        DCF_ApplicationID _myAppID = DCF_ApplicationID.AppId_None;
         public DCF_ApplicationID myAppID
         {
             get { return _myAppID; }
@@ -474,9 +474,9 @@ namespace EasyLink.Program.UI
             // The click is marked handled before any check, so it does not bubble on even when no
             // report is made.
             e.Handled = true;
-            // Reports exist only for a real application id. With NoMatterWhich the button does
+            // Reports exist only for a real application id. With AppId_None the button does
             // nothing.
-            if (myAppID != DCF_ApplicationID.NoMatterWhich)
+            if (myAppID != DCF_ApplicationID.AppId_None)
             {
                 string generatedFileName;
                 ChooseSummaryWindow.RESULTBUTTON res = ChooseSummaryWindow.RESULTBUTTON.OK;
@@ -707,19 +707,19 @@ namespace EasyLink.Program.UI
      
         /// <summary>
         /// Applies stored settings to the converter. Only an exact match with the localized
-        /// Fahrenheit or Imperial strings selects F or inch; any other value, or none, gives C and
-        /// mm.
+        /// Fahrenheit or Imperial strings selects Fahrenheit or Imperial; any other value, or none, gives
+        /// Celsius and Metric.
         /// </summary>
         public void SetUnitSystem(UnitConverter myUnitConverter)
         {
             if (EasyLink.Information.Info.get("temperature", "").Equals(strings.Fahrenheit))
-                myUnitConverter.TemperatureUnit = UnitConverter.TemperatureUnits.F;
+                myUnitConverter.TemperatureUnit = UnitConverter.TemperatureUnits.Fahrenheit;
             else
-                myUnitConverter.TemperatureUnit = UnitConverter.TemperatureUnits.C;
+                myUnitConverter.TemperatureUnit = UnitConverter.TemperatureUnits.Celsius;
             if (EasyLink.Information.Info.get("distance", "").Equals(strings.Imperial))
-                myUnitConverter.UnitSystem = UnitConverter.UnitSystems.inch;
+                myUnitConverter.UnitSystem = UnitConverter.UnitSystems.Imperial;
             else
-                myUnitConverter.UnitSystem = UnitConverter.UnitSystems.mm;
+                myUnitConverter.UnitSystem = UnitConverter.UnitSystems.Metric;
             string resString;
             double resValue;
             resString = EasyLink.Information.Info.get("resolution", "0.01");

@@ -121,7 +121,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
         /// </summary>
         private void SetUpDefaultValues()
         {
-            if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.INCH)
+            if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
             {
                 DistanceXAxisUnitLabel.Content = strings.Inch;
                 DistanceYAxisUnitLabel.Content = strings.Inch;

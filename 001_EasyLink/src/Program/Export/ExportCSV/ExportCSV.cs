@@ -36,7 +36,7 @@ namespace EasyLink.Program.Export.ExportCSV
             resultat += ", " + myData.Time.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
             switch (myData.UnitConverter.UnitSystem)
             {
-                case Measurements.UnitConverter.UnitSystems.IMPERIAL:
+                case Measurements.UnitConverter.UnitSystems.Imperial:
                     resultat += ", inch";
                     break;
                 default:
@@ -63,7 +63,7 @@ namespace EasyLink.Program.Export.ExportCSV
             resultat += ", " + nameString;
             s = "";
             d = "C";
-            if (myData.UnitConverter.TemperatureUnit == Measurements.UnitConverter.TemperatureUnits.F)
+            if (myData.UnitConverter.TemperatureUnit == Measurements.UnitConverter.TemperatureUnits.Fahrenheit)
             {
                 d = "F";
             }
@@ -71,17 +71,17 @@ namespace EasyLink.Program.Export.ExportCSV
             // are present, and empty if neither is.
             if (myData.MinTemperature != null)
             {
-                s += myData.UnitConverter.ToOutputString(Measurements.UnitType.TEMP, myData.MinTemperature) + d;
+                s += myData.UnitConverter.ToOutputString(Measurements.UnitType.Temperature, myData.MinTemperature) + d;
                 if (myData.MaxTemperature != null)
                 {
-                    s += " / " + myData.UnitConverter.ToOutputString(Measurements.UnitType.TEMP, myData.MaxTemperature) + d;
+                    s += " / " + myData.UnitConverter.ToOutputString(Measurements.UnitType.Temperature, myData.MaxTemperature) + d;
                 }
             }
             else
             {
                 if (myData.MaxTemperature != null)
                 {
-                    s += " / " + myData.UnitConverter.ToOutputString(Measurements.UnitType.TEMP, myData.MaxTemperature) + d;
+                    s += " / " + myData.UnitConverter.ToOutputString(Measurements.UnitType.Temperature, myData.MaxTemperature) + d;
                 }
             }
             resultat += ", " + s;
@@ -102,7 +102,7 @@ namespace EasyLink.Program.Export.ExportCSV
 
             Stdout.PrintCritical("Input file '" + inFileName, Message.CHANNEL.STDOUTGUI); 
            
-            Measurements.Common.DCF_ApplicationID appType = Measurements.Common.DCF_ApplicationID.NOTSET;
+            Measurements.Common.DCF_ApplicationID appType = Measurements.Common.DCF_ApplicationID.AppId_None;
             PrgName = "";
             myMeasurementInfo = Measurements.Utilities.Xml.MeasurementXml.Load(inFileName);
 
@@ -118,7 +118,7 @@ namespace EasyLink.Program.Export.ExportCSV
                 }
             }
 
-            if (appType == Measurements.Common.DCF_ApplicationID.NOTSET)
+            if (appType == Measurements.Common.DCF_ApplicationID.AppId_None)
             {
                 Stdout.PrintCritical(strings.ProgramTypeInputFileNotSupported, Message.CHANNEL.STDOUTGUI);
                 return Export.ERRORTYPE.PROGRAM_TYPE_NOT_FOND_IN_INPUTFILE;
@@ -136,18 +136,18 @@ namespace EasyLink.Program.Export.ExportCSV
                 // unsupported without a message.
                 switch (myMeasurementInfo.AppId)
                 {
-                    case Measurements.Common.DCF_ApplicationID.VerticalShaftAndFoundation:
+                    case Measurements.Common.DCF_ApplicationID.AppId_ShaftVertical:
                         {
                             myExportCSV = new ExportCSVVerticalShaftMeasurement();
                         }
                         break;
-                    case Measurements.Common.DCF_ApplicationID.MasterBase:
+                    case Measurements.Common.DCF_ApplicationID.AppId_Values:
                         myExportCSV = new ExportCSVValueMeasurement();
                         break;
-                    case Measurements.Common.DCF_ApplicationID.SaddleShaft:
+                    case Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal:
                         myExportCSV = new ExportCSVHorizontalShaftMeasurement();
                         break;
-                    case Measurements.Common.DCF_ApplicationID.FlangeFlatness:
+                    case Measurements.Common.DCF_ApplicationID.AppId_FlangeFlatness:
                         myExportCSV = new ExportCSVFlangeFlatnessMeasurement();
                         break;
                 }

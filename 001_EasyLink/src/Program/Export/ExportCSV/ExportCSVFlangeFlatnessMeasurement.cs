@@ -35,7 +35,7 @@ namespace EasyLink.Program.Export.ExportCSV
             {
                 if(i < myFlange.Circles.Count())
                 {
-                    resultat += ", " + myFlange.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myFlange.Circles[i].Diameter);
+                    resultat += ", " + myFlange.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myFlange.Circles[i].Diameter);
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace EasyLink.Program.Export.ExportCSV
                         resultat += ", 0";
                     }
 
-                    resultat += ", " + myFlange.UnitConverter.ToOutputString(Measurements.UnitType.DISTANCE, point.RawValue);
+                    resultat += ", " + myFlange.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, point.RawValue);
                 }
             }
 

@@ -47,8 +47,8 @@ namespace EasyLink.Program.Export.ExportCSV
 
             for (int j = 0; j < ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints.Count; j++)
             {
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].Distance);
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.Angle, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].Angle);
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].Distance);
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.AngleDegreesInclinometer, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].Angle);
                
                // The reference flag is written as 1 or 0, never as text.
                if (((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].IsReferencePoint)
@@ -60,8 +60,8 @@ namespace EasyLink.Program.Export.ExportCSV
                   currentLine += ", 0";
                }
 
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.Raw, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].VerticalRawValue);
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.Raw, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].HorizontalRawValue);
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.None, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].VerticalRawValue);
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.None, ((Measurements.Straightness.StraightnessCalculations)myMeasurement.samples[i]).MeasurementPoints[j].HorizontalRawValue);
             }
          }
 
@@ -94,16 +94,16 @@ namespace EasyLink.Program.Export.ExportCSV
          // it.
          currentLine += ", cw"; // ., config
          currentLine += ", spare";
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.DistanceSM);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.DistanceSM);
          currentLine += ", " + myMeasurement.FlangeBolts.ToString(); // ., Number of Bolts
          currentLine += ", " + myMeasurement.DiameterCoupling.ToString(); // ., Diameter of Coupling
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.DistanceSC);
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.Offset3To9);
-         // The angle values go through the DistanceSmall unit, the same as the offsets, so they
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.DistanceSC);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Offset3To9);
+         // The angle values go through the SmallDistance unit, the same as the offsets, so they
          // get distance formatting.
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.Angle3To9);
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.Offset6To12);
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.DistanceSmall, myMeasurement.Angle6To12);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Angle3To9);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Offset6To12);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Angle6To12);
 
          // bolts is raised to at least 8 but never read afterwards. The loop below is fixed at 8
          // columns.
@@ -116,7 +116,7 @@ namespace EasyLink.Program.Export.ExportCSV
          {
             if (i < myMeasurement.FlangeBolts)
             {
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.MachinePos, myMeasurement.GetBoltAngle(i));
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.None, myMeasurement.GetBoltAngle(i));
             }else
             {
                currentLine += ", 0";

@@ -61,26 +61,26 @@ namespace EasyLink.Program.Export.ExportCSV
                     }
 
                     resultat += ", /" + name;
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myCoupling.DistanceS);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myCoupling.DistanceC);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myCoupling.DistanceM);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myCoupling.DistanceS);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myCoupling.DistanceC);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myCoupling.DistanceM);
 
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myTrainCalc.Feet[offs].HorizontalValue);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myTrainCalc.Feet[offs + myXml.Train[n].ActiveFeetpair - 1].HorizontalValue);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myTrainCalc.Feet[offs].HorizontalValue);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myTrainCalc.Feet[offs + myXml.Train[n].ActiveFeetpair - 1].HorizontalValue);
 
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.DISTANCE, myCoupling.HorizontalOffset);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ANGLE, myCoupling.HorizontalAngle);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myCoupling.HorizontalOffset);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.AngleFractionShaftDefault, myCoupling.HorizontalAngle);
 
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myTrainCalc.Feet[offs].VerticalValue);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ABSOLUTEDISTANCE, myTrainCalc.Feet[offs + myXml.Train[n].ActiveFeetpair - 1].VerticalValue);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myTrainCalc.Feet[offs].VerticalValue);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myTrainCalc.Feet[offs + myXml.Train[n].ActiveFeetpair - 1].VerticalValue);
 
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.DISTANCE, myCoupling.VerticalOffset);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ANGLE, myCoupling.VerticalAngle);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myCoupling.VerticalOffset);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.AngleFractionShaftDefault, myCoupling.VerticalAngle);
 
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.DISTANCE, myCoupling.ThermalCompensation.HorizontalOffset);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ANGLE, myCoupling.ThermalCompensation.HorizontalAngle);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.DISTANCE, myCoupling.ThermalCompensation.VerticalOffset);
-                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.ANGLE, myCoupling.ThermalCompensation.VerticalAngle);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myCoupling.ThermalCompensation.HorizontalOffset);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.AngleFractionShaftDefault, myCoupling.ThermalCompensation.HorizontalAngle);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myCoupling.ThermalCompensation.VerticalOffset);
+                    resultat += ", " + myXml.UnitConverter.ToOutputString(Measurements.UnitType.AngleFractionShaftDefault, myCoupling.ThermalCompensation.VerticalAngle);
                 }
             }
 

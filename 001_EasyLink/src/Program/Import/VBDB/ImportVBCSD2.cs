@@ -117,7 +117,7 @@ namespace EasyLink.Program.Import.VBDB
                     // setting.
                     DateTime lastcsdchange = File.GetCreationTime(csdp);
                     string foo = Info.get("lastcsdchange");
-                    Info.set("lastcsdchange", XmlUtils.CreateDateTime(lastcsdchange, XmlUtils.DATETYPE.CUSTOM), Info.TYPE.USER);
+                    Info.set("lastcsdchange", XmlUtils.CreateDateTime(lastcsdchange, XmlUtils.DATETYPE.DATA), Info.TYPE.USER);
                     // Runs on another thread, so Import returns before the import finishes.
                     StartImportThread(csdp);
                 }

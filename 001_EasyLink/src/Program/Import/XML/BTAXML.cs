@@ -30,7 +30,7 @@ namespace EasyLink.Program.Import.XML
 
                 measurementNode = xdoc.CreateElement("data");
 
-                measurementNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CUSTOM));
+                measurementNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
                 unitNode = xdoc.CreateElement("unit");
 

@@ -84,7 +84,7 @@ namespace EasyLink.Program.Import.XML
             XmlElement measurementNode = null;
             
             measurementNode = xdoc.CreateElement("data");
-            measurementNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CUSTOM));
+            measurementNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             measurementNode.AppendChild(UnitNode(myHead, xdoc, p, "S", ang, Ys));
 

@@ -24,7 +24,7 @@ namespace EasyLink.Program.Import.XML
                 XmlElement dataNode = null;
                 string circle = "";
                 UnitConverter UnitC = new UnitConverter();
-                UnitC.UnitSystem = UnitConverter.UnitSystems.SI;
+                UnitC.UnitSystem = UnitConverter.UnitSystems.Metric;
 
                 np = myHead.GetNrOfDiameter();
                 // The point count and angle step come from circle A only, e.g. 8 points give
@@ -43,7 +43,7 @@ namespace EasyLink.Program.Import.XML
                 else
                     DCF.AddXMLChild(xdoc, flange_dataNode, "anti_clockwise", "True");
 
-                DCF.AddXMLChild(xdoc, flange_dataNode, "start_angle", UnitC.ToOutput(UnitType.ANGLEROTATION, 0));
+                DCF.AddXMLChild(xdoc, flange_dataNode, "start_angle", UnitC.ToOutput(UnitType.None, 0));
 
                 measurementsNode = DCF.CreateMeasurementNode(myHead, xdoc);
 
@@ -65,7 +65,7 @@ namespace EasyLink.Program.Import.XML
                     for (c = 0; c < np; c++)
                     {
                         pointNode = xdoc.CreateElement("data");
-                        pointNode.SetAttribute("time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.CUSTOM));
+                        pointNode.SetAttribute("time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.DATA));
 
                         circle = "";
                         if (myHead.FLX.Circle[c].Point[p].isRef)
@@ -91,8 +91,8 @@ namespace EasyLink.Program.Import.XML
             string circle = "";
             XmlElement unitNode = null;
             UnitConverter UnitC = new UnitConverter();
-            UnitC.UnitSystem = UnitConverter.UnitSystems.SI;
-            UnitC.TemperatureUnit = UnitConverter.TemperatureUnits.CELSIUS;
+            UnitC.UnitSystem = UnitConverter.UnitSystems.Metric;
+            UnitC.TemperatureUnit = UnitConverter.TemperatureUnits.Celsius;
 
             circle = (Convert.ToChar(c + Convert.ToInt32('A'))).ToString();
 
@@ -102,7 +102,7 @@ namespace EasyLink.Program.Import.XML
             DCF.AddXMLChild(xdoc, unitNode, "serial", myHead.GetDetectorSerialNumber(p));
             DCF.AddXMLChild(xdoc, unitNode, "point_number", (p + 1));
             DCF.AddXMLChild(xdoc, unitNode, "circle", circle);
-            DCF.AddXMLChild(xdoc, unitNode, "angle", UnitC.ToOutput(UnitType.ANGLEROTATION, ang));
+            DCF.AddXMLChild(xdoc, unitNode, "angle", UnitC.ToOutput(UnitType.None, ang));
 
             DCF.AddXMLChild(xdoc, unitNode, "y", y);
 

@@ -172,7 +172,7 @@ namespace EasyLink.Program.Import.XML
             YS = 0.0 * 0.0 + H_S * 0.0 + V_S * 1.0;
             YM = 0.0 * 0.0 + H_M * 0.0 + V_M * 1.0;
             dataNode = xdoc.CreateElement("data");
-            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");
@@ -215,7 +215,7 @@ namespace EasyLink.Program.Import.XML
             YS = 0.0 * 1.0 + H_S * 1.0 + V_S * 0.0;
             YM = 0.0 * 1.0 + H_M * 1.0 + V_M * 0.0;
             dataNode = xdoc.CreateElement("data");
-            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");
@@ -251,7 +251,7 @@ namespace EasyLink.Program.Import.XML
             YS = 0.0 * 0.0 + H_S * -1.0 + V_S * 0.0;
             YM = 0.0 * 0.0 + H_M * -1.0 + V_M * 0.0;
             dataNode = xdoc.CreateElement("data");
-            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");

@@ -31,7 +31,7 @@ namespace EasyLink.Program.Import.XML
                 for (int n = 0; n < myHead.PAR.nrOfPoint; n++)
                 {
                     dataNode = xdoc.CreateElement("data");
-                    dataNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+                    dataNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
                     unitNode = Addunit(myHead, xdoc, n, myHead.PAR.Point[n]);
                     dataNode.AppendChild(unitNode);
                     measurementNode.AppendChild(dataNode);

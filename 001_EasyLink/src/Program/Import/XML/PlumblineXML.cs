@@ -44,7 +44,7 @@ namespace EasyLink.Program.Import.XML
                         {
                             XmlElement dataNode9 = null;
                             dataNode9 = xdoc.CreateElement("data");
-                            dataNode9.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+                            dataNode9.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
                             for (p = 0; p < myHead.PLU.P[m].nrOfPoint; p++)
                             {
@@ -57,7 +57,7 @@ namespace EasyLink.Program.Import.XML
                             measurementNode.AppendChild(dataNode9);
 
                             dataNode9 = xdoc.CreateElement("data");
-                            dataNode9.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+                            dataNode9.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
                             for (p = 0; p < myHead.PLU.P[m].nrOfPoint; p++)
                             {
                                 unitNode = Addunit(myHead, xdoc, "3", myHead.PLU.P[m].Point[p].number, myHead.PLU.P[m].Point[p].isRef, myHead.PLU.P[m].Point[p].Distance, myHead.PLU.P[m].Point[p].Pos_2);
@@ -73,7 +73,7 @@ namespace EasyLink.Program.Import.XML
                         {
                             XmlElement dataNode6 = null;
                             dataNode6 = xdoc.CreateElement("data");
-                            dataNode6.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+                            dataNode6.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
                             for (p = 0; p < myHead.PLU.P[m].nrOfPoint; p++)
                             {
@@ -86,7 +86,7 @@ namespace EasyLink.Program.Import.XML
                             measurementNode.AppendChild(dataNode6);
 
                             dataNode6 = xdoc.CreateElement("data");
-                            dataNode6.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+                            dataNode6.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
                             for (p = 0; p < myHead.PLU.P[m].nrOfPoint; p++)
                             {
                                 unitNode = Addunit(myHead, xdoc, "12", myHead.PLU.P[m].Point[p].number, myHead.PLU.P[m].Point[p].isRef, myHead.PLU.P[m].Point[p].Distance, myHead.PLU.P[m].Point[p].Pos_2);

@@ -155,7 +155,7 @@ namespace EasyLink.Program.Import.XML
             XmlElement dataNode = null;
 
             dataNode = xdoc.CreateElement("data");
-            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+            DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
             dataNode.AppendChild(Addunit(myHead, xdoc, "S", p, angle, YpsdS));
             dataNode.AppendChild(Addunit(myHead, xdoc, "M", p, angle, YpsdM));
 

@@ -78,7 +78,7 @@ namespace EasyLink.Program.Import.XML
             XmlElement dataNode = null;
 
             dataNode = xdoc.CreateElement("data");
-            dataNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.CCYY_MM_dd_T_HH_mm_ss));
+            dataNode.SetAttribute("time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             dataNode.AppendChild(UnitNode(myHead, xdoc, "S", p, ang, Ys));
             dataNode.AppendChild(UnitNode(myHead, xdoc, "M", p, ang, Ym));

@@ -74,7 +74,7 @@ namespace EasyLink.Program.Import.XML
                 DCF.AddXMLChild(xdoc, measurehNode, "is_ref", false);
 
             valueNode = xdoc.CreateElement("value");
-            DCF.AddXMLChild(xdoc, valueNode, "time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.DATETIME));
+            DCF.AddXMLChild(xdoc, valueNode, "time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.DATA));
             DCF.AddXMLChild(xdoc, valueNode, "type", "M");
 
 

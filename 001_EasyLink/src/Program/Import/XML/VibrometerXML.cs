@@ -46,7 +46,7 @@ namespace EasyLink.Program.Import.XML
 
             dataNode = xdoc.CreateElement("data");
             // The measurement time goes in as an attribute on data, not as a child element.
-            dataNode.SetAttribute("time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.DATETIME));
+            dataNode.SetAttribute("time", XmlUtils.CreateDateTime(myHead.date, XmlUtils.DATETYPE.DATA));
 
             unitNode = xdoc.CreateElement("unit");
 

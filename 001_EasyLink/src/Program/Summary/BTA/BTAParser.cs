@@ -135,7 +135,7 @@ namespace EasyLink.Program.Summary.BTA
                 // Output is cleared first, so a RefMode with no case, or the offset case with a
                 // vertical direction, leaves calculatedOutPut null. Callers must handle that.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = UnitType.dimensionless;
+                CalculatedOutPutUnitType = UnitType.None;
 
 
                 switch (RefMode)
@@ -143,7 +143,7 @@ namespace EasyLink.Program.Summary.BTA
                     case 0: //Distance
                         {
                             calculatedOutPut = new double[3];
-                            CalculatedOutPutUnitType = UnitType.distance;
+                            CalculatedOutPutUnitType = UnitType.LargeDistance;
 
                             // Three values in a fixed order: distance in feet, then the two disc
                             // thicknesses. The "#NUM" labels for RefMode 0 follow the same order.
@@ -159,7 +159,7 @@ namespace EasyLink.Program.Summary.BTA
                     case 10: //Angle
                         {
                             calculatedOutPut = new double[1];
-                            CalculatedOutPutUnitType = UnitType.degree;
+                            CalculatedOutPutUnitType = UnitType.AngleDegreesBTA;
 
                             switch (refDir)
                             {

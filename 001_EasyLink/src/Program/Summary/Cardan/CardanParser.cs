@@ -145,14 +145,14 @@ namespace EasyLink.Program.Summary.Cardan
             {
                 calculatedOutPut = null;
 
-                CalculatedOutPutUnitType = UnitType.NONE;
+                CalculatedOutPutUnitType = UnitType.None;
 
                 // With RefMode -1 (no mode tag) no case matches, so calculatedOutPut stays null
-                // and the unit type stays NONE. Callers must handle a null output.
+                // and the unit type stays None. Callers must handle a null output.
                 switch (RefMode)
                 {
                     case 0:
-                        CalculatedOutPutUnitType = UnitType.GAP;
+                        CalculatedOutPutUnitType = UnitType.LargeDistance;
 
                         // Fixed order: SM distance, F1F2 distance, shaft diameter. The #NUM labels
                         // for RefMode 0 are written in the same three-row order and must stay in
@@ -170,9 +170,9 @@ namespace EasyLink.Program.Summary.Cardan
 
                         // only when angle base default,otherwise use shaft diameter default
                         if (AngleBase == ANGLEBASE.APPDEFAULT)
-                            CalculatedOutPutUnitType = UnitType.ANGLE;
+                            CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM)
-                            CalculatedOutPutUnitType = UnitType.TOLERANCE;
+                            CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
 
                         switch (refDir)
                         {
@@ -346,20 +346,20 @@ namespace EasyLink.Program.Summary.Cardan
 
                             if (!(ScanForCPIData())) return true;
 
-                            // The unit is forced to ANGLE here even for offset, shim or distance
-                            // modes. It only switches to TOLERANCE when a usable base length is
+                            // The unit is forced to AngleFractionShaftDefault here even for offset, shim or distance
+                            // modes. It only switches to AngleCustomRefLength when a usable base length is
                             // present.
-                            CalculatedOutPutUnitType = UnitType.ANGLE;
+                            CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                             double baseLength = double.NaN;
                             if(AngleBase == ANGLEBASE.GAP && myData.ShaftDiameterM != 0)
                             {
                                 baseLength = myData.ShaftDiameterM;
-                                CalculatedOutPutUnitType = UnitType.TOLERANCE;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
                             else if(AngleBase == ANGLEBASE.CUSTOM && !double.IsNaN(AngleBaseLength))
                             {
                                 baseLength = AngleBaseLength;
-                                CalculatedOutPutUnitType = UnitType.TOLERANCE;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
                             
                             UI.CardanShaft.CardanShaftVisual image = new UI.CardanShaft.CardanShaftVisual(myData, DiagramSizeX, DiagramSizeY);

@@ -615,7 +615,7 @@ namespace EasyLink.Program.Summary.Flange
             {
                 case 0:
                     //RAW
-                    myData.SetBestFit(Measurements.Flatness.BestFitMode.Raw);
+                    myData.SetBestFit(Measurements.Flatness.BestFitMode.None);
                     return (true);
                 case 1:
                     //one Point - on Circle 1 only
@@ -691,20 +691,20 @@ namespace EasyLink.Program.Summary.Flange
                     //average closest centered
                     if (ValMode < 0)
                     {
-                        myData.SetBestReference(Measurements.Flatness.BestReferenceMode.AverageCentered);
+                        myData.SetBestReference(Measurements.Flatness.BestReferenceMode.Global);
                     }
                     else
                     {
                         try
                         {
-                            circleQuery.ElementAt(this.GetChosenCircle(0)).SetBestReference(Measurements.Flatness.BestReferenceMode.AverageCentered);
+                            circleQuery.ElementAt(this.GetChosenCircle(0)).SetBestReference(Measurements.Flatness.BestReferenceMode.Global);
                         }
                         catch
                         {
                             //if there is just one chose that the query does not contain then just use the first one
                             if (myData.Circles.Count() == 1)
                             {
-                                circleQuery.ElementAt(0).SetBestReference(Measurements.Flatness.BestReferenceMode.AverageCentered);
+                                circleQuery.ElementAt(0).SetBestReference(Measurements.Flatness.BestReferenceMode.Global);
                             }
                         }
                     }
@@ -861,7 +861,7 @@ namespace EasyLink.Program.Summary.Flange
             {
                 calculatedOutPut = null;
 
-                this.CalculatedOutPutUnitType = UnitType.Distance;
+                this.CalculatedOutPutUnitType = UnitType.SmallDistance;
 
                 // Outside screen mode the reference flags come from AdjPos, which #APPOS or an
                 // earlier CalculateADJPos set. In screen mode they are copied point by point from
@@ -967,7 +967,7 @@ namespace EasyLink.Program.Summary.Flange
                                 if ((ScrMode != 0 || (gravityCompensated == 1 && myData.Config.NumberOfSections > 0)) ||
                                     gravityCompensated == 2)
                                 {
-                                    calculatedOutPut = this.myData.CreateTaperTable(circle1, circle2, ReferencePlaneMode.BestReference, true);
+                                    calculatedOutPut = this.myData.CreateTaperTable(circle1, circle2, ReferencePlaneMode.ThreeReferencePoints, true);
                                 }
                                 else
                                     calculatedOutPut = this.myData.CreateTaperTable(circle1, circle2, this.myData.ReferenceHandler.Mode, false);
@@ -1319,7 +1319,7 @@ namespace EasyLink.Program.Summary.Flange
                         for (Int32 p = 0; p < myData.Config.PointsPerCircle; p++)
                         {
                             sheet.Cells[row + p, col].Value2 =
-                                this.myData.UnitConverter.ToOutputString(UnitType.NoDimension, myData.Circles[0].Points[p].Angle) + "°";
+                                this.myData.UnitConverter.ToOutputString(UnitType.None, myData.Circles[0].Points[p].Angle) + "°";
                         }
                     }
                     break;
@@ -1339,9 +1339,9 @@ namespace EasyLink.Program.Summary.Flange
                                 for (Int32 i1 = 1; i1 <= myData.Circles.Count(); i1++)
                                 {
                                     if (diamTxt.Length == 0)
-                                        diamTxt = this.myData.UnitConverter.ToOutputString(UnitType.Diameter, circleQuery.ElementAt(i1).Diameter) ?? "";
+                                        diamTxt = this.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, circleQuery.ElementAt(i1).Diameter) ?? "";
                                     else
-                                        diamTxt += " / " + this.myData.UnitConverter.ToOutputString(UnitType.Diameter, circleQuery.ElementAt(i1).Diameter);
+                                        diamTxt += " / " + this.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, circleQuery.ElementAt(i1).Diameter);
 
                                 }
                             }
@@ -1350,9 +1350,9 @@ namespace EasyLink.Program.Summary.Flange
                                 for (Int32 i1 = 0; i1 < GetChosenCircleNumber(); i1++)
                                 {
                                     if (diamTxt.Length == 0)
-                                        diamTxt = this.myData.UnitConverter.ToOutputString(UnitType.Diameter, circleQuery.ElementAt(GetChosenCircle(i1)).Diameter) ?? "";
+                                        diamTxt = this.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, circleQuery.ElementAt(GetChosenCircle(i1)).Diameter) ?? "";
                                     else
-                                        diamTxt += " / " + this.myData.UnitConverter.ToOutputString(UnitType.Diameter, circleQuery.ElementAt(GetChosenCircle(i1)).Diameter);
+                                        diamTxt += " / " + this.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, circleQuery.ElementAt(GetChosenCircle(i1)).Diameter);
 
                                 }
                             }
@@ -1495,9 +1495,9 @@ namespace EasyLink.Program.Summary.Flange
                         // taken from the min/max pass.
                         if (calculatedOutPut != null)
                         {
-                            if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, aMax);
-                            if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, aMin);
-                            if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, P2P);
+                            if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, aMax);
+                            if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, aMin);
+                            if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, P2P);
                         }
                         else
                         {
@@ -1510,24 +1510,24 @@ namespace EasyLink.Program.Summary.Flange
                                     || (GetChosenCircleNumber() == this.myData.Circles.Count()))
                                 {
 
-                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.Max);
-                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.Min);
-                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.PeakToPeak);
-                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.Average);
-                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.Stddev);
-                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.Avdev);
-                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, myData.Statistics.RMS);
+                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.Max);
+                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.Min);
+                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.PeakToPeak);
+                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.Average);
+                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.Stddev);
+                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.Avdev);
+                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, myData.Statistics.RMS);
                                 }
                                 else
                                 {
 
-                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Max);
-                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Min);
-                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.PeakToPeak);
-                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Average);
-                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Stddev);
-                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Avdev);
-                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.RMS);
+                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Max);
+                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Min);
+                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.PeakToPeak);
+                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Average);
+                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Stddev);
+                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.Avdev);
+                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, circleQuery.ElementAt(this.GetChosenCircle(0)).Statistics.RMS);
 
                                 }
                             }
@@ -1536,13 +1536,13 @@ namespace EasyLink.Program.Summary.Flange
                                 if ((GetChosenCircleNumber() == 0)
                                     || (GetChosenCircleNumber() == this.myData.Circles.Count()))
                                 {
-                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.Max);
-                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.Min);
-                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.PeakToPeak);
-                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.Average);
-                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.Stddev);
-                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.Avdev);
-                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, myDataOriginal.Statistics.RMS);
+                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.Max);
+                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.Min);
+                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.PeakToPeak);
+                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.Average);
+                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.Stddev);
+                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.Avdev);
+                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, myDataOriginal.Statistics.RMS);
 
                                 }
                                 else
@@ -1550,13 +1550,13 @@ namespace EasyLink.Program.Summary.Flange
                                     // The chosen circle is looked up by Id in the original data,
                                     // because circleQuery order and the original list order need
                                     // not agree.
-                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Max);
-                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Min);
-                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.PeakToPeak);
-                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Average);
-                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Stddev);
-                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Avdev);
-                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.RMS);
+                                    if (VarName.Equals("#MAX", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Max);
+                                    if (VarName.Equals("#MIN", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Min);
+                                    if (VarName.Equals("#P2P", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.PeakToPeak);
+                                    if (VarName.Equals("#AVG", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Average);
+                                    if (VarName.Equals("#STDDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Stddev);
+                                    if (VarName.Equals("#AVGDEV", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.Avdev);
+                                    if (VarName.Equals("#RMS", StringComparison.CurrentCulture)) sheet.Cells[row, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, this.myDataOriginal.GetCircle(circleQuery.ElementAt(this.GetChosenCircle(0)).Id).Statistics.RMS);
 
                                 }
 
@@ -1686,7 +1686,7 @@ namespace EasyLink.Program.Summary.Flange
                                         // Points that were neither measured nor interpolated are
                                         // left blank instead of showing a value.
                                         if ((point.IsMeasured) || (point.IsInterpolated))
-                                            sheet.Cells[row + p, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.Distance, point.Value);
+                                            sheet.Cells[row + p, col].Value2 = this.myData.UnitConverter.ToOutput(UnitType.SmallDistance, point.Value);
                                         else
                                             sheet.Cells[row + p, col].Value2 = "";
                                     }
@@ -1710,7 +1710,7 @@ namespace EasyLink.Program.Summary.Flange
                                         FlangePoint point = myDataOriginal.Circles[GetChosenCircle(circleCol)].Points[p];
 
                                         if ((point.IsMeasured) || (point.IsInterpolated))
-                                            sheet.Cells[row + p, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.Distance, point.Value);
+                                            sheet.Cells[row + p, col].Value2 = this.myDataOriginal.UnitConverter.ToOutput(UnitType.SmallDistance, point.Value);
                                         else
                                             sheet.Cells[row + p, col].Value2 = "";
 

@@ -79,7 +79,7 @@ namespace EasyLink.Program.Summary.FlangeParalellity
             {
                 calculatedOutPut = null;
                 // Angle is the default unit; only the distance mode switches to distance units.
-                CalculatedOutPutUnitType = Measurements.UnitType.ANGLE;
+                CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
                 switch (RefMode)
                 {
                     case 10: // ValueY
@@ -91,7 +91,7 @@ namespace EasyLink.Program.Summary.FlangeParalellity
                         }
                         break;
                     case 90: // Record Distance
-                        CalculatedOutPutUnitType = Measurements.UnitType.DISTANCE;
+                        CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
                         // Distance mode always yields exactly two values: 1-2 first, then 3-2.
                         calculatedOutPut = new double[2];
                         calculatedOutPut[0] = myData.Distance_1_2;

@@ -324,13 +324,13 @@ namespace EasyLink.Program.Summary.Flatness {
 
                 #region FIT 1
                     case 4:
-                    myDataSection.SetBestFit(BestFitMode.Average);
+                    myDataSection.SetBestFit(BestFitMode.AverageCentered);
                     break;
                 #endregion
 
                 #region FIT 2
                     case 5:
-                    myDataSection.SetBestFit(BestFitMode.Closest);
+                    myDataSection.SetBestFit(BestFitMode.ZeroCentered);
                     break;
                 #endregion
 
@@ -347,21 +347,21 @@ namespace EasyLink.Program.Summary.Flatness {
                 #endregion
 
                 #region FIT 5
-                    // Mode 43 ("/rb0") uses the same Closest fit as mode 5 ("/rc").
+                    // Mode 43 ("/rb0") uses the same ZeroCentered fit as mode 5 ("/rc").
                     case 43:
-                    myDataSection.SetBestFit(BestFitMode.Closest);
+                    myDataSection.SetBestFit(BestFitMode.ZeroCentered);
                     break;
                 #endregion
 
                 #region REF 1
                     case 51:
-                    myDataSection.SetBestReference(BestReferenceMode.RefPositive);
+                    myDataSection.SetBestReference(BestReferenceMode.Positive);
                     break;
                 #endregion
 
                 #region REF 2
                     case 52:
-                    myDataSection.SetBestReference(BestReferenceMode.RefNegative);
+                    myDataSection.SetBestReference(BestReferenceMode.Negative);
                     break;
                 #endregion
 
@@ -405,7 +405,7 @@ namespace EasyLink.Program.Summary.Flatness {
                 // the previous command never carry over.
                 this.TwoDimModeXCnt = myDataSection.N;
                 this.calculatedOutPut = null;
-                this.CalculatedOutPutUnitType = Measurements.UnitType.Flatness;
+                this.CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
                 myDataSection.ReferenceHandler.Clear();
                 CalculateADJPos();
 
@@ -769,13 +769,13 @@ namespace EasyLink.Program.Summary.Flatness {
                         // Statistics are read as they stand. These commands do not call
                         // DoCalculations, so they reflect whatever reference the last calculating
                         // command applied.
-                        if (this.VarName.Equals("#MAX")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.Max);
-                        if (this.VarName.Equals("#MIN")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.Min);
-                        if (this.VarName.Equals("#P2P")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.PeakToPeak);
-                        if (this.VarName.Equals("#AVG")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.Average);
-                        if (this.VarName.Equals("#STDDEV")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.Stddev);
-                        if (this.VarName.Equals("#AVGDEV")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.Avdev);
-                        if (this.VarName.Equals("#RMS")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.Flatness, section.Statistics.RMS);
+                        if (this.VarName.Equals("#MAX")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.Max);
+                        if (this.VarName.Equals("#MIN")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.Min);
+                        if (this.VarName.Equals("#P2P")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.PeakToPeak);
+                        if (this.VarName.Equals("#AVG")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.Average);
+                        if (this.VarName.Equals("#STDDEV")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.Stddev);
+                        if (this.VarName.Equals("#AVGDEV")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.Avdev);
+                        if (this.VarName.Equals("#RMS")) sheet.Cells[this.row, this.col].Value2 = flatness.UnitConverter.ToOutput(Measurements.UnitType.SmallDistance, section.Statistics.RMS);
                     }
                     break;
                     #endregion

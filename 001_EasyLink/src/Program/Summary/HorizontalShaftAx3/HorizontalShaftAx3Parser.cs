@@ -6,7 +6,7 @@ using Measurements;
 using Measurements.Shaft.Train;
 using EasyLink.Program.UI;
 using EasyLink.Program.UI.HorizontalShaftAx3;
-using Measurements.UnitConverter;
+using static Measurements.UnitConverter;
 
 namespace EasyLink.Program.Summary.HorizontalShaftAx3
 {
@@ -229,12 +229,12 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                 // Cleared first so that an unknown RefMode leaves calculatedOutPut null; callers
                 // that check for null then skip output.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = Measurements.UnitType.Measurement;
+                CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
                 switch (RefMode)
                 {
                     case 0: // Distance
                         {
-                            CalculatedOutPutUnitType = Measurements.UnitType.Length;
+                            CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
                             calculatedOutPut = new double[myDataCalc.Feet.Count()];
                             // Both branches read Distance, so the distance output is the same for
                             // horizontal and vertical.
@@ -255,12 +255,12 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                         } break;
                     case 10: // Angle
                         {
-                            // With any other angle base the unit type stays Measurement from the
+                            // With any other angle base the unit type stays SmallDistance from the
                             // reset above.
                             if (AngleBase == ANGLEBASE.APPDEFAULT)
-                                CalculatedOutPutUnitType = Measurements.UnitType.Angle;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
                             else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM)
-                                CalculatedOutPutUnitType = Measurements.UnitType.LengthIndependent;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             calculatedOutPut = new double[myDataCalc.Couplings.Count()];
                             if (refDir == DIRECTION.HOR)
                             {
@@ -279,7 +279,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                         } break;
                     case 20: // Offset
                         {
-                            CalculatedOutPutUnitType = Measurements.UnitType.Measurement;
+                            CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
                             calculatedOutPut = new double[myDataCalc.Couplings.Count()];
                             if (refDir == DIRECTION.HOR)
                             {
@@ -298,7 +298,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                         } break;
                     case 50: // Shim
                         {
-                            // The shim case does not set a unit type, so it keeps Measurement from
+                            // The shim case does not set a unit type, so it keeps SmallDistance from
                             // the reset above.
                             calculatedOutPut = new double[myDataCalc.Feet.Count()];
                             if (refDir == DIRECTION.HOR)
@@ -420,7 +420,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                 if (m.HaveDiameter)
                                 {
                                     range.NumberFormat = "0.0";
-                                    range.Value2 = myData.UnitConverter.ToOutput(UnitType.Length, m.Diameter);
+                                    range.Value2 = myData.UnitConverter.ToOutput(UnitType.LargeDistance, m.Diameter);
                                 }
                                 else
                                 {
@@ -445,21 +445,21 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                 if (!ScanForCPIData())
                                     return true;
 
-                                // The image always starts from the Angle unit type and only
-                                // switches to LengthIndependent when a gap or custom base length
+                                // The image always starts from the AngleFractionShaftDefault unit type and only
+                                // switches to AngleCustomRefLength when a gap or custom base length
                                 // is usable, so it ignores the type DoCalculations chose.
-                                CalculatedOutPutUnitType = Measurements.UnitType.Angle;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
                                 double AngleBaseVal = double.NaN;
                                 Machine m1 = myData.Train.Machines[0];
                                 if (AngleBase == ANGLEBASE.GAP && m1.HaveDiameter)
                                 {
                                     AngleBaseVal = m1.Diameter;
-                                    CalculatedOutPutUnitType = Measurements.UnitType.LengthIndependent;
+                                    CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                                 }
                                 else if (AngleBase == ANGLEBASE.CUSTOM && !double.IsNaN(AngleBaseLength))
                                 {
                                     AngleBaseVal = AngleBaseLength;
-                                    CalculatedOutPutUnitType = Measurements.UnitType.LengthIndependent;
+                                    CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                                 }
 
                                 HorizontalShaftAx3Visual drawChart = new HorizontalShaftAx3Visual(myData, (int)DiagramSizeX, (int)DiagramSizeY);
@@ -472,7 +472,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                         toThisBmp = drawChart.GetImage(
                                             (int)DiagramSizeX, (int)DiagramSizeY,
                                             BKGC,
-                                            Measurements.UnitType.Length,
+                                            Measurements.UnitType.LargeDistance,
                                             HorizontalShaftAx3Visual.CHARTYPE.DISTANCE, 
                                             Double.NaN
                                              );
@@ -591,7 +591,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     // string, for example dropping trailing zeros.
                                     range.NumberFormat = "@";
                                     range.Value2 =
-                                        myData.UnitConverter.ToOutputString(UnitType.Measurement, DummyDoubleValue);
+                                        myData.UnitConverter.ToOutputString(UnitType.SmallDistance, DummyDoubleValue);
                                     if (myData.UnitConverter.UnitSystem == UnitSystems.Metric)
                                         range.Value2 += " " + strings.mm;
                                     else
@@ -728,7 +728,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     // The string produced by the converter is parsed back so the
                                     // cell holds a number in output units, formatted to one
                                     // decimal place.
-                                    value = double.Parse(myData.UnitConverter.ToOutputString(UnitType.Length, m.SC));
+                                    value = double.Parse(myData.UnitConverter.ToOutputString(UnitType.LargeDistance, m.SC));
                                     range.Value2 = value;
                                 }
                                 else
@@ -755,7 +755,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                 if (m.HaveSM)
                                 {
                                     range.NumberFormat = "0.0";
-                                    value = double.Parse(myData.UnitConverter.ToOutputString(UnitType.Length, m.SM));
+                                    value = double.Parse(myData.UnitConverter.ToOutputString(UnitType.LargeDistance, m.SM));
                                     range.Value2 = value;
                                 }
                                 else
@@ -806,7 +806,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             range.Offset[len, 1].NumberFormat = "0.0";
                                             // A missing distance (null) writes N/A instead of a
                                             // number.
-                                            range.Offset[len, 1].Value2 = double.Parse(myData.UnitConverter.ToOutputString(UnitType.Length, value));
+                                            range.Offset[len, 1].Value2 = double.Parse(myData.UnitConverter.ToOutputString(UnitType.LargeDistance, value));
                                         }
                                         else
                                         {
@@ -853,7 +853,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                         // values otherwise, including when no direction is set.
                                         value = refDir == DIRECTION.VER ? m2.Feet[ix].VerticalValue : m2.Feet[ix].HorizontalValue;
                                         range.Offset[len, 1].NumberFormat = format;
-                                        range.Offset[len, 1].Value2 = double.Parse(myData.UnitConverter.ToOutputString(UnitType.Measurement, value));
+                                        range.Offset[len, 1].Value2 = double.Parse(myData.UnitConverter.ToOutputString(UnitType.SmallDistance, value));
                                         len++;
                                     }
                                 }
@@ -888,7 +888,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { value = myDataCalc.Couplings[0].ThermalCompensation.VerticalOffset; }
                                             else
                                             {
-                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.VerticalOffset : KindOFCompensation.VerticalOffsetMovable;
+                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.Svertical : KindOFCompensation.Mvertical;
                                                 if (myData.Train.Machines[0].Compensation.Count > 0)
                                                     value = myData.Train.Machines[0].Compensation[offsetLookup].Offset;
                                                 else
@@ -901,7 +901,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { range.Value2 = strings.NA; }
                                             else
                                             {
-                                                range.Value2 = myData.UnitConverter.ToOutputString(UnitType.Measurement, value);
+                                                range.Value2 = myData.UnitConverter.ToOutputString(UnitType.SmallDistance, value);
                                                 if (myData.UnitConverter.UnitSystem == UnitSystems.Metric)
                                                     range.Value2 += " " + strings.mm;
                                                 else
@@ -914,10 +914,10 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { DummyDoubleValue = myDataCalc.Couplings[0].ThermalCompensation.VerticalAngle; }
                                             else
                                             {
-                                                // The angle is looked up under the VerticalOffset
+                                                // The angle is looked up under the vertical offset
                                                 // keys too; each entry holds both an Offset and an
                                                 // Angle.
-                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.VerticalOffset : KindOFCompensation.VerticalOffsetMovable;
+                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.Svertical : KindOFCompensation.Mvertical;
                                                 if (myData.Train.Machines[0].Compensation.Count > 0)
                                                     DummyDoubleValue = myData.Train.Machines[0].Compensation[offsetLookup].Angle;
                                                 else
@@ -948,7 +948,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { value = myDataCalc.Couplings[0].ThermalCompensation.HorizontalOffset; }
                                             else
                                             {
-                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.HorizontalOffset : KindOFCompensation.HorizontalOffsetMovable;
+                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.Shorizontal : KindOFCompensation.Mhorizontal;
                                                 if (myData.Train.Machines[0].Compensation.Count > 0)
                                                     value = myData.Train.Machines[0].Compensation[offsetLookup].Offset;
                                                 else
@@ -959,7 +959,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { range.Value2 = strings.NA; }
                                             else
                                             {
-                                                range.Value2 = myData.UnitConverter.ToOutputString(UnitType.Measurement, value);
+                                                range.Value2 = myData.UnitConverter.ToOutputString(UnitType.SmallDistance, value);
                                                 if (myData.UnitConverter.UnitSystem == UnitSystems.Metric)
                                                     range.Value2 += " " + strings.mm;
                                                 else
@@ -972,7 +972,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             { DummyDoubleValue = myDataCalc.Couplings[0].ThermalCompensation.HorizontalAngle; }
                                             else
                                             {
-                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.HorizontalOffset : KindOFCompensation.HorizontalOffsetMovable;
+                                                KindOFCompensation offsetLookup = (Selected == 0) ? KindOFCompensation.Shorizontal : KindOFCompensation.Mhorizontal;
                                                 if (myData.Train.Machines[0].Compensation.Count > 0)
                                                     DummyDoubleValue =  myData.Train.Machines[0].Compensation[offsetLookup].Angle;
                                                 else
@@ -1013,7 +1013,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     {
                                         // The full-resolution string is used so the tolerance is
                                         // not rounded to the display resolution.
-                                        range.Value2 = myData.UnitConverter.ToOutputStringFullResolution(UnitType.Measurement, myDataCalc.Couplings[0].Tolerances.OffsetTolerance) + " ";
+                                        range.Value2 = myData.UnitConverter.ToOutputStringFullResolution(UnitType.SmallDistance, myDataCalc.Couplings[0].Tolerances.OffsetTolerance) + " ";
                                         if (myData.UnitConverter.UnitSystem == UnitSystems.Metric)
                                             range.Value2 += strings.mm;
                                         else

@@ -193,12 +193,12 @@ namespace EasyLink.Program.Summary.MachineTrain
                 // Cleared first so a RefMode matching no case leaves the output null and callers
                 // skip writing.
                 this.calculatedOutPut = null;
-                this.CalculatedOutPutUnitType = UnitType.Distance;
+                this.CalculatedOutPutUnitType = UnitType.SmallDistance;
 
                 switch (this.RefMode)
                 {
                     case 0:
-                        this.CalculatedOutPutUnitType = UnitType.Length;
+                        this.CalculatedOutPutUnitType = UnitType.LargeDistance;
                         this.calculatedOutPut = new double[this.myDataCalc.Feet.Count()];
                         // Both directions read the same foot distance; the direction switch has no
                         // effect on distance output.
@@ -218,12 +218,12 @@ namespace EasyLink.Program.Summary.MachineTrain
                         }
                         break;
                     case 10:
-                        // Any other angle base leaves the unit type at Distance from the reset
+                        // Any other angle base leaves the unit type at SmallDistance from the reset
                         // above.
                         if (this.AngleBase == ANGLEBASE.APPDEFAULT)
-                            this.CalculatedOutPutUnitType = UnitType.Angle;
+                            this.CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                         else if (this.AngleBase == ANGLEBASE.GAP || this.AngleBase == ANGLEBASE.CUSTOM)
-                            this.CalculatedOutPutUnitType = UnitType.AngleOut;
+                            this.CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
 
                         this.calculatedOutPut = new double[this.myDataCalc.Couplings.Count()];
                         if (this.refDir == DIRECTION.HOR)
@@ -249,7 +249,7 @@ namespace EasyLink.Program.Summary.MachineTrain
                         break;
 
                     case 20:
-                        this.CalculatedOutPutUnitType = UnitType.Distance;
+                        this.CalculatedOutPutUnitType = UnitType.SmallDistance;
                         this.calculatedOutPut = new double[this.myDataCalc.Couplings.Count()];
                         if (this.refDir == DIRECTION.HOR)
                         {
@@ -274,7 +274,7 @@ namespace EasyLink.Program.Summary.MachineTrain
                         break;
 
                     case 50:
-                        // Shim output keeps the Distance unit type set at the start of the method.
+                        // Shim output keeps the SmallDistance unit type set at the start of the method.
                         this.calculatedOutPut = new double[this.myDataCalc.Feet.Count()];
                         if (this.refDir == DIRECTION.HOR)
                         {
@@ -347,7 +347,7 @@ namespace EasyLink.Program.Summary.MachineTrain
                                 // a set length passes a base length to the chart.
                                 if (this.AngleBase == ANGLEBASE.GAP || this.AngleBase == ANGLEBASE.APPDEFAULT)
                                 {
-                                    this.CalculatedOutPutUnitType = UnitType.Angle;
+                                    this.CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                                 }
                                 else if (this.AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(this.AngleBaseLength))
                                 {
@@ -376,7 +376,7 @@ namespace EasyLink.Program.Summary.MachineTrain
                             if (this.Selected >= 0 && this.Selected <= this.myData.Train.Count)
                             {
                                 if (!this.ScanForCPIData()) return true; // No CPI data to viev, ok
-                                this.CalculatedOutPutUnitType = UnitType.Angle;
+                                this.CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                                 double[] gap = new double[] { };
                                 if (this.AngleBase == ANGLEBASE.GAP)
                                 {
@@ -395,12 +395,12 @@ namespace EasyLink.Program.Summary.MachineTrain
                                         gapList.Add(diameter);
                                     }
                                     gap = gapList.ToArray();
-                                    this.CalculatedOutPutUnitType = UnitType.AngleOut;
+                                    this.CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                                 }
                                 else if (this.AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(this.AngleBaseLength))
                                 {
                                     gap = new double[] { this.AngleBaseLength };
-                                    this.CalculatedOutPutUnitType = UnitType.AngleOut;
+                                    this.CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                                 }
                                 MachineTrainVisual mvu = new MachineTrainVisual(myData, DiagramSizeX, DiagramSizeY);
                                 img = mvu.GetImage(this.DiagramSizeX, this.DiagramSizeY, BKGC, this.CalculatedOutPutUnitType, gap, MachineTrainVisual.CHARTYPE.ALL, this.Selected);

@@ -125,7 +125,7 @@ namespace EasyLink.Program.Summary.Paralellity
             try
             {
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = Measurements.UnitType.NONE; 
+                CalculatedOutPutUnitType = Measurements.UnitType.None; 
                 // If more than one point is marked as reference, the last one wins; with none,
                 // yRef stays 0 and raw y values are used.
                 if (ScrMode == 0)
@@ -146,7 +146,7 @@ namespace EasyLink.Program.Summary.Paralellity
                 switch (RefMode)
                 {
                     case 0 :
-                        CalculatedOutPutUnitType = Measurements.UnitType.LINEAR;
+                        CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
                         calculatedOutPut = new double[myData.Count];
                         for (i = 0; i < myData.Count; i++)
                         {
@@ -155,7 +155,7 @@ namespace EasyLink.Program.Summary.Paralellity
                         break;
 
                     case 10:
-                        CalculatedOutPutUnitType = Measurements.UnitType.ANGULAR;
+                        CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionRollDefault;
                         calculatedOutPut = new double[myData.Count];
                         if (ScrMode == 0)
                         {

@@ -137,7 +137,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 6:
                         break;
                     case 10:
-                        CalculatedOutPutUnitType = UnitType.UNITMM;
+                        CalculatedOutPutUnitType = UnitType.LargeDistance;
                         calculatedOutPut = new double[myData.Rolls.Count];
 
                         for (int i = 0; i < myData.Rolls.Count; i++)
@@ -149,7 +149,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 30:
                         {
                             if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                            else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                            else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             calculatedOutPut = new double[myData.Rolls.Count];
                             if (ScrMode != 0)
                             {
@@ -174,7 +174,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 40:
                         {
                             if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                            else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                            else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             calculatedOutPut = new double[myData.Rolls.Count];
                             if (ScrMode != 0)
                             {
@@ -193,7 +193,7 @@ namespace EasyLink.Program.Summary.Paralellity
                             break;
                         }
                     case 50:
-                        CalculatedOutPutUnitType = UnitType.UNITVALUE;
+                        CalculatedOutPutUnitType = UnitType.None;
                         calculatedOutPut = new double[myData.Rolls.Count];
                         if (ScrMode != 0)
                         {
@@ -213,7 +213,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 60:
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                         // Tolerance limits yield a single value, or null when no vertical
                         // tolerance type is set, and the callers skip output on null.
                         if(myData.ToleranceDefinition.VerticalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
@@ -227,7 +227,7 @@ namespace EasyLink.Program.Summary.Paralellity
                 case 70:
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                         if(myData.ToleranceDefinition.VerticalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
                             {
                         calculatedOutPut = new double[1];
@@ -240,7 +240,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 80:
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                         // Same rule as the vertical limits, gated on the horizontal tolerance
                         // type.
                         if(myData.ToleranceDefinition.HorizontalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
@@ -254,7 +254,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     case 90:
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                         if(myData.ToleranceDefinition.HorizontalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
                         {
                         calculatedOutPut = new double[1];
@@ -311,7 +311,7 @@ namespace EasyLink.Program.Summary.Paralellity
                                 if( AngleBase == ANGLEBASE.CUSTOM && !double.IsNaN(AngleBaseLength))
                                 {
                                     AngleBaseLengthX = AngleBaseLength;
-                                    CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                                    CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                                 }
                                 else if (AngleBase == ANGLEBASE.DEFAULT || AngleBase == ANGLEBASE.GAP)
                                 {
@@ -344,7 +344,7 @@ namespace EasyLink.Program.Summary.Paralellity
                             {
                                 basePoints = new double[1];
                                 basePoints[0] = AngleBaseLength;
-                                CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
                             else if (AngleBase == ANGLEBASE.GAP)
                             {
@@ -353,7 +353,7 @@ namespace EasyLink.Program.Summary.Paralellity
                                 {
                                     basePoints[i] = myData.Rolls[i].Length;
                                 }
-                                CalculatedOutPutUnitType = UnitType.UNITLEVEL;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
                             RollParallelityVisual myVisual;
 

@@ -126,7 +126,7 @@ namespace EasyLink.Program.Summary.Plumbline
                 // The output is cleared first, so a mode that computes nothing leaves
                 // calculatedOutPut null.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = UnitType.angle_arcs;
+                CalculatedOutPutUnitType = UnitType.SmallDistance;
 
                 switch (RefMode)
                 {

@@ -125,7 +125,7 @@ namespace EasyLink.Program.Summary.Spindle
 
         /// <summary>
         /// Produces one value, either Distance, HorizontalAngle or VerticalAngle, by RefMode.
-        /// Angles use the SPINDLEANGLE unit unless the base is GAP or CUSTOM.
+        /// Angles use the AngleFractionSpindleDefault unit unless the base is GAP or CUSTOM.
         /// </summary>
         public override bool DoCalculations()
         {
@@ -135,13 +135,13 @@ namespace EasyLink.Program.Summary.Spindle
             {
                 // Cleared first so stale values never survive a failed or unmatched mode.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = Measurements.UnitType.RAWDATA;
+                CalculatedOutPutUnitType = Measurements.UnitType.None;
 
                 switch (RefMode)
                 {
                     case REFERENCES.DISTANCE:
 
-                        CalculatedOutPutUnitType = Measurements.UnitType.DIST;
+                        CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
 
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.Distance;
@@ -151,9 +151,9 @@ namespace EasyLink.Program.Summary.Spindle
                     case REFERENCES.HORIZONTAL:
 
                         if (AngleBase == ANGLEBASE.APPDEFAULT)
-                            CalculatedOutPutUnitType = Measurements.UnitType.SPINDLEANGLE;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSpindleDefault;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM)
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
 
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.HorizontalAngle;
@@ -163,9 +163,9 @@ namespace EasyLink.Program.Summary.Spindle
                     case REFERENCES.VERTICAL:
 
                         if (AngleBase == ANGLEBASE.APPDEFAULT)
-                            CalculatedOutPutUnitType = Measurements.UnitType.SPINDLEANGLE;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSpindleDefault;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM)
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
 
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.VerticalAngle;
@@ -219,14 +219,14 @@ namespace EasyLink.Program.Summary.Spindle
                             // Missing chart data skips the image but still reports success.
                             if (ScanForCPIData() == false) return true;
 
-                            // Forces SPINDLEANGLE even in distance mode. Only the CUSTOM and GAP
-                            // branches set ANGLEDIFF.
-                            CalculatedOutPutUnitType = Measurements.UnitType.SPINDLEANGLE;
+                            // Forces AngleFractionSpindleDefault even in distance mode. Only the CUSTOM and GAP
+                            // branches set AngleCustomRefLength.
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSpindleDefault;
 
                             double recVal = double.NaN;
 
-                            // recVal is the reference length for the chart. MOOG gives 25.4 in
-                            // English units and 1000 otherwise. Other tolerance types use
+                            // recVal is the reference length for the chart. Tolerance type None gives 25.4 in
+                            // imperial units and 1000 otherwise. Other tolerance types use
                             // StoneLength, and it stays NaN for records that are not SpindleFull.
                             if (AngleBase == ANGLEBASE.APPDEFAULT)
                             {
@@ -234,9 +234,9 @@ namespace EasyLink.Program.Summary.Spindle
                                 {
                                     Measurements.Spindle.SpindleFull insData = myData as Measurements.Spindle.SpindleFull;
 
-                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                     {
-                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                             recVal = 25.4;
                                         else
                                             recVal = 1000;
@@ -248,7 +248,7 @@ namespace EasyLink.Program.Summary.Spindle
                             else if (AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(AngleBaseLength))
                             {
                                 recVal = AngleBaseLength;
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
                             else if (AngleBase == ANGLEBASE.GAP)
                             {
@@ -256,7 +256,7 @@ namespace EasyLink.Program.Summary.Spindle
                                 if (myData is Measurements.Spindle.SpindleFull)
                                     recVal = (myData as Measurements.Spindle.SpindleFull).Distance;
 
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
 
 
@@ -297,7 +297,7 @@ namespace EasyLink.Program.Summary.Spindle
                             if (DoCalculations() == false) return false;
                             if (ScanForCPIData() == false) return true;
 
-                            CalculatedOutPutUnitType = Measurements.UnitType.SPINDLEANGLE;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSpindleDefault;
 
                             double recVal = double.NaN;
 
@@ -307,9 +307,9 @@ namespace EasyLink.Program.Summary.Spindle
                                 {
                                     Measurements.Spindle.SpindleFull insData = myData as Measurements.Spindle.SpindleFull;
 
-                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                     {
-                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                             recVal = 25.4;
                                         else
                                             recVal = 1000;
@@ -321,14 +321,14 @@ namespace EasyLink.Program.Summary.Spindle
                             else if (AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(AngleBaseLength))
                             {
                                 recVal = AngleBaseLength;
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
                             else if (AngleBase == ANGLEBASE.GAP)
                             {
                                 if (myData is Measurements.Spindle.SpindleFull)
                                     recVal = (myData as Measurements.Spindle.SpindleFull).Distance;
 
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
 
                             viewChart = new SpindleVisual(myData, DiagramSizeX, DiagramSizeY);
@@ -419,9 +419,9 @@ namespace EasyLink.Program.Summary.Spindle
 
                                 double recVal = double.NaN;
 
-                                if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                 {
-                                    if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                    if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                         recVal = 25.4;
                                     else
                                         recVal = 1000;

@@ -154,14 +154,14 @@ namespace EasyLink.Program.Summary.Squarness
                 // Cleared first so a failed or unmatched mode never leaves the previous token's
                 // values behind.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = Measurements.UnitType.RAWDATA;
+                CalculatedOutPutUnitType = Measurements.UnitType.None;
 
                 switch (RefMode)
                 {
                     case REFERENCES.DISTANCE:
 
                         calculatedOutPut = new double[1];
-                        CalculatedOutPutUnitType = Measurements.UnitType.DIST;
+                        CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
 
                         // Horizontal uses Distance1_2 and any other direction uses Distance3_4.
                         if (refDir == DIRECTION.HOR)
@@ -178,9 +178,9 @@ namespace EasyLink.Program.Summary.Squarness
                     case REFERENCES.ANGLE:
 
                         if (AngleBase == ANGLEBASE.APPDEFAULT)
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLE;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSquarenessDefault;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM)
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
 
                         calculatedOutPut = new double[1];
 
@@ -248,13 +248,13 @@ namespace EasyLink.Program.Summary.Squarness
                             if (ScanForCPIData() == false) return true;
 
                             // This overrides the unit type DoCalculations chose. Only the CUSTOM
-                            // and GAP branches below switch it back to ANGLEDIFF.
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLE;
+                            // and GAP branches below switch it back to AngleCustomRefLength.
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSquarenessDefault;
 
                             double recVal = double.NaN;
 
-                            // recVal is the reference length passed to the chart. With MOOG
-                            // tolerances it is 25.4 for English units and 1000 otherwise. Other
+                            // recVal is the reference length passed to the chart. With tolerance type None
+                            // it is 25.4 for imperial units and 1000 otherwise. Other
                             // tolerance types use StoneLength. It stays NaN for records that are
                             // not SquarenessFull.
                             if (AngleBase == ANGLEBASE.APPDEFAULT)
@@ -263,9 +263,9 @@ namespace EasyLink.Program.Summary.Squarness
                                 {
                                     Measurements.Squarness.SquarenessFull insData = myData as Measurements.Squarness.SquarenessFull;
 
-                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                     {
-                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                             recVal = 25.4;
                                         else
                                             recVal = 1000;
@@ -277,7 +277,7 @@ namespace EasyLink.Program.Summary.Squarness
                             else if (AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(AngleBaseLength))
                             {
                                 recVal = AngleBaseLength;
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
                             else if (AngleBase == ANGLEBASE.GAP)
                             {
@@ -290,7 +290,7 @@ namespace EasyLink.Program.Summary.Squarness
                                     recVal = Math.Max(dist1, dist2);
                                 }
 
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
 
                             ViewDiagramLineBar viewChart = new ViewDiagramLineBar(BKGC, DiagramSizeX, DiagramSizeY, Gradient);
@@ -328,7 +328,7 @@ namespace EasyLink.Program.Summary.Squarness
                             if (DoCalculations() == false) return false;
                             if (ScanForCPIData() == false) return true;
 
-                            CalculatedOutPutUnitType = Measurements.UnitType.ANGLE;
+                            CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSquarenessDefault;
 
                             double recVal = double.NaN;
 
@@ -338,9 +338,9 @@ namespace EasyLink.Program.Summary.Squarness
                                 {
                                     Measurements.Squarness.SquarenessFull insData = myData as Measurements.Squarness.SquarenessFull;
 
-                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                    if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                     {
-                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                        if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                             recVal = 25.4;
                                         else
                                             recVal = 1000;
@@ -352,7 +352,7 @@ namespace EasyLink.Program.Summary.Squarness
                             else if (AngleBase == ANGLEBASE.CUSTOM && !Double.IsNaN(AngleBaseLength))
                             {
                                 recVal = AngleBaseLength;
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
                             else if (AngleBase == ANGLEBASE.GAP)
                             {
@@ -363,7 +363,7 @@ namespace EasyLink.Program.Summary.Squarness
                                     recVal = Math.Max(dist1, dist2);
                                 }
 
-                                CalculatedOutPutUnitType = Measurements.UnitType.ANGLEDIFF;
+                                CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
 
                             // The visual is built from the whole record and drawn with
@@ -439,9 +439,9 @@ namespace EasyLink.Program.Summary.Squarness
 
                                 double recVal = double.NaN;
 
-                                if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.MOOG)
+                                if (insData.Tolerances.ToleranceType == Measurements.Common.ToleranceType.None)
                                 {
-                                    if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.English)
+                                    if (myData.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Imperial)
                                         recVal = 25.4;
                                     else
                                         recVal = 1000;

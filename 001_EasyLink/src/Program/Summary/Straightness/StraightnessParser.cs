@@ -507,7 +507,7 @@ namespace EasyLink.Program.Summary.Straightness
 			try
 			{
 				calculatedOutPut = null;
-				CalculatedOutPutUnitType = UnitType.Length_mm;
+				CalculatedOutPutUnitType = UnitType.SmallDistance;
 
 				// References are always rebuilt on the reloaded copy. With ScrMode 0 they come
 				// from the zero-based #APPOS positions; otherwise the reference flags are copied
@@ -564,7 +564,7 @@ namespace EasyLink.Program.Summary.Straightness
 				if (RefMode == 1)
 				{
 					//Circle
-					CalculatedOutPutUnitType = UnitType.Angle_deg;
+					CalculatedOutPutUnitType = UnitType.None;
 				}
 				if (RefMode == 3)
 				{
@@ -674,7 +674,7 @@ namespace EasyLink.Program.Summary.Straightness
 				if (RefMode == 90)
 				{
 					calculatedOutPut = new double[myData.samples.MeasurementPoints.Count];
-					CalculatedOutPutUnitType = UnitType.Length_m;
+					CalculatedOutPutUnitType = UnitType.LargeDistance;
 					for (int i = 0; i < myData.samples.MeasurementPoints.Count; i++)
 					{
 						calculatedOutPut[i] = myData.samples.MeasurementPoints[i].Distance;
@@ -1188,7 +1188,7 @@ namespace EasyLink.Program.Summary.Straightness
 						}
 						break;
 					case "#CIRCLEDIAM":
-						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.Length_mm, myData.samples.ReferenceDiameter);
+						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.LargeDistance, myData.samples.ReferenceDiameter);
 						break;
 					case "#OVALITY":
 						ScanForParameters();
@@ -1219,7 +1219,7 @@ namespace EasyLink.Program.Summary.Straightness
 						
 						else break;
 						
-						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.Length_mm, pointMulti.OvalityValue);
+						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.SmallDistance, pointMulti.OvalityValue);
 						break;
 					case "#FITTINGRMS":
 						if (!DoCalculations())
@@ -1252,7 +1252,7 @@ namespace EasyLink.Program.Summary.Straightness
 						else 
 							break;
 
-						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.Length_mm, pointMulti.FittingRMS);
+						sheet.Cells[row, col].Value2 = myUnitConverter.ToOutput(UnitType.SmallDistance, pointMulti.FittingRMS);
 						break;
 					case "#MIN":
 					case "#MAX":
@@ -1282,53 +1282,53 @@ namespace EasyLink.Program.Summary.Straightness
 							if (token.ToLower().Contains("/rh"))
 							{
 								if(VarName.Equals("#MAX"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalMax);
 								if(VarName.Equals("#MIN"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalMin);
 								if(VarName.Equals("#P2P"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalPeakToPeak);
 								if(VarName.Equals("#AVG"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalAverage);
 								// stddev
 								if(VarName.Equals("#STDDEV"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalStandardDeviation);
 								// end stddev
 								if(VarName.Equals("#RMS"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.HorizontalRMS);
 								if(VarName.Equals("#MAXWAVINESS"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.MaxHorizontalWaviness(0));
 							}
 							else if (token.ToLower().Contains("/rv"))
 							{
 								if(VarName.Equals("#MAX"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalMax);
 								if(VarName.Equals("#MIN"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalMin);
 								if(VarName.Equals("#P2P"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalPeakToPeak);
 								if(VarName.Equals("#AVG"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalAverage);
 								// stddev
 								if(VarName.Equals("#STDDEV"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalStandardDeviation);
 								// end stddev
 								if(VarName.Equals("#RMS"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.VerticalRMS);
 								if(VarName.Equals("#MAXWAVINESS"))
-									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.Length_mm,
+									sheet.Cells[row, col].Value2 = measureSelect.UnitConverter.ToOutput(UnitType.SmallDistance,
 										measureSelect.samples.Statistics.MaxVerticalWaviness(0));
 							}
 						}

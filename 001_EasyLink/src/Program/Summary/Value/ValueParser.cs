@@ -287,7 +287,7 @@ namespace EasyLink.Program.Summary.Value
         try
         {
           this.calculatedOutPut = null;
-          this.CalculatedOutPutUnitType = Measurements.UnitType.UM;
+          this.CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
 
           int multiChart;
           int i;
@@ -377,7 +377,7 @@ namespace EasyLink.Program.Summary.Value
                     // Only "e290"/"e2" detector values pass through the converter from
                     // micrometres. Other detectors are written unconverted.
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX;
                   }
@@ -388,7 +388,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY;
                   }
@@ -415,7 +415,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue;
                   }
@@ -426,7 +426,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue;
                   }
@@ -468,7 +468,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue;
                   }
@@ -479,7 +479,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue;
                   }

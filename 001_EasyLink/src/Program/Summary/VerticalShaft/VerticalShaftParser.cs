@@ -117,7 +117,7 @@ namespace EasyLink.Program.Summary.VerticalShaft
                 // Cleared first so that a mode not handled below, or a failed read, leaves no
                 // stale values from an earlier command.
                 calculatedOutPut = null;
-                CalculatedOutPutUnitType = Measurements.UnitType.LENGTH;
+                CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
 
                 switch (RefMode)
                 {
@@ -125,14 +125,14 @@ namespace EasyLink.Program.Summary.VerticalShaft
                         // NUM yields three values in a fixed order, matching the three label rows
                         // written by "#NUM".
                         calculatedOutPut = new double[3];
-                        CalculatedOutPutUnitType = Measurements.UnitType.ROUGHNESS;
+                        CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
                         calculatedOutPut[0] = myData.DistanceSC;
                         calculatedOutPut[1] = myData.DistanceSM;
                         calculatedOutPut[2] = myData.DiameterCoupling;
                         break;
                     case REFMODE.ANGLE:
-                        if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = Measurements.UnitType.AngRollY;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = Measurements.UnitType.TanPitchY;
+                        if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                         switch (refDir)
                         {
                             case DIRECTION.VER:
@@ -173,8 +173,8 @@ namespace EasyLink.Program.Summary.VerticalShaft
                     // COUPLING only sets the unit type; calculatedOutPut stays null, so "#CHART"
                     // draws nothing and "#TBL" fails on Count().
                     case REFMODE.COUPLING:
-                        if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = Measurements.UnitType.AngRollY;
-                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = Measurements.UnitType.TanPitchY;
+                        if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
+                        else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                         break;
                 }
 
@@ -250,18 +250,18 @@ namespace EasyLink.Program.Summary.VerticalShaft
 
                             // Angles default to the application unit and switch to a tangent-based
                             // unit only when a gap or custom base length is present.
-                            CalculatedOutPutUnitType = UnitType.AngRollY;
+                            CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
 
                             double angBase = double.NaN;
                             if ((AngleBase == ANGLEBASE.GAP) && (myData.DiameterCoupling != 0))
                             {
                                 angBase = myData.DiameterCoupling;
-                                CalculatedOutPutUnitType = UnitType.TanPitchY;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
                             else if ((AngleBase == ANGLEBASE.CUSTOM) && !double.IsNaN(AngleBaseLength))
                             {
                                 angBase = AngleBaseLength;
-                                CalculatedOutPutUnitType = UnitType.TanPitchY;
+                                CalculatedOutPutUnitType = UnitType.AngleCustomRefLength;
                             }
 
                             s = new VerticalShaftVisual(myData, DiagramSizeX, DiagramSizeY);

@@ -191,7 +191,7 @@ namespace EasyLink.Program.Summary.Vibrometer
 				selected = null;
 				calculatedOutPut = new double[myData.MeasurementPoints.Positions.Count()];
 
-				CalculatedOutPutUnitType = UnitType.Unknown;
+				CalculatedOutPutUnitType = UnitType.None;
 				for (int i = 0; i < calculatedOutPut.Count(); i++) calculatedOutPut[i] = double.NegativeInfinity;
 				switch (RefMode)
 				{
@@ -206,7 +206,7 @@ namespace EasyLink.Program.Summary.Vibrometer
 							{
 								if (myData.MeasurementPoints.Positions[nr + 1] != null)
 								{
-									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.HORIZONTAL];
+									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.Horizontal];
 
 									// A point without values on this axis is neither written nor
 									// added to the selection.
@@ -218,29 +218,29 @@ namespace EasyLink.Program.Summary.Vibrometer
 											// high-pass case reports the same velocity unit as the
 											// low-pass case.
 											case 0:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueLPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueLPMillimeterS.Value;
 												break;
 											case 1:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueHPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueHPMillimeterS.Value;
 												break;
 											default:
-												CalculatedOutPutUnitType = UnitType.Acceleration;
+												CalculatedOutPutUnitType = UnitType.BearingCondition;
 												if (ref1.VibrometerValueG.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueG.Value;
 												break;
 										}
-										AddSelection(nr + 1, VibrometerPointAxis.HORIZONTAL);
+										AddSelection(nr + 1, VibrometerPointAxis.Horizontal);
 									}
 								}
 							}
 						}
 						break;
 					case 1:
-						CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+						CalculatedOutPutUnitType = UnitType.VibrationLevel;
 						for (int nr = 0; nr < myData.MeasurementPoints.Positions.Count(); nr++)
 						{
 							int ind = 1 << nr;
@@ -248,36 +248,36 @@ namespace EasyLink.Program.Summary.Vibrometer
 							{
 								if (myData.MeasurementPoints.Positions[nr + 1] != null)
 								{
-									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.VERTICAL];
+									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.Vertical];
 
 									if (ref1.HasValues)
 									{
 										switch (RefMode2)
 										{
 											case 0:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueLPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueLPMillimeterS.Value;
 												break;
 											case 1:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueHPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueHPMillimeterS.Value;
 												break;
 											default:
-												CalculatedOutPutUnitType = UnitType.Acceleration;
+												CalculatedOutPutUnitType = UnitType.BearingCondition;
 												if (ref1.VibrometerValueG.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueG.Value;
 												break;
 										}
-										AddSelection(nr + 1, VibrometerPointAxis.VERTICAL);
+										AddSelection(nr + 1, VibrometerPointAxis.Vertical);
 									}
 								}
 							}
 						}
 						break;
 					default:
-						CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+						CalculatedOutPutUnitType = UnitType.VibrationLevel;
 						for (int nr = 0; nr < myData.MeasurementPoints.Positions.Count(); nr++)
 						{
 							int ind = 1 << nr;
@@ -285,29 +285,29 @@ namespace EasyLink.Program.Summary.Vibrometer
 							{
 								if (myData.MeasurementPoints.Positions[nr + 1] != null)
 								{
-									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.AXIAL];
+									var ref1 = myData.MeasurementPoints.Positions[nr + 1].Axis[VibrometerPointAxis.Axial];
 
 									if (ref1.HasValues)
 									{
 										switch (RefMode2)
 										{
 											case 0:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueLPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueLPMillimeterS.Value;
 												break;
 											case 1:
-												CalculatedOutPutUnitType = UnitType.VelocityLowPassMillimeterPerSecond;
+												CalculatedOutPutUnitType = UnitType.VibrationLevel;
 												if (ref1.VibrometerValueHPMillimeterS.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueHPMillimeterS.Value;
 												break;
 											default:
-												CalculatedOutPutUnitType = UnitType.Acceleration;
+												CalculatedOutPutUnitType = UnitType.BearingCondition;
 												if (ref1.VibrometerValueG.HasValue)
 													calculatedOutPut[nr] = ref1.VibrometerValueG.Value;
 												break;
 										}
-										AddSelection(nr + 1, VibrometerPointAxis.AXIAL);
+										AddSelection(nr + 1, VibrometerPointAxis.Axial);
 									}
 								}
 							}
@@ -361,7 +361,7 @@ namespace EasyLink.Program.Summary.Vibrometer
 							{
 								// The chart is always given the low-pass velocity unit, whatever
 								// unit type DoCalculations set.
-								obj1.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, Limit1, Limit2, UnitType.VelocityLowPassMillimeterPerSecond, myUnitConverter, double.NaN);
+								obj1.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, Limit1, Limit2, UnitType.VibrationLevel, myUnitConverter, double.NaN);
 								obj1.ShowLineLegend = false;
 								obj1.ShowZeroLine = false;
 								obj1.ShowLimitLine = false;
@@ -447,7 +447,7 @@ namespace EasyLink.Program.Summary.Vibrometer
 						{
 							// The speed is converted to the output unit. A missing speed writes an
 							// empty string instead of leaving the cell unchanged.
-							range.Value2 = myUnitConverter.ToOutput(UnitType.RotationsPerMinute, myData.RPM.Value);
+							range.Value2 = myUnitConverter.ToOutput(UnitType.None, myData.RPM.Value);
 						}
 						else
 						{

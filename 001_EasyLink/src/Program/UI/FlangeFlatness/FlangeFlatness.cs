@@ -159,7 +159,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
         {
             try
             {
-                myAppID = Measurements.Common.DCF_ApplicationID.DCF_BlueApplicationID_FlangeFlatness;
+                myAppID = Measurements.Common.DCF_ApplicationID.AppId_FlangeFlatness;
 
                 // Read the measurement file
                 if (File.Exists(FilePath))
@@ -304,31 +304,31 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 Grid myGrid = new Grid();
 
                 AddLabelToUI(0, 0, myGrid, strings.CircleDiameter, Brushes.Black, true, true);
-                string result = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Distance, myVisual.myData.Circles[circleNo].Diameter);
+                string result = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myVisual.myData.Circles[circleNo].Diameter);
                 AddLabelToUI(1, 0, myGrid, result, Brushes.Black, true, false);
 
                 AddLabelToUI(0, 1, myGrid, strings.Min, Brushes.Black, true, true);
                 // These dictionary keys are read back in UpdateInfo. Both places must use the same
                 // spelling or the lookup there throws KeyNotFoundException.
-                dictLables.Add("Min", AddLabelToUI(1, 1, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.Min), Brushes.Black, true, true));
+                dictLables.Add("Min", AddLabelToUI(1, 1, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.Min), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 2, myGrid, strings.Max, Brushes.Black, true, true);
-                dictLables.Add("Max", AddLabelToUI(1, 2, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.Max), Brushes.Black, true, true));
+                dictLables.Add("Max", AddLabelToUI(1, 2, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.Max), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 3, myGrid, strings.PeakToPeak, Brushes.Black, true, true);
-                dictLables.Add("Peak-To-Peak", AddLabelToUI(1, 3, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.PeakToPeak), Brushes.Black, true, true));
+                dictLables.Add("Peak-To-Peak", AddLabelToUI(1, 3, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.PeakToPeak), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 4, myGrid, strings.Average, Brushes.Black, true, true);
-                dictLables.Add("Average", AddLabelToUI(1, 4, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.Average), Brushes.Black, true, true));
+                dictLables.Add("Average", AddLabelToUI(1, 4, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.Average), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 5, myGrid, strings.Avdev, Brushes.Black, true, true);
-                dictLables.Add("Average deviation", AddLabelToUI(1, 5, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.Avdev), Brushes.Black, true, true));
+                dictLables.Add("Average deviation", AddLabelToUI(1, 5, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.Avdev), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 6, myGrid, strings.RMS, Brushes.Black, true, true);
-                dictLables.Add("RMS", AddLabelToUI(1, 6, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.RMS), Brushes.Black, true, true));
+                dictLables.Add("RMS", AddLabelToUI(1, 6, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.RMS), Brushes.Black, true, true));
 
                 AddLabelToUI(0, 7, myGrid, strings.Stddev, Brushes.Black, true, true);
-                dictLables.Add("Standard deviation", AddLabelToUI(1, 7, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circleNo].Statistics.Stddev), Brushes.Black, true, true));
+                dictLables.Add("Standard deviation", AddLabelToUI(1, 7, myGrid, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circleNo].Statistics.Stddev), Brushes.Black, true, true));
 
                 myRow = new RowDefinition();
                 myRow.Height = new GridLength(1, GridUnitType.Auto);
@@ -984,7 +984,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
             }
 
             // The last circle is taken as the outer circle for the shown diameter.
-            InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Distance, myVisual.myData.Circles[myVisual.myData.Circles.Count() - 1].Diameter);
+            InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, myVisual.myData.Circles[myVisual.myData.Circles.Count() - 1].Diameter);
 
             if (myTabControl.SelectedIndex == 0) // Flange
             {
@@ -996,13 +996,13 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 if (myVisual.myData.Config.NumberOfSections != 0)
                     InfoLabel12.Content = strings.MergePointQuality;
 
-                InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.Min);
-                InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.Max);
-                InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.PeakToPeak);
-                InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.Average);
-                InfoText9.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.Avdev);
-                InfoText10.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.RMS);
-                InfoText11.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Statistics.Stddev);
+                InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.Min);
+                InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.Max);
+                InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.PeakToPeak);
+                InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.Average);
+                InfoText9.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.Avdev);
+                InfoText10.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.RMS);
+                InfoText11.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Statistics.Stddev);
                 if (myVisual.myData.Config.NumberOfSections != 0)
                     InfoText12.Content = (myVisual.myData.SplicingOK ? strings.OK : strings.Warning);
 
@@ -1022,7 +1022,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                         // Points that are neither measured nor interpolated get an empty value
                         // cell but keep their number, so rows stay aligned with point positions.
                         if (myVisual.myData.Circles[circle].Points[count].IsMeasured || myVisual.myData.Circles[circle].Points[count].IsInterpolated)
-                            resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Points[count].Value);
+                            resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Points[count].Value);
                         else
                             resultValue = "";
 
@@ -1066,13 +1066,13 @@ namespace EasyLink.Program.UI.FlangeFlatness
                         // _statisticsLabels and the circle list must keep the same order and
                         // length.
                         Dictionary<string, Label> labels = _statisticsLabels[circle];
-                        labels["Min"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.Min);
-                        labels["Max"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.Max);
-                        labels["Peak-To-Peak"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.PeakToPeak);
-                        labels["Average"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.Average);
-                        labels["Average deviation"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.Avdev);
-                        labels["RMS"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.RMS);
-                        labels["Standard deviation"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myVisual.myData.Circles[circle].Statistics.Stddev);
+                        labels["Min"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.Min);
+                        labels["Max"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.Max);
+                        labels["Peak-To-Peak"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.PeakToPeak);
+                        labels["Average"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.Average);
+                        labels["Average deviation"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.Avdev);
+                        labels["RMS"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.RMS);
+                        labels["Standard deviation"].Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Circles[circle].Statistics.Stddev);
                     }
                 }
             }
@@ -1082,10 +1082,10 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 {
                     double[] taperArray = null;
 
-                    InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myTaperVisual.Min);
-                    InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myTaperVisual.Max);
-                    InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myTaperVisual.PeakToPeak);
-                    InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myTaperVisual.AVG);
+                    InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myTaperVisual.Min);
+                    InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myTaperVisual.Max);
+                    InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myTaperVisual.PeakToPeak);
+                    InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myTaperVisual.AVG);
 
                     taperArray = myTaperVisual.Taper;
 
@@ -1111,7 +1111,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                                 // Taper entries that are NaN have no value at that point and are
                                 // shown as a blank cell instead of "NaN".
                                 if (!double.IsNaN(taperArray[actPoint]))
-                                    resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, taperArray[actPoint]);
+                                    resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, taperArray[actPoint]);
                                 else
                                     resultValue = "";
 
@@ -1131,10 +1131,10 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 {
                     double[] wavinessArray = null;
 
-                    InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myWavinessVisual.Min);
-                    InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myWavinessVisual.Max);
-                    InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myWavinessVisual.PeakToPeak);
-                    InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, myWavinessVisual.AVG);
+                    InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myWavinessVisual.Min);
+                    InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myWavinessVisual.Max);
+                    InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myWavinessVisual.PeakToPeak);
+                    InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myWavinessVisual.AVG);
 
                     wavinessArray = myWavinessVisual.Waviness;
 
@@ -1155,7 +1155,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
 
                                 point = (actPoint + 1).ToString() ?? "";
 
-                                string resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.Flatness, wavinessArray[actPoint]);
+                                string resultValue = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, wavinessArray[actPoint]);
 
                                 tmpRecord = new ValueData
                                 {
@@ -1491,7 +1491,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
 
-                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.POSITIVE);
+                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.Positive);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1503,7 +1503,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
 
-                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.NEGATIVE);
+                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.Negative);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1515,7 +1515,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
 
-                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.GLOBAL);
+                myVisual.myData.SetBestReference(Measurements.Flatness.BestReferenceMode.Global);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1539,7 +1539,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 // Best-fit modes clear any manual reference points first, so the fit is not
                 // combined with an old reference plane.
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.AVERAGECENTERED);
+                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.AverageCentered);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1552,7 +1552,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 }
 
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.POSITIVE);
+                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.Positive);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1565,7 +1565,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 }
 
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.NEGATIVE);
+                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.Negative);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();
@@ -1578,7 +1578,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 }
 
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.ZEROCENTERED);
+                myVisual.myData.SetBestFit(Measurements.Flatness.BestFitMode.ZeroCentered);
                 myVisual.ReDrawModel();
                 myVisual.TransformView();
                 UpdateInfo();

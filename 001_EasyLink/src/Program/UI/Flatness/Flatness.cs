@@ -106,7 +106,7 @@ namespace EasyLink.Program.UI.Flatness
         {
             try
             {
-                myAppID = DCF_ApplicationID.APP_FLATNESS;
+                myAppID = DCF_ApplicationID.AppId_Flatness;
 
 				if (File.Exists(FilePath))
 				{
@@ -252,35 +252,35 @@ namespace EasyLink.Program.UI.Flatness
             // fires RadioButtonChecked, which touches the others and the data.
             switch (myVisual.myData.ReferenceHandler.Mode)
             {
-                case ReferencePlaneMode.NO_REFPLANE:
+                case ReferencePlaneMode.NoReference:
                     myNoRefPlaneRadioButton.IsChecked = true;
                     break;
-                case ReferencePlaneMode.ONE_REFPLANE:
+                case ReferencePlaneMode.SingleReferencePoint:
                     myOneRefPoint.IsChecked = true;
                     break;
-                case ReferencePlaneMode.THREE_REFPLANE:
+                case ReferencePlaneMode.ThreeReferencePoints:
                     myThreeRefPoint.IsChecked = true;
                     break;
-                case ReferencePlaneMode.BESTFIT:
+                case ReferencePlaneMode.BestFit:
 
-                    // Every best-fit mode except ZERO maps onto the average-centered button; that
-                    // button applies WEIGHTED, so a file saved as STANDARD, MINIMUM or MAXIMUM is
-                    // recomputed as WEIGHTED on load.
+                    // Every best-fit mode except ZeroCentered maps onto the average-centered button; that
+                    // button applies AverageCentered, so a file saved as LeastSquares, Negative or Positive is
+                    // recomputed as AverageCentered on load.
                     switch (myVisual.myData.ReferenceHandler.BestFitMode)
                     {
-                        case BestFitMode.STANDARD:
+                        case BestFitMode.LeastSquares:
                             myBestFitAvarageCenteredRadioButton.IsChecked = true;
                             break;
-                        case BestFitMode.WEIGHTED:
+                        case BestFitMode.AverageCentered:
                             myBestFitAvarageCenteredRadioButton.IsChecked = true;
                             break;
-                        case BestFitMode.MINIMUM:
+                        case BestFitMode.Negative:
                             myBestFitAvarageCenteredRadioButton.IsChecked = true;
                             break;
-                        case BestFitMode.MAXIMUM:
+                        case BestFitMode.Positive:
                             myBestFitAvarageCenteredRadioButton.IsChecked = true;
                             break;
-                        case BestFitMode.ZERO:
+                        case BestFitMode.ZeroCentered:
                             myBestFitZeroCenteredRadioButton.IsChecked = true;
                             break;
 
@@ -291,7 +291,7 @@ namespace EasyLink.Program.UI.Flatness
             #region Checking if input file is empty (M or N == 0)
             // With zero rows or columns the statistics and table have nothing to show, so the
             // value tab is never built and myListView stays empty; UpdateInfo checks for that.
-            if (myVisual.myData.M < 1 || myVisual.myData.N < 1)
+            if (myVisual.myData.Sections[0].M < 1 || myVisual.myData.Sections[0].N < 1)
             {               
                 EasyLink.Extra.MessageBox.ShowMe(strings.MeasurementIsEmpty, "", null, EasyLink.Extra.MessageBox.TYPE.OK, EasyLink.Extra.MessageBox.IMAGE.NONE);
                 return;
@@ -643,7 +643,7 @@ namespace EasyLink.Program.UI.Flatness
                     // A plane through three collinear or degenerate points can give infinite
                     // deviations; if any point comes out infinite, the reference is dropped and
                     // fp1..fp3 are set to null so the bad choice is not reused.
-                    foreach (FlatnessPoint fp in myVisual.myData.Points)
+                    foreach (FlatnessPoint fp in myVisual.myData.Sections[0].Points)
                     {
                         if (Double.IsInfinity(fp.Value))
                         {
@@ -677,7 +677,7 @@ namespace EasyLink.Program.UI.Flatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestReference(BestReferenceMode.POSITIVE);
+                myVisual.myData.Sections[0].SetBestReference(BestReferenceMode.Positive);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -688,7 +688,7 @@ namespace EasyLink.Program.UI.Flatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestReference(BestReferenceMode.NEGATIVE);
+                myVisual.myData.Sections[0].SetBestReference(BestReferenceMode.Negative);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -699,7 +699,7 @@ namespace EasyLink.Program.UI.Flatness
                     myRefPlaneRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestReference(BestReferenceMode.GLOBAL);
+                myVisual.myData.Sections[0].SetBestReference(BestReferenceMode.Global);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -727,7 +727,7 @@ namespace EasyLink.Program.UI.Flatness
                     myBestFitRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(BestFitMode.WEIGHTED);
+                myVisual.myData.Sections[0].SetBestFit(BestFitMode.AverageCentered);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -738,7 +738,7 @@ namespace EasyLink.Program.UI.Flatness
                     myBestFitRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(BestFitMode.MAXIMUM);
+                myVisual.myData.Sections[0].SetBestFit(BestFitMode.Positive);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -749,7 +749,7 @@ namespace EasyLink.Program.UI.Flatness
                     myBestFitRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(BestFitMode.MINIMUM);
+                myVisual.myData.Sections[0].SetBestFit(BestFitMode.Negative);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -762,7 +762,7 @@ namespace EasyLink.Program.UI.Flatness
                 myVisual.myData.ReferenceHandler.Clear();
                 // The least-squared button is never placed in the grid, so this branch can only
                 // run from code; it applies the same mode as zero-centered.
-                myVisual.myData.SetBestFit(BestFitMode.ZERO);
+                myVisual.myData.Sections[0].SetBestFit(BestFitMode.ZeroCentered);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -773,7 +773,7 @@ namespace EasyLink.Program.UI.Flatness
                     myBestFitRadioButton.IsChecked = true;
                 }
                 myVisual.myData.ReferenceHandler.Clear();
-                myVisual.myData.SetBestFit(BestFitMode.ZERO);
+                myVisual.myData.Sections[0].SetBestFit(BestFitMode.ZeroCentered);
                 myVisual.ReDrawModel();
                 UpdateInfo();
             }
@@ -949,17 +949,17 @@ namespace EasyLink.Program.UI.Flatness
 
             // Labels 2 and 3 are X and Y point counts; they show N and M, which also index the
             // table rows and columns below.
-            InfoText2.Content = "" + myVisual.myData.N;
-            InfoText3.Content = "" + myVisual.myData.M;
-            InfoText4.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_LENGTH, myVisual.myData.Width);
-            InfoText5.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_LENGTH, myVisual.myData.Height);
-            InfoText6.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.Avdev);
-            InfoText7.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.Average);
-            InfoText8.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.Max);
-            InfoText9.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.Min);
-            InfoText10.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.PeakToPeak);
-            InfoText11.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.RMS);
-            InfoText12.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, myVisual.myData.Statistics.Stddev);
+            InfoText2.Content = "" + myVisual.myData.Sections[0].N;
+            InfoText3.Content = "" + myVisual.myData.Sections[0].M;
+            InfoText4.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.LargeDistance, myVisual.myData.Sections[0].Width);
+            InfoText5.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.LargeDistance, myVisual.myData.Sections[0].Height);
+            InfoText6.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.Avdev);
+            InfoText7.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.Average);
+            InfoText8.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.Max);
+            InfoText9.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.Min);
+            InfoText10.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.PeakToPeak);
+            InfoText11.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.RMS);
+            InfoText12.Content = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.Sections[0].Statistics.Stddev);
 
 
             if (myListView == null) return;
@@ -972,9 +972,9 @@ namespace EasyLink.Program.UI.Flatness
                 myListView[iKlot].Items.Clear();
 
                 FlatnessPoint[,] tmpPoints = myVisual.myData.PointsArray;
-                for (int N = 0; N < myVisual.myData.N; N++)
+                for (int N = 0; N < myVisual.myData.Sections[0].N; N++)
                 {
-                    for (int M = 0; M < myVisual.myData.M; M++)
+                    for (int M = 0; M < myVisual.myData.Sections[0].M; M++)
                     {
 
                         // The 1-based row and column numbers are what the table shows; N indexes
@@ -983,7 +983,7 @@ namespace EasyLink.Program.UI.Flatness
                         string colS = (M + 1).ToString() ?? "";
                         string refS;
 
-                        string valueS = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.UT_PERIOD_VALUE, tmpPoints[N, M].Value);
+                        string valueS = myVisual.myTopData.UnitConverter.ToOutputString(UnitType.SmallDistance, tmpPoints[N, M].Value);
 
                         if (tmpPoints[N, M].IsReference)
                         {

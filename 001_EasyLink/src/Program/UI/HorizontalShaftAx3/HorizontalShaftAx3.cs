@@ -15,7 +15,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
 
     public class HorizontalShaftAx3 : ProgramTop2DWindow
     {
-        private Measurements.Common.DCF_ApplicationID inputAppId = Measurements.Common.DCF_ApplicationID.UNKNOWN;
+        private Measurements.Common.DCF_ApplicationID inputAppId = Measurements.Common.DCF_ApplicationID.AppId_None;
 
         private HorizontalShaftAx3Visual myVisual = null;
 
@@ -29,7 +29,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
         #region public HorizontalShaftAx3()
         public HorizontalShaftAx3(MainWindow newmyP) : base(newmyP)
         {
-            this.inputAppId = Measurements.Common.DCF_ApplicationID.HSHAFT_AX3;
+            this.inputAppId = Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal_AX3;
         }
 
         public HorizontalShaftAx3(MainWindow newmyP, Measurements.Common.DCF_ApplicationID appId)
@@ -59,9 +59,9 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
         {
             try
             {
-                // myAppID is always set to HSHAFT_AX3, even when a different inputAppId picked the
+                // myAppID is always set to AppId_ShaftHorizontal_AX3, even when a different inputAppId picked the
                 // loader.
-                myAppID = Measurements.Common.DCF_ApplicationID.HSHAFT_AX3;
+                myAppID = Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal_AX3;
 
                 // A missing file is skipped without a message, so myVisual stays null and
                 // UpdateInfo returns early.
@@ -71,9 +71,9 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
 
                     LogFile.PrintToLogFile("HorizontalShaftAx3: Reading the measurement file '" + FilePath + "'");
 
-                    // V_AX3_V2 files are read by a separate loader that needs a factory for the
+                    // AppId_ShaftHorizontal files are read by a separate loader that needs a factory for the
                     // train measurement object; every other app id uses the plain XML load.
-                    if (this.inputAppId == Measurements.Common.DCF_ApplicationID.V_AX3_V2)
+                    if (this.inputAppId == Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal)
                     {
                         myTemp = Measurements.Utilities.Xml.HorizontalXmlToTrain.Load(FilePath,
                             new StupidTrainMeasurementXmlFactoryCreationWorkaroundClassImplementation());
@@ -122,7 +122,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
         }
 
         /// <summary>
-        /// Factory handed to HorizontalXmlToTrain.Load for V_AX3_V2 files; each call returns a
+        /// Factory handed to HorizontalXmlToTrain.Load for AppId_ShaftHorizontal files; each call returns a
         /// fresh empty measurement object.
         /// </summary>
         private class StupidTrainMeasurementXmlFactoryCreationWorkaroundClassImplementation : Measurements.Utilities.Xml.ITrainFactory
@@ -238,7 +238,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
 
                 this.InfoText9.Content =
                     this.myVisual.myData.UnitConverter.ToOutputStringFullResolution(
-                        Measurements.UnitType.LENGTH_ACCURATE,
+                        Measurements.UnitType.SmallDistance,
                         this.myVisual.myDataCalc.Couplings[0].Tolerances.OffsetTolerance);
 
                 // Machines[0] is the first machine in the train, which is not necessarily the
@@ -254,7 +254,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         this.InfoLabel10.Content = strings.ToleranceAngle + " (" + strings.mm + " / " + realFirstMachine.Diameter.ToString() + " " + strings.mm + ")";
                         this.InfoText10.Content =
                             this.myVisual.myData.UnitConverter.ToOutputStringFullResolution(
-                                Measurements.UnitType.ANGLE,
+                                Measurements.UnitType.AngleFractionShaftDefault,
                                 realFirstMachine.Diameter / 100.0 * this.myVisual.myDataCalc.Couplings[0].Tolerances.AngularTolerance);
                     }
                     else
@@ -264,7 +264,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         this.InfoLabel10.Content = strings.ToleranceAngle + " (" + strings.mils + " / " + (realFirstMachine.Diameter / 25.4).ToString("0.0") + " " + strings.Inches + ")";
                         this.InfoText10.Content =
                             this.myVisual.myData.UnitConverter.ToOutputStringFullResolution(
-                                Measurements.UnitType.ANGLE,
+                                Measurements.UnitType.AngleFractionShaftDefault,
                                 realFirstMachine.Diameter / 25.4 * this.myVisual.myDataCalc.Couplings[0].Tolerances.AngularTolerance);
                     }
                 }
@@ -275,7 +275,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         this.InfoLabel10.Content = strings.ToleranceAngle + " (" + strings.mm + " / 100 " + strings.mm + ")";
                         this.InfoText10.Content =
                             this.myVisual.myData.UnitConverter.ToOutputStringFullResolution(
-                                Measurements.UnitType.ANGLE,
+                                Measurements.UnitType.AngleFractionShaftDefault,
                                 this.myVisual.myDataCalc.Couplings[0].Tolerances.AngularTolerance);
                     }
                     else
@@ -283,7 +283,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         this.InfoLabel10.Content = strings.ToleranceAngle + " (" + strings.mils + " / " + strings.Inch + ")";
                         this.InfoText10.Content =
                             this.myVisual.myData.UnitConverter.ToOutputStringFullResolution(
-                                Measurements.UnitType.ANGLE,
+                                Measurements.UnitType.AngleFractionShaftDefault,
                                 this.myVisual.myDataCalc.Couplings[0].Tolerances.AngularTolerance);
                     }
                 }
@@ -388,8 +388,8 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    // SC and SM use the same COUPLING_DIAMETER unit type as the diameter.
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualMovableMachine.Diameter);
+                    // SC and SM use the same LargeDistance unit type as the diameter.
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualMovableMachine.Diameter);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -410,7 +410,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualMovableMachine.SC);
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualMovableMachine.SC);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -431,7 +431,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualMovableMachine.SM);
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualMovableMachine.SM);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -455,7 +455,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualStationaryMachine.Diameter);
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualStationaryMachine.Diameter);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -476,7 +476,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualStationaryMachine.SC);
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualStationaryMachine.SC);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -497,7 +497,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         true);
 
-                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, visualStationaryMachine.SM);
+                    string tempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, visualStationaryMachine.SM);
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -527,7 +527,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         true);
 
                     double? value = this.myVisual.myData.Train.GetFeetDistance(j, i);
-                    string tempS = value != null ? this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.COUPLING_DIAMETER, value) : "N/A";
+                    string tempS = value != null ? this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, value) : "N/A";
                     AddLabelToUI(
                         1,
                         ypos++,
@@ -623,7 +623,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
 
                     // Foot values come from myDataCalc.Machines[j], which is expected to match
                     // Train[j] in order and in feet count.
-                    myTempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LENGTH_ACCURATE, this.myVisual.myDataCalc.Machines[j].Feet[i].VerticalValue);
+                    myTempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, this.myVisual.myDataCalc.Machines[j].Feet[i].VerticalValue);
                     AddLabelToUI(
                         1,
                         ypos,
@@ -633,7 +633,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                         false,
                         false);
 
-                    myTempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LENGTH_ACCURATE, this.myVisual.myDataCalc.Machines[j].Feet[i].HorizontalValue);
+                    myTempS = this.myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, this.myVisual.myDataCalc.Machines[j].Feet[i].HorizontalValue);
                     AddLabelToUI(
                         2,
                         ypos++,
@@ -653,17 +653,17 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                 // Select the right compensation kinds
                 Measurements.Shaft.Train.KindOFCompensation offsetComp = isStationary
                                                                             ? Measurements.Shaft.Train.KindOFCompensation.
-                                                                                  CHANGEOFFSETCOMPENSATION_FRONT
+                                                                                  Svertical
                                                                             : Measurements.Shaft.Train.
                                                                                   KindOFCompensation.
-                                                                                  CHANGEOFFSETCOMPENSATION_BACK;
+                                                                                  Mvertical;
                 Measurements.Shaft.Train.KindOFCompensation angularComp = isStationary
                                                                               ? Measurements.Shaft.Train.
                                                                                     KindOFCompensation.
-                                                                                    CHANGEANGULARCOMPENSATION_FRONT
+                                                                                    Shorizontal
                                                                               : Measurements.Shaft.Train.
                                                                                     KindOFCompensation.
-                                                                                    CHANGEANGULARCOMPENSATION_BACK;
+                                                                                    Mhorizontal;
 
                 // Blank spacer row between the foot values and the compensation rows.
                 AddLabelToUI(
@@ -687,7 +687,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                     string chgOffsetFront = firstOffsetTemp == 0
                                                 ? strings.NA
                                                 : this.myVisual.myData.UnitConverter.ToOutputString(
-                                                    Measurements.UnitType.LENGTH_ACCURATE,
+                                                    Measurements.UnitType.SmallDistance,
                                                     firstOffsetTemp);
                     // The second column uses the angular compensation kind's Offset, while the
                     // first column uses the offset compensation kind's Offset.
@@ -697,7 +697,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                     string chgOffsetBack = secondOffsetTemp == 0
                                                ? strings.NA
                                                : this.myVisual.myData.UnitConverter.ToOutputString(
-                                                   Measurements.UnitType.LENGTH_ACCURATE,
+                                                   Measurements.UnitType.SmallDistance,
                                                    secondOffsetTemp);
                     AddLabelToUI(
                         0,
@@ -734,7 +734,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                     string chgAngleFront = firstAngleTemp == 0
                                                 ? strings.NA
                                                 : this.myVisual.myData.UnitConverter.ToOutputString(
-                                                    Measurements.UnitType.ANGLE,
+                                                    Measurements.UnitType.AngleFractionShaftDefault,
                                                     firstAngleTemp);
                     double secondAngleTemp = this.myVisual.myData.Train.Machines[0].Compensation.ContainsKey(angularComp)
                                                  ? this.myVisual.myData.Train.Machines[0].Compensation[angularComp].Angle
@@ -742,7 +742,7 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
                     string chgAngleBack = secondAngleTemp == 0
                                                ? strings.NA
                                                : this.myVisual.myData.UnitConverter.ToOutputString(
-                                                   Measurements.UnitType.ANGLE,
+                                                   Measurements.UnitType.AngleFractionShaftDefault,
                                                    secondAngleTemp);
                     AddLabelToUI(
                         0,

@@ -69,7 +69,7 @@ namespace EasyLink.Program.UI.Plumbline
         {
             try
             {
-                myAppID = Measurements.Common.DCF_ApplicationID.Plumbline;
+                myAppID = Measurements.Common.DCF_ApplicationID.AppId_Plumbline;
 
                 // With no file at that path nothing is built, myVisual stays null, and the
                 // radio-button handler returns early.
@@ -313,13 +313,13 @@ namespace EasyLink.Program.UI.Plumbline
                 default: InfoText1.Content = strings.Unknown; break;
             }
 
-            InfoText2.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line93.Statistics.Min);
-            InfoText3.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line93.Statistics.Max);
-            InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line93.Statistics.PeakToPeak);
+            InfoText2.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line93.Statistics.Min);
+            InfoText3.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line93.Statistics.Max);
+            InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line93.Statistics.PeakToPeak);
 
-            InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line612.Statistics.Min);
-            InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line612.Statistics.Max);
-            InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line612.Statistics.PeakToPeak);
+            InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line612.Statistics.Min);
+            InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line612.Statistics.Max);
+            InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line612.Statistics.PeakToPeak);
 
             CommandoGrid_93 = (Grid)my93Tab.Content;
             // The tab grid is cleared first; otherwise each refresh would stack a new set of
@@ -341,7 +341,7 @@ namespace EasyLink.Program.UI.Plumbline
             for (int i = 0; i < myVisual.myData.Line93.Count; i++)
             {
                 AddLabelToUI(0, i + 1, CommandoGrid_93, (i + 1).ToString(), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, true);
-                AddLabelToUI(1, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.X, myVisual.myData.Line9[i].Distance), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
+                AddLabelToUI(1, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myVisual.myData.Line9[i].Distance), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
 
                 // IsReferencePoint takes the 1-based point number, hence i + 1.
                 if (myVisual.myData.Line93.IsReferencePoint(i + 1))
@@ -349,9 +349,9 @@ namespace EasyLink.Program.UI.Plumbline
                     AddLabelToUI(2, i + 1, CommandoGrid_93, strings.REF, EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
                 }
 
-                AddLabelToUI(3, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line9[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
-                AddLabelToUI(4, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line3[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
-                AddLabelToUI(5, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, pData[i]), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
+                AddLabelToUI(3, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line9[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
+                AddLabelToUI(4, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line3[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
+                AddLabelToUI(5, i + 1, CommandoGrid_93, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, pData[i]), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Vertical), false, false);
             }
 
             CommandoGrid_612 = (Grid)my612Tab.Content;
@@ -369,16 +369,16 @@ namespace EasyLink.Program.UI.Plumbline
             for (int i = 0; i < myVisual.myData.Line612.Count; i++)
             {
                 AddLabelToUI(0, i + 1, CommandoGrid_612, (i + 1).ToString(), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, true);
-                AddLabelToUI(1, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.X, myVisual.myData.Line6[i].Distance), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
+                AddLabelToUI(1, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.LargeDistance, myVisual.myData.Line6[i].Distance), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
 
                 if (myVisual.myData.Line612.IsReferencePoint(i + 1))
                 {
                     AddLabelToUI(2, i + 1, CommandoGrid_612, strings.REF, EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
                 }
 
-                AddLabelToUI(3, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line6[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
-                AddLabelToUI(4, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, myVisual.myData.Line12[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
-                AddLabelToUI(5, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.mm_cm_m, pData[i]), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
+                AddLabelToUI(3, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line6[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
+                AddLabelToUI(4, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, myVisual.myData.Line12[i].Y), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
+                AddLabelToUI(5, i + 1, CommandoGrid_612, myVisual.myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, pData[i]), EasyLink.Information.Default.GetLegendColour(EasyLink.Information.Default.LegendColour.Horizontal), false, false);
             }
         }
 

@@ -43,16 +43,16 @@ namespace EasyLink.Program.UI.Straightness
         {
             if (Information.Info.get("temperature", ""
         ).Equals(strings.Fahrenheit))
-                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.FAHRENHEIT;
+                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.Fahrenheit;
             else
-                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.CELSIUS;
+                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.Celsius;
 
             // Units
             if (Information.Info.get("distance", ""
             ).Equals(strings.Imperial))
-                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.IMPERIAL;
+                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Imperial;
             else
-                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.METRIC;
+                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
             // Resolution
 
             double tempint;

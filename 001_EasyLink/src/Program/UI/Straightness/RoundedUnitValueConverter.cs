@@ -30,7 +30,7 @@ namespace EasyLink.Program.UI.Straightness
             if((string)parameter != null && (string)parameter != string.Empty)
                 return unitConverter.ToOutputString((UnitType)Enum.Parse(typeof(UnitType), (string)parameter, true), (double)value);
             else
-                return unitConverter.ToOutputString(UnitType.LENGTH, (double)value);
+                return unitConverter.ToOutputString(UnitType.LargeDistance, (double)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -48,16 +48,16 @@ namespace EasyLink.Program.UI.Straightness
         {
             if (Information.Info.get("temperature", ""
         ).Equals(strings.Fahrenheit))
-                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.FAHRENHEIT;
+                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.Fahrenheit;
             else
-                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.CELSIUS;
+                myUnitConverter.TemperatureUnit = Measurements.UnitConverter.TemperatureUnits.Celsius;
 
             // Units
             if (Information.Info.get("distance", ""
             ).Equals(strings.Imperial))
-                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.IMPERIAL;
+                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Imperial;
             else
-                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.METRIC;
+                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
             // Resolution
 
             double tempint;

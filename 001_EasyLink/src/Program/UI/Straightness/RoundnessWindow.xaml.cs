@@ -38,7 +38,7 @@ namespace EasyLink.Program.UI.Straightness
         public void GenerateReport(object sender, RoutedEventArgs e) // this is called when the summary button is clicked - generates the excel report
         {
             string templatePath;
-            Summary.ChooseSummaryWindow.RESULTBUTTON ret = ChooseSummaryWindow.ShowMe(this, out templatePath, Measurements.Common.DCF_ApplicationID.DCF_APP_ROUNDNESS);
+            Summary.ChooseSummaryWindow.RESULTBUTTON ret = ChooseSummaryWindow.ShowMe(this, out templatePath, Measurements.Common.DCF_ApplicationID.AppId_Roundness);
 
             if (ret == ChooseSummaryWindow.RESULTBUTTON.OK)
             {

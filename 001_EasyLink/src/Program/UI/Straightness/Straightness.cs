@@ -108,7 +108,7 @@ namespace EasyLink.Program.UI.Straightness
     {
       try
       {
-        myAppID = Common.DCF_ApplicationID.Straightness;
+        myAppID = Measurements.Common.DCF_ApplicationID.AppId_Straightness;
         
         if (File.Exists(FilePath))
         {
@@ -536,12 +536,12 @@ namespace EasyLink.Program.UI.Straightness
         else if (newSender.Equals(allHorizontalPositive))
         {
           myVisual.myData.samples.ReferenceHandler.ClearReferences();
-          myVisual.myData.samples.BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.Positive);
+          myVisual.myData.samples.BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.AllPositive);
         }
         else if (newSender.Equals(allHorizontalNegative))
         {
           myVisual.myData.samples.ReferenceHandler.ClearReferences();
-          myVisual.myData.samples.BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.Negative);
+          myVisual.myData.samples.BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.AllNegative);
         }
         else if (newSender.Equals(allVerticalTotal))
         {
@@ -551,12 +551,12 @@ namespace EasyLink.Program.UI.Straightness
         else if (newSender.Equals(allVerticalPositive))
         {
           myVisual.myData.samples.ReferenceHandler.ClearReferences();
-          myVisual.myData.samples.BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.Positive);
+          myVisual.myData.samples.BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.AllPositive);
         }
         else if (newSender.Equals(allVerticalNegative))
         {
           myVisual.myData.samples.ReferenceHandler.ClearReferences();
-          myVisual.myData.samples.BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.Negative);
+          myVisual.myData.samples.BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.AllNegative);
         }
 
         // In this branch the list is filled before the plot is redrawn; the raw branch redraws
@@ -643,17 +643,17 @@ namespace EasyLink.Program.UI.Straightness
             break;
       }
 
-      InfoText2.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.VerticalMin);
-      InfoText3.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.VerticalMax);
-      InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.VerticalPeakToPeak);
-      InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.VerticalStandardDeviation);
-      InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.VerticalRMS);
+      InfoText2.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.VerticalMin);
+      InfoText3.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.VerticalMax);
+      InfoText4.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.VerticalPeakToPeak);
+      InfoText5.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.VerticalStandardDeviation);
+      InfoText6.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.VerticalRMS);
 
-      InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.HorizontalMin);
-      InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.HorizontalMax);
-      InfoText9.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.HorizontalPeakToPeak);
-      InfoText10.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.HorizontalStandardDeviation);
-      InfoText11.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.Statistics.HorizontalRMS);
+      InfoText7.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.HorizontalMin);
+      InfoText8.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.HorizontalMax);
+      InfoText9.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.HorizontalPeakToPeak);
+      InfoText10.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.HorizontalStandardDeviation);
+      InfoText11.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.Statistics.HorizontalRMS);
 
       for (int index = 0; index < myVisual.myData.samples.MeasurementPoints.Count; index++)
       {
@@ -662,19 +662,19 @@ namespace EasyLink.Program.UI.Straightness
         string REF = "";
         if (myVisual.myData.samples.MeasurementPoints[index].IsReferencePoint)
           REF = strings.REF;
-        string D = myVisual.myData.UnitConverter.ToOutputString(UnitType.Distance, myVisual.myData.samples.MeasurementPoints[index].Distance) ?? "";
+        string D = myVisual.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, myVisual.myData.samples.MeasurementPoints[index].Distance) ?? "";
         string V, H;
         // Raw mode shows the stored raw readings; every other mode shows the values adjusted by
         // the current references or best fit.
         if (allRaw.IsChecked.Value)
         {
-          V = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.MeasurementPoints[index].VerticalRawValue) ?? "";
-          H = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.MeasurementPoints[index].HorizontalRawValue) ?? "";
+          V = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.MeasurementPoints[index].VerticalRawValue) ?? "";
+          H = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.MeasurementPoints[index].HorizontalRawValue) ?? "";
         }
         else
         {
-          V = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.MeasurementPoints[index].VerticalValue) ?? "";
-          H = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, myVisual.myData.samples.MeasurementPoints[index].HorizontalValue) ?? "";
+          V = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.MeasurementPoints[index].VerticalValue) ?? "";
+          H = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, myVisual.myData.samples.MeasurementPoints[index].HorizontalValue) ?? "";
         }
         myValue = new ValueData() { Point = Point, REF = REF, D = D, V = V, H = H };
         // Existing rows are replaced in place and new rows appended only past the current count,
@@ -770,7 +770,7 @@ namespace EasyLink.Program.UI.Straightness
               }
               mySampleWindow.label21.Foreground = Default.GetLegendColour(legend);
               mySampleWindow.label22.Content = (index + 1).ToString() ?? "";
-              mySampleWindow.label23.Content = mySampleWindow.label23.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Values, mealValue);
+              mySampleWindow.label23.Content = mySampleWindow.label23.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, mealValue);
 
 
               // Outside the maximized state, the window's own Left and Top are added to the cursor

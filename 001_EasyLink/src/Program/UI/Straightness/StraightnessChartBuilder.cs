@@ -34,11 +34,11 @@ namespace EasyLink.Program.UI.Straightness
             foreach (IStraightnessMeasurementPoint point in data.samples.MeasurementPoints)
             {
                 vSeries.Points.Add(new DataPoint(
-                    data.UnitConverter.ToOutput(UnitType.LENGTH, point.Distance),
-                    data.UnitConverter.ToOutput(UnitType.LENGTH_SMALL, point.VerticalValue)));
+                    data.UnitConverter.ToOutput(UnitType.LargeDistance, point.Distance),
+                    data.UnitConverter.ToOutput(UnitType.SmallDistance, point.VerticalValue)));
                 hSeries.Points.Add(new DataPoint(
-                    data.UnitConverter.ToOutput(UnitType.LENGTH, point.Distance),
-                    data.UnitConverter.ToOutput(UnitType.LENGTH_SMALL, point.HorizontalValue)));
+                    data.UnitConverter.ToOutput(UnitType.LargeDistance, point.Distance),
+                    data.UnitConverter.ToOutput(UnitType.SmallDistance, point.HorizontalValue)));
             }
 
             PlotModel model = new PlotModel
@@ -51,13 +51,13 @@ namespace EasyLink.Program.UI.Straightness
             model.Axes.Add(new LinearAxis
             {
                 Position = AxisPosition.Bottom,
-                Title = "Distance [" + (data.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.METRIC ? strings.mm : strings.Inches) + "]",
+                Title = "Distance [" + (data.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Metric ? strings.mm : strings.Inches) + "]",
                 MinorGridlineStyle = LineStyle.Dot
             });
             model.Axes.Add(new LinearAxis
             {
                 Position = AxisPosition.Left,
-                Title = "Value [" + (data.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.METRIC ? strings.mm : strings.mils) + "]",
+                Title = "Value [" + (data.UnitConverter.UnitSystem == Measurements.UnitConverter.UnitSystems.Metric ? strings.mm : strings.mils) + "]",
                 IsZoomEnabled = true,
                 MinorGridlineStyle = LineStyle.Dot,
                 ExtraGridlines = new[] { 0.0 },
@@ -89,8 +89,8 @@ namespace EasyLink.Program.UI.Straightness
                 {
                     model.Annotations.Add(new PointAnnotation
                     {
-                        X = data.UnitConverter.ToOutput(UnitType.LENGTH, point.Distance),
-                        Y = data.UnitConverter.ToOutput(UnitType.LENGTH_SMALL, point.VerticalValue),
+                        X = data.UnitConverter.ToOutput(UnitType.LargeDistance, point.Distance),
+                        Y = data.UnitConverter.ToOutput(UnitType.SmallDistance, point.VerticalValue),
                         Text = i.ToString() + " [REF]",
                         Fill = OxyColors.DarkRed
                     });
@@ -103,8 +103,8 @@ namespace EasyLink.Program.UI.Straightness
                     {
                         model.Annotations.Add(new PointAnnotation
                         {
-                            X = data.UnitConverter.ToOutput(UnitType.LENGTH, point.Distance),
-                            Y = data.UnitConverter.ToOutput(UnitType.LENGTH_SMALL, point.VerticalValue),
+                            X = data.UnitConverter.ToOutput(UnitType.LargeDistance, point.Distance),
+                            Y = data.UnitConverter.ToOutput(UnitType.SmallDistance, point.VerticalValue),
                             Text = i.ToCode(),
                             Fill = OxyColors.LightBlue,
                             TextVerticalAlignment = VerticalAlignment.Middle
@@ -115,8 +115,8 @@ namespace EasyLink.Program.UI.Straightness
                     {
                         model.Annotations.Add(new PointAnnotation
                         {
-                            X = data.UnitConverter.ToOutput(UnitType.LENGTH, point.Distance),
-                            Y = data.UnitConverter.ToOutput(UnitType.LENGTH_SMALL, point.HorizontalValue),
+                            X = data.UnitConverter.ToOutput(UnitType.LargeDistance, point.Distance),
+                            Y = data.UnitConverter.ToOutput(UnitType.SmallDistance, point.HorizontalValue),
                             Text = i.ToCode(),
                             Fill = OxyColors.LightBlue,
                             TextVerticalAlignment = VerticalAlignment.Middle
@@ -462,9 +462,9 @@ namespace EasyLink.Program.UI.Straightness
             result = 4 * Math.Max(Math.Abs(min), Math.Abs(max));
             result = Math.Max(result, minOv);
 
-            double dataResult = uc.ToOutputFullResolution(UnitType.LENGTH_SMALL, result/2);
+            double dataResult = uc.ToOutputFullResolution(UnitType.SmallDistance, result/2);
             double shiftUpBy = dataResult.ConvertToSemiLogDouble();
-            minOv = uc.ToOutputFullResolution(UnitType.LENGTH_SMALL, minOv);
+            minOv = uc.ToOutputFullResolution(UnitType.SmallDistance, minOv);
             // The rounded half scale is raised in steps, first to the ovality, then to twice the
             // ovality, then to 0.05 in output units, and finally to the resolution. The result is
             // stretched by the same ratio.
@@ -472,8 +472,8 @@ namespace EasyLink.Program.UI.Straightness
                 shiftUpBy = (minOv).ConvertToSemiLogDouble();
             if (shiftUpBy < minOv)
                 shiftUpBy = (minOv*2).ConvertToSemiLogDouble();
-            if (shiftUpBy < uc.ToOutputFullResolution(UnitType.LENGTH_SMALL, 0.05))
-                shiftUpBy = (uc.ToOutputFullResolution(UnitType.LENGTH_SMALL, 0.05)).ConvertToSemiLogDouble();
+            if (shiftUpBy < uc.ToOutputFullResolution(UnitType.SmallDistance, 0.05))
+                shiftUpBy = (uc.ToOutputFullResolution(UnitType.SmallDistance, 0.05)).ConvertToSemiLogDouble();
             if (shiftUpBy < uc.Resolution)
                 shiftUpBy = uc.Resolution;
             result *= shiftUpBy / dataResult;

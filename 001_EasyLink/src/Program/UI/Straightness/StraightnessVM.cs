@@ -171,8 +171,8 @@ namespace EasyLink.Program.UI.Straightness
             get 
             {
                 return
-                    Data.AppId == Measurements.Common.DCF_ApplicationID.Roundness ||
-                     Data.AppId == Measurements.Common.DCF_ApplicationID.RoundnessXY;
+                    Data.AppId == Measurements.Common.DCF_ApplicationID.AppId_Roundness ||
+                     Data.AppId == Measurements.Common.DCF_ApplicationID.AppId_RoundnessXY;
             }
         }
 
@@ -388,22 +388,22 @@ namespace EasyLink.Program.UI.Straightness
                     Data.samples.BestFit.BestFitAllPositive();
                     break;
                 case Fit.VerticalNegative:
-                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.NEGATIVE);
+                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.AllNegative);
                     break;
                 case Fit.VerticalPositive:
-                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.POSITIVE);
+                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.AllPositive);
                     break;
                 case Fit.VerticalTotal:
-                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.TOTAL);
+                    Data.samples.BestFit.BestVerticalReferences(StraightnessBestReferenceType.Total);
                     break;
                 case Fit.HorizontalNegative:
-                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.NEGATIVE);
+                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.AllNegative);
                     break;
                 case Fit.HorizontalPositive:
-                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.POSITIVE);
+                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.AllPositive);
                     break;
                 case Fit.HorizontalTotal:
-                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.TOTAL);
+                    Data.samples.BestFit.BestHorizontalReference(StraightnessBestReferenceType.Total);
                     break;
 
             }
@@ -484,21 +484,21 @@ namespace EasyLink.Program.UI.Straightness
             // Only the visible axes get statistics, so hiding both axes leaves the table empty.
             if (ShowHorizontal)
             {
-                statistics.Add("Horizontal avg.",Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalAverage));
-                statistics.Add("Horizontal RMS", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalRMS));
-                statistics.Add("Horizontal std. dev.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalStandardDeviation));
-                statistics.Add("Horizontal peak to peak.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalPeakToPeak));
-                statistics.Add("Horizontal min.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalMin));
-                statistics.Add("Horizontal max.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.HorizontalMax));
+                statistics.Add("Horizontal avg.",Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalAverage));
+                statistics.Add("Horizontal RMS", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalRMS));
+                statistics.Add("Horizontal std. dev.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalStandardDeviation));
+                statistics.Add("Horizontal peak to peak.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalPeakToPeak));
+                statistics.Add("Horizontal min.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalMin));
+                statistics.Add("Horizontal max.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.HorizontalMax));
             }
             if (ShowVertical)
             {
-                statistics.Add("Vertical avg.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalAverage));
-                statistics.Add("Vertical RMS", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalRMS));
-                statistics.Add("Vertical std. dev.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalStandardDeviation));
-                statistics.Add("Vertical peak to peak.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalPeakToPeak));
-                statistics.Add("Vertical min.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalMin));
-                statistics.Add("Vertical max.", Data.UnitConverter.ToOutputString(Measurements.UnitType.MILIMETER, Data.samples.Statistics.VerticalMax));
+                statistics.Add("Vertical avg.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalAverage));
+                statistics.Add("Vertical RMS", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalRMS));
+                statistics.Add("Vertical std. dev.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalStandardDeviation));
+                statistics.Add("Vertical peak to peak.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalPeakToPeak));
+                statistics.Add("Vertical min.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalMin));
+                statistics.Add("Vertical max.", Data.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, Data.samples.Statistics.VerticalMax));
             }
             
             Statistics = statistics;
@@ -619,7 +619,7 @@ namespace EasyLink.Program.UI.Straightness
             }
             else
             {
-                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.SI;
+                myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
             }
 
             double num;

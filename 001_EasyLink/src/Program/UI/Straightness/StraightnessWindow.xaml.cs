@@ -40,7 +40,7 @@ namespace EasyLink.Program.UI.Straightness
             ChooseSummaryWindow.RESULTBUTTON dialog = ChooseSummaryWindow.RESULTBUTTON.OK;
             // The chosen file is a template that is copied next to the measurement file and then
             // filled in.
-            dialog = ChooseSummaryWindow.ShowMe(this, out filename, Measurements.Common.DCF_ApplicationID.Straightness);
+            dialog = ChooseSummaryWindow.ShowMe(this, out filename, Measurements.Common.DCF_ApplicationID.AppId_Straightness);
                     if (dialog == ChooseSummaryWindow.RESULTBUTTON.OK)
                     {
 

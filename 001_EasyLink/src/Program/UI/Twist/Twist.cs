@@ -47,7 +47,7 @@ namespace EasyLink.Program.UI.Twist
         {
             try
             {
-                myAppID = Measurements.Common.DCF_ApplicationID.DCF_APP_TWIST3D;
+                myAppID = Measurements.Common.DCF_ApplicationID.AppId_Twist;
                 if (File.Exists(FilePath))
                 {
                     Message.LogFile.PrintToLogFile("Twist: Reading the measurement file '" + FilePath + "'");
@@ -87,10 +87,10 @@ namespace EasyLink.Program.UI.Twist
         {
             switch (myVisual.myData.UnitConverter.UnitSystem)
             {
-                case Measurements.UnitConverter.UnitSystems.IMPERIAL:
+                case Measurements.UnitConverter.UnitSystems.Imperial:
                     InfoText1.Content = strings.Imperial;
                     break;
-                case Measurements.UnitConverter.UnitSystems.METRIC:
+                case Measurements.UnitConverter.UnitSystems.Metric:
                     InfoText1.Content = strings.Metric;
                     break;
                 default:
@@ -170,7 +170,7 @@ namespace EasyLink.Program.UI.Twist
 
             // After this call the corner Value properties are read relative to the fitted
             // reference, not the raw vertical inputs.
-            f.SetBestReference(Measurements.Flatness.BestReferenceMode.AUTO);
+            f.SetBestReference(Measurements.Flatness.BestReferenceMode.Global);
 
             myViewPort = newCanvas;
             myViewPortSize = myNewPortSize;
@@ -235,16 +235,16 @@ namespace EasyLink.Program.UI.Twist
 
             // values
             
-            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.POSITIVE_LENGTH, A),
+            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, A),
                 13, 15, 156, 68)); // this is measure point 1 A
 
-            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.POSITIVE_LENGTH, B),
+            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, B),
                 260, 15, 402, 68)); // measure point 2 B
 
-            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.POSITIVE_LENGTH, C),
+            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, C),
                 13, 289, 156, 340));  // measure point 3 C
 
-            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.POSITIVE_LENGTH, D),
+            twistGraph.Children.Add(GetBox(myData.UnitConverter.ToOutputString(Measurements.UnitType.SmallDistance, D),
                 260, 289, 402, 340)); // measure point 4 D
         }
 

@@ -93,7 +93,7 @@ namespace EasyLink.Program.UI.Value
         {
             try
             {
-                myAppID = Measurements.Common.DCF_ApplicationID.DCF_AppL_MeasurementValue;
+                myAppID = Measurements.Common.DCF_ApplicationID.AppId_Values;
 
                 // When the file is missing, nothing is loaded and the UI is not built.
                 if (File.Exists(FilePath))
@@ -488,14 +488,14 @@ namespace EasyLink.Program.UI.Value
                     {
                         for (int c = 0; c < myVisual.myData.samples.Count; c++)
                         {
-                            myVisual.myData.samples[c].BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.Positive);
+                            myVisual.myData.samples[c].BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.AllPositive);
                         }
                     }
                     else if (newRB.Equals(allHorizontalNegative))
                     {
                         for (int c = 0; c < myVisual.myData.samples.Count; c++)
                         {
-                            myVisual.myData.samples[c].BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.Negative);
+                            myVisual.myData.samples[c].BestFit.BestHorizontalReference(Measurements.Straightness.StraightnessBestReferenceType.AllNegative);
                         }
                     }
                     else if (newRB.Equals(allVerticalTotal))
@@ -509,14 +509,14 @@ namespace EasyLink.Program.UI.Value
                     {
                         for (int c = 0; c < myVisual.myData.samples.Count; c++)
                         {
-                            myVisual.myData.samples[c].BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.Positive);
+                            myVisual.myData.samples[c].BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.AllPositive);
                         }
                     }
                     else if (newRB.Equals(allVerticalNegative))
                     {
                         for (int c = 0; c < myVisual.myData.samples.Count; c++)
                         {
-                            myVisual.myData.samples[c].BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.Negative);
+                            myVisual.myData.samples[c].BestFit.BestVerticalReferences(Measurements.Straightness.StraightnessBestReferenceType.AllNegative);
                         }
                     }
                     #endregion
@@ -580,16 +580,16 @@ namespace EasyLink.Program.UI.Value
                     // replacement character and placed in the temporary data directory.
                     DestinationFileName = myVisual.myData.MeasurementName + "_";
                     DestinationFileName = DestinationFileName + newType + "_";
-                    DestinationFileName += Measurements.Utilities.Xml.XmlUtils.CreateDateTime(System.DateTime.Now, Measurements.Utilities.Xml.XmlUtils.DATETYPE.NONCH_FILETIME);
+                    DestinationFileName += Measurements.Utilities.Xml.XmlUtils.CreateDateTime(System.DateTime.Now, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA);
                     if (newType.Equals(strings.Flatness))
                     {
                         // The number after the dot is the target application's identifier, so the
                         // imported file opens as a flatness or straightness measurement.
-                        DestinationFileName = DestinationFileName + "." + ((int)Measurements.Common.DCF_ApplicationID.DCF_AppL_MeasurementFlatness).ToString();
+                        DestinationFileName = DestinationFileName + "." + ((int)Measurements.Common.DCF_ApplicationID.AppId_Flatness).ToString();
                     }
                     else
                     {
-                        DestinationFileName = DestinationFileName + "." + ((int)Measurements.Common.DCF_ApplicationID.DCF_AppL_MeasurementStraightnessMulti).ToString();
+                        DestinationFileName = DestinationFileName + "." + ((int)Measurements.Common.DCF_ApplicationID.AppId_Straightness).ToString();
                     }
                     // The operator stored in the measurement wins. The configured user name is
                     // only a fallback, and when both are empty the operator part and its dot are
@@ -697,22 +697,22 @@ namespace EasyLink.Program.UI.Value
                     if (myVisual.IsRawData)
                     {
                         // The e290 detector type has no horizontal value, so its horizontal column
-                        // stays empty. The e2 type uses straightness units, and every other type
-                        // uses flatness units.
+                        // stays empty. The e2 type and every other type use the same SmallDistance
+                        // unit.
                         if (newDetector == "e290")
                         {
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.VerticalValue) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue) ?? "";
                             Hs = "";
                         }
                         else if (newDetector == "e2")
                         {
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.VerticalValue) ?? "";
-                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.HorizontalValue) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue) ?? "";
+                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.HorizontalValue) ?? "";
                         }
                         else
                         {
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Flatness, newPoint.VerticalValue) ?? "";
-                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Flatness, newPoint.HorizontalValue) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue) ?? "";
+                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.HorizontalValue) ?? "";
                         }
                     }
                     else
@@ -722,22 +722,22 @@ namespace EasyLink.Program.UI.Value
                             // Outside raw mode, each stored offset of the original sample is
                             // subtracted from the point, so the list shows the value relative to
                             // that offset.
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
                             Hs = "";
                         }
                         else if (newDetector == "e2")
                         {
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
-                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Straightness, newPoint.HorizontalValue - tempValues.OriginalSamples[c2].OffsetX) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
+                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.HorizontalValue - tempValues.OriginalSamples[c2].OffsetX) ?? "";
                         }
                         else
                         {
-                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Flatness, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
-                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.Flatness, newPoint.HorizontalValue - tempValues.OriginalSamples[c2].OffsetX) ?? "";
+                            Vs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.VerticalValue - tempValues.OriginalSamples[c2].OffsetY) ?? "";
+                            Hs = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, newPoint.HorizontalValue - tempValues.OriginalSamples[c2].OffsetX) ?? "";
                         }
                     }
 
-                    String As = myVisual.myData.UnitConverter.ToOutputString(UnitType.Directional, newPoint.Angle) ?? "";
+                    String As = myVisual.myData.UnitConverter.ToOutputString(UnitType.AngleDegreesInclinometer, newPoint.Angle) ?? "";
 
                     String cT;
                     try
@@ -1071,7 +1071,7 @@ namespace EasyLink.Program.UI.Value
                             mySampleWindow.label22.Content = (newReference + 1).ToString() ?? "";
                             // The hovered value is always formatted in flatness units, whatever
                             // the detector type.
-                            mySampleWindow.label23.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.Flatness, value);
+                            mySampleWindow.label23.Content = myVisual.myData.UnitConverter.ToOutputString(UnitType.SmallDistance, value);
 
                             // When the window is not maximized, the window's own position is added
                             // to the pointer coordinates. The 10 and 30 offsets keep the readout
