@@ -286,7 +286,7 @@ namespace EasyLink.Program.Summary.Value
         try
         {
           this.calculatedOutPut = null;
-          this.CalculatedOutPutUnitType = Measurements.UnitType.UM;
+          this.CalculatedOutPutUnitType = Measurements.UnitType.SmallDistance;
 
           int multiChart;
           int i;
@@ -376,7 +376,7 @@ namespace EasyLink.Program.Summary.Value
                     // Only "e290"/"e2" detector values pass through the converter from
                     // micrometres. Other detectors are written unconverted.
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetX;
                   }
@@ -387,7 +387,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalRawValue - this.myData.samples[multiChart].OriginalSamples[m].OffsetY;
                   }
@@ -414,7 +414,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue;
                   }
@@ -425,7 +425,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue;
                   }
@@ -467,7 +467,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].HorizontalValue;
                   }
@@ -478,7 +478,7 @@ namespace EasyLink.Program.Summary.Value
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
 
                     if (s == "e290" || s == "e2")
-                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.UM, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
+                      this.calculatedOutPut[m] = this.myUnitConverter.ToOutput(Measurements.UnitType.SmallDistance, this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue);
                     else
                       this.calculatedOutPut[m] = this.myData.samples[multiChart].MeasurementPoints[m].VerticalValue;
                   }
