@@ -937,7 +937,7 @@ namespace EasyLink.Extra
                     e.Graphics.DrawString(programName, myPrintFont, Brushes.Black, xPos, yPrint);
                     yPrint+=yPrintStep;
 
-                    e.Graphics.DrawString(XmlUtils.CreateDateTime(myPrintNode.FDate, XmlUtils.DATETYPE.LONG), myPrintFont, Brushes.Black, xPos, yPrint);
+                    e.Graphics.DrawString(XmlUtils.CreateDateTime(myPrintNode.FDate, XmlUtils.DATETYPE.HEADER), myPrintFont, Brushes.Black, xPos, yPrint);
 
                     xPos+=width;
                     e.Graphics.DrawString(myPrintNode.FName, myPrintFont, Brushes.Black, xPos, yPrint);
