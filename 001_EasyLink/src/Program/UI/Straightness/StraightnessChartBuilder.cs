@@ -1,6 +1,7 @@
 using EasyLink.Extensions;
 using Measurements;
 using Measurements.Straightness;
+using Measurements.Meta;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;

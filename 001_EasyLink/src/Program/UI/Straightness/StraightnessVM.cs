@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Measurements.Straightness;
+using Measurements.Meta;
 using Measurements.Utilities.Xml;
 using System.IO;
 using EasyLink.Program.Summary;
