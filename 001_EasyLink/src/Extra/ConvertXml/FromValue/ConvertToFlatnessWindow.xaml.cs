@@ -75,7 +75,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             }
             catch (Exception)
             {
-                EasyLink.MessageBox.ShowMe(strings.ValueToLarge, "");
+                EasyLink.Extra.MessageBox.ShowMe(strings.ValueToLarge, "");
                 SetUpDefaultValues();
                 // Resetting to the first line rebuilds the size list and can enable Convert again.
                 ConvertComboBox.SelectedIndex = 0;
@@ -215,7 +215,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 {
                     ConvertButton.IsEnabled = false;
                     SizeLabel.Content =  strings.MeasurementConsistOf + " " + strings.Unknown;
-                    EasyLink.MessageBox.ShowMe(strings.InvalidPointsInMeasurement, "");
+                    EasyLink.Extra.MessageBox.ShowMe(strings.InvalidPointsInMeasurement, "");
                     return;
                     //Ingen CB är tillgänglig och konvertering går inte att göra.
                 }

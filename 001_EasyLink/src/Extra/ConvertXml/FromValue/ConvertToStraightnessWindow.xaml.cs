@@ -143,7 +143,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 {
                     // Each sample is expected to be a StraightnessCalculations. j stays -1 for
                     // entries that do not match.
-                    j = ((StraightnessCalculations)myData.samples[i]).MeasurementPoints.Count();
+                    j = ((StraightnessCalculations)myData.samples[i]).MeasurementPoints.Count;
                 }
                 // A matching sample with no points is skipped, and ChosenLine then stays -1.
                 if (j > 0)

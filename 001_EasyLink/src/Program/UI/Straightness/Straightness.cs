@@ -108,7 +108,7 @@ namespace EasyLink.Program.UI.Straightness
     {
       try
       {
-        myAppID = Common.DCF_ApplicationID.Straightness;
+        myAppID = Measurements.Common.DCF_ApplicationID.Straightness;
         
         if (File.Exists(FilePath))
         {

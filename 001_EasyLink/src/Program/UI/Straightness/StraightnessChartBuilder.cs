@@ -5,6 +5,7 @@ using Measurements.Meta;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using OxyPlot.Series;
 using System;
 using System.Collections;
@@ -45,8 +46,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Straightness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotMargins = new OxyThickness(50, 0, 0, 40)
             };
             model.Axes.Add(new LinearAxis
@@ -184,8 +184,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Roundness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotType = PlotType.Polar,
                 PlotMargins = new OxyThickness(10, 10, 1, 10),
                 PlotAreaBorderColor = OxyColors.Transparent
@@ -207,8 +206,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Roundness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotType = PlotType.Polar,
                 PlotMargins = new OxyThickness(10, 10, 1, 10),
                 PlotAreaBorderColor = OxyColors.Transparent
