@@ -1,9 +1,11 @@
 using EasyLink.Extensions;
 using Measurements;
 using Measurements.Straightness;
+using Measurements.Meta;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using OxyPlot.Series;
 using System;
 using System.Collections;
@@ -44,8 +46,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Straightness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotMargins = new OxyThickness(50, 0, 0, 40)
             };
             model.Axes.Add(new LinearAxis
@@ -183,8 +184,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Roundness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotType = PlotType.Polar,
                 PlotMargins = new OxyThickness(10, 10, 1, 10),
                 PlotAreaBorderColor = OxyColors.Transparent
@@ -206,8 +206,7 @@ namespace EasyLink.Program.UI.Straightness
             PlotModel model = new PlotModel
             {
                 Title = "Roundness",
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
+                Legends = { new Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
                 PlotType = PlotType.Polar,
                 PlotMargins = new OxyThickness(10, 10, 1, 10),
                 PlotAreaBorderColor = OxyColors.Transparent
