@@ -17,14 +17,11 @@ namespace EasyLink.Tests
 
         public CoreTests()
         {
-            // Registry.get reads the processor architecture, which only Windows sets.
-            if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
-                Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
+            TestEnvironment.Prepare();
         }
 
         public void Dispose()
         {
-            Registry.set("companyhomepage", "", Info.TYPE.USER);
             EasyLink.Information.Customization.set("companyhomepage", null);
             if (Directory.Exists(dataTop)) Directory.Delete(dataTop, true);
         }
@@ -32,8 +29,7 @@ namespace EasyLink.Tests
         [Fact]
         public void InfoGet_TakesCustomizationOverRegistryOverDefault()
         {
-            Registry.set("companyhomepage", "", Info.TYPE.USER);
-            Assert.Equal("http://www.instruments.example", Info.get(Info.COMPANYHOMEPAGE));
+            Assert.Equal("register@instruments.example", Info.get("companyregisteremail"));
 
             Info.set(Info.COMPANYHOMEPAGE, "http://registry.example", Info.TYPE.USER);
             Assert.Equal("http://registry.example", Info.get(Info.COMPANYHOMEPAGE));

@@ -23,6 +23,7 @@ namespace EasyLink.Tests
 
         public ImportJobsTests()
         {
+            TestEnvironment.Prepare();
             Directory.CreateDirectory(dir);
         }
 
