@@ -8,18 +8,21 @@ using Xunit;
 
 namespace EasyLink.Tests
 {
-    // LogFile keeps its folder in static state, so these tests run one at a time.
-    [Collection("LogFile")]
+    // LogFile keeps its folder and switches in static state, so these tests run one at a time.
+    [Collection("Settings")]
     public class LogFileTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "el_logs_" + Guid.NewGuid().ToString("N"));
         readonly string savedDir = LogFile.CurrentLogDirectory;
+        readonly string savedFile = LogFile.CurrentLogFile;
 
         public LogFileTests() { Directory.CreateDirectory(dir); }
 
         public void Dispose()
         {
             LogFile.CurrentLogDirectory = savedDir;
+            LogFile.CurrentLogFile = savedFile;
+            LogFile.IncludeExtraInformation = false;
             Directory.Delete(dir, true);
         }
 
@@ -52,6 +55,22 @@ namespace EasyLink.Tests
             // A second call replaces the archive instead of failing on it.
             File.Delete(Path.Combine(dir, "logfile_2.txt"));
             Assert.Equal(new List<string> { "logfile_1.txt" }, Entries(LogFile.CompressAllLogFiles()));
+        }
+
+        // The Settings window's extra-log box switches IncludeExtraInformation.
+        [Fact]
+        public void ExtraInformationReachesTheLogOnlyWhenSwitchedOn()
+        {
+            string log = Path.Combine(dir, "logfile_x.txt");
+            LogFile.CurrentLogFile = log;
+
+            LogFile.IncludeExtraInformation = false;
+            LogFile.PrintToLogFileExtraInfo("hidden");
+            LogFile.IncludeExtraInformation = true;
+            LogFile.PrintToLogFileExtraInfo("shown");
+            LogFile.PrintToLogFileExtraInfo(new byte[] { (byte)'A', 0x0D });
+
+            Assert.Equal(new[] { "shown", "A", "0x0D" }, File.ReadAllLines(log));
         }
 
         [Fact]

@@ -1,0 +1,50 @@
+using System;
+using EasyLink.Extra;
+using EasyLink.Information;
+using Microsoft.Win32;
+using Xunit;
+
+namespace EasyLink.Tests
+{
+    // The settings live in one store (under Mono, the registry's file store), so these tests run
+    // one at a time.
+    [Collection("Settings")]
+    public class SettingsTests : IDisposable
+    {
+        public SettingsTests() { Prepare(); }
+
+        public void Dispose() { DeleteUserValues("licensenumber"); }
+
+        // Registry.get reads PROCESSOR_ARCHITECTURE, which only Windows sets. Under Mono the first
+        // compile of Info.get fails on Directories (its image fields are WPF types); later compiles
+        // succeed, and a test stores every setting its path reads so Directories is never reached.
+        internal static void Prepare()
+        {
+            if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
+                Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
+            try { Info.get("el_tests_warm_up"); } catch (TypeLoadException) { }
+        }
+
+        // Takes the values a test stored back out of the user's settings store (the registry).
+        internal static void DeleteUserValues(params string[] names)
+        {
+            using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\PriviBex\\EasyLink3\\RegData", true))
+            {
+                if (k == null) return;
+                foreach (string n in names) k.DeleteValue(n, false);
+            }
+        }
+
+        // The registration window's Validate button saves the number only through LicenseNumber.Save.
+        [Fact]
+        public void ValidateRefusesAnInvalidLicenceNumberAndKeepsTheStoredOne()
+        {
+            Info.set("licensenumber", "kept");
+            string typed = "12 34 56 78";
+
+            Assert.False(LicenseNumber.Check(ref typed));
+            Assert.False(LicenseNumber.Save("12 34 56 78"));
+            Assert.Equal("kept", Info.get("licensenumber"));
+        }
+    }
+}
