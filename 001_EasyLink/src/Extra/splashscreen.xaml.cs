@@ -202,7 +202,8 @@ namespace EasyLink.Extra
             {
                 case myStateType.INIT:
                     myState = myStateType.FADINGIN;
-                    OpacityStepCnt = 1.0 / showStepCnt;
+                    // One step per 100 ms tick, so the fade-in takes FADEINTIME seconds.
+                    OpacityStepCnt = 0.1 / FADEINTIME;
                     this.Opacity = OpacityStepCnt;
                     break;
                 case myStateType.FADINGIN:
@@ -222,10 +223,9 @@ namespace EasyLink.Extra
                     if (showStepCnt > FADESHOWTIME)
                     {
                         myState = myStateType.FADINGOUT;
-                        // The step comes from the elapsed show time. At about 3.1 s the step is
-                        // 1/3.1 ≈ 0.32, and the fade-out starts from that opacity.
-                        OpacityStepCnt = 1.0 / showStepCnt;
-                        this.Opacity = OpacityStepCnt;
+                        // One step per 100 ms tick, so the fade-out takes FADEOUTTIME seconds.
+                        OpacityStepCnt = 0.1 / FADEOUTTIME;
+                        this.Opacity = 1 - OpacityStepCnt;
                     }
                     break;
                 case myStateType.FADINGOUT:
