@@ -127,6 +127,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Index is 1-based, or the sheet's name.</summary>
+        [System.Runtime.CompilerServices.IndexerName("Sheet")]
         public object this[object Index]
         {
             get { return get_Item(Index); }

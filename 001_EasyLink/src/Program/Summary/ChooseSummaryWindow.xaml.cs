@@ -33,6 +33,7 @@ namespace EasyLink.Program.Summary
         public enum RESULTBUTTON { OK, CANCEL, EDIT, COPY, ERASE, NEW }
         public enum MODE { CHOOSE, EDIT }
         private string sDir = "";
+        private string dDir = "";
         private MODE myMode = MODE.CHOOSE;
         //===============================================
 
@@ -78,7 +79,6 @@ namespace EasyLink.Program.Summary
     /// </summary>
     public RESULTBUTTON ShowMeL(out string myChosenFileName, Measurements.Common.DCF_ApplicationID did = Measurements.Common.DCF_ApplicationID.GeneralApplication )
     {
-        string dDir="";
         chosenFileName = "";
         myChosenFileName = "";
         try
@@ -135,7 +135,7 @@ namespace EasyLink.Program.Summary
         if (Directory.GetFiles(sDir).Count() < 1)
         {
             //give DEFAULT template first time creating adir
-            string fromDefault = sDir + System.IO.Path.DirectorySeparatorChar.ToString() + @"default" + System.IO.Path.DirectorySeparatorChar.ToString() + @"default.xls";
+            string fromDefault = dDir + System.IO.Path.DirectorySeparatorChar.ToString() + @"default.xls";
             string toDefault = sDir + System.IO.Path.DirectorySeparatorChar.ToString() + @"default.xls";
             try
             {

@@ -403,7 +403,7 @@ namespace EasyLink.Program.Summary
                 LogFile.PrintToLogFile(e.ToString());
                 LogFile.PrintToLogFile("-----------------------------------------");
 
-                MessageBox.ShowMe(e.ToString(), Extra.strings.Error, null, MessageBox.TYPE.OK, MessageBox.IMAGE.NONE);
+                MessageBox.ShowMe(e.ToString(), strings.Error, null, MessageBox.TYPE.OK, MessageBox.IMAGE.NONE);
             }
 
             closeExcel();

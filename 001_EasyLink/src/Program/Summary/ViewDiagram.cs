@@ -287,7 +287,7 @@ namespace EasyLink.Program.Summary
                     LBar[localIndex].Value = new double[circleQuery.ElementAt(circleCount).Points.Count()];
                     // The label shows the position in ChosenCircles, not the circle's index in
                     // circleQuery.
-                    LBar[localIndex].Label = " - " + Translation.strings.Circle + " " + index.ToString() + " - ";
+                    LBar[localIndex].Label = " - " + strings.Circle + " " + index.ToString() + " - ";
 
                     valtmpMax = double.MinValue;
                     valtmpMin = double.MaxValue;
@@ -371,7 +371,7 @@ namespace EasyLink.Program.Summary
                     {
                         LBar[0].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)myData.samples.MeasurementPoints[loop]).HorizontalValue, angleParameter);
                     }
-                    LBar[0].Label = Translation.strings.Horizontal;
+                    LBar[0].Label = strings.Horizontal;
                     LBar[0].Colour = UI.CF.VBQColour(0, out myColCycle);
                 }
                 if (refDir == SummaryParser.DIRECTION.VER)
@@ -382,7 +382,7 @@ namespace EasyLink.Program.Summary
                     {
                         LBar[0].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)myData.samples.MeasurementPoints[loop]).VerticalValue, angleParameter);
                     }
-                    LBar[0].Label = Translation.strings.Vertical;
+                    LBar[0].Label = strings.Vertical;
                     LBar[0].Colour = UI.CF.VBQColour(0, out myColCycle);
                 }
                 // In the combined view the horizontal line takes colour 1 and the vertical colour
@@ -397,9 +397,9 @@ namespace EasyLink.Program.Summary
                         LBar[0].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)myData.samples.MeasurementPoints[loop]).HorizontalValue, angleParameter);
                         LBar[1].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)myData.samples.MeasurementPoints[loop]).VerticalValue, angleParameter);
                     }
-                    LBar[0].Label = Translation.strings.Horizontal;
+                    LBar[0].Label = strings.Horizontal;
                     LBar[0].Colour = UI.CF.VBQColour(1, out myColCycle);
-                    LBar[1].Label = Translation.strings.Vertical;
+                    LBar[1].Label = strings.Vertical;
                     LBar[1].Colour = UI.CF.VBQColour(0, out myColCycle);
                 }
 
@@ -460,7 +460,7 @@ namespace EasyLink.Program.Summary
                             {
                                 LBar[bitLoop].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.StraightnessCalculations)myData.samples[bitLoop]).MeasurementPoints[loop].Angle, angleParameter);
                             }
-                            LBar[bitLoop].Label = Translation.strings.Angle;
+                            LBar[bitLoop].Label = strings.Angle;
                             LBar[bitLoop].Colour = UI.CF.VBQColour(0, out myColCycle);
                         }
                         if (refDir == SummaryParser.DIRECTION.HOR)
@@ -470,7 +470,7 @@ namespace EasyLink.Program.Summary
                             {
                                 LBar[bitLoop].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)((Measurements.Straightness.StraightnessCalculations)myData.samples[bitLoop]).MeasurementPoints[loop]).HorizontalValue, angleParameter);
                             }
-                            LBar[bitLoop].Label = Translation.strings.Horizontal;
+                            LBar[bitLoop].Label = strings.Horizontal;
                             LBar[bitLoop].Colour = UI.CF.VBQColour(0, out myColCycle);
                         }
                         if (refDir == SummaryParser.DIRECTION.VER)
@@ -480,7 +480,7 @@ namespace EasyLink.Program.Summary
                             {
                                 LBar[bitLoop].Value[loop] = unitConverter.ToOutput(unitType, ((Measurements.Straightness.IStraightnessPoint)((Measurements.Straightness.StraightnessCalculations)myData.samples[bitLoop]).MeasurementPoints[loop]).VerticalValue, angleParameter);
                             }
-                            LBar[bitLoop].Label = Translation.strings.Vertical;
+                            LBar[bitLoop].Label = strings.Vertical;
                             LBar[bitLoop].Colour = UI.CF.VBQColour(0, out myColCycle);
                         }
                     }

@@ -65,32 +65,32 @@ namespace EasyLink.Program.Summary.BTA
                 if (rToken.IndexOf("/dist") > -1)
                 {
                     RefMode = 0;
-                    GraphLabel = global::UI.Resources.strings.Distance;
+                    GraphLabel = strings.Distance;
                 }
                 if (rToken.IndexOf("/angle") > -1)
                 {
                     RefMode = 10;
-                    GraphLabel = global::UI.Resources.strings.Angle;
+                    GraphLabel = strings.Angle;
                 }
                 if (rToken.IndexOf("/offset") > -1)
                 {
                     RefMode = 20;
-                    GraphLabel = global::UI.Resources.strings.Offset;
+                    GraphLabel = strings.Offset;
                 }
                 if (rToken.IndexOf("/shim") > -1)
                 {
                     RefMode = 30;
-                    GraphLabel = global::UI.Resources.strings.Shim;
+                    GraphLabel = strings.Shim;
                 }
                 if (rToken.IndexOf("/rh") > -1)
                 {
                     refDir = DIRECTION.HOR;
-                    GraphLabel = global::UI.Resources.strings.Horizontal;
+                    GraphLabel = strings.Horizontal;
                 }
                 if (rToken.IndexOf("/rv") > -1)
                 {
                     refDir = DIRECTION.VER;
-                    GraphLabel = global::UI.Resources.strings.Vertical;
+                    GraphLabel = strings.Vertical;
                 }
 
                 // The checks are substring tests, so order matters: "/tm" comes last and forces
@@ -216,7 +216,7 @@ namespace EasyLink.Program.Summary.BTA
             }
             catch (Exception err)
             {
-                ProgramTopWindow.ShowMessageToUser(global::UI.Resources.strings.Error +" " + err.ToString());
+                ProgramTopWindow.ShowMessageToUser(strings.Error +" " + err.ToString());
                 return false;
             }
 
@@ -309,7 +309,7 @@ namespace EasyLink.Program.Summary.BTA
                             }
                             catch (Exception)
                             {
-                                ProgramTopWindow.ShowMessageToUser(global::UI.Resources.strings.Error + " " + token + " " + global::UI.Resources.strings.NoRefPointsSpecifiec);
+                                ProgramTopWindow.ShowMessageToUser(strings.Error + " " + token + " " + strings.NoRefPointsSpecifiec);
                                 return false;
                             }
                         } break;
@@ -323,24 +323,24 @@ namespace EasyLink.Program.Summary.BTA
                                         // Three rows are reserved to match the three distance
                                         // values. Only the labels are written here, in column col.
                                         moveDown(range, 3, ref nextRow); 
-                                        sheet.Cells[row, col].Value2 = global::UI.Resources.strings.Feet; 
-                                        sheet.Cells[row + 1, col].Value2 = global::UI.Resources.strings.ThicknessMovable; 
-                                        sheet.Cells[row + 2, col].Value2 = global::UI.Resources.strings.ThicknessStationary; 
+                                        sheet.Cells[row, col].Value2 = strings.Feet; 
+                                        sheet.Cells[row + 1, col].Value2 = strings.ThicknessMovable; 
+                                        sheet.Cells[row + 2, col].Value2 = strings.ThicknessStationary; 
                                     } break;
                                 case 10: //Angle
                                     {
                                         moveDown(range, 1, ref nextRow); 
-                                        sheet.Cells[row, col].Value2 = global::UI.Resources.strings.Angle; 
+                                        sheet.Cells[row, col].Value2 = strings.Angle; 
                                     } break;
                                 case 20: // Offset
                                     {
                                         moveDown(range, 1, ref nextRow); 
-                                        sheet.Cells[row, col].Value2 = global::UI.Resources.strings.Offset;
+                                        sheet.Cells[row, col].Value2 = strings.Offset;
                                     } break;
                                 case 30: // Shim
                                     {
                                         moveDown(range, 1, ref nextRow); 
-                                        sheet.Cells[row, col].Value2 = global::UI.Resources.strings.Feet + " 1";
+                                        sheet.Cells[row, col].Value2 = strings.Feet + " 1";
                                     } break;
                             }
 

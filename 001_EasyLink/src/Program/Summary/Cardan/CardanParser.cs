@@ -404,21 +404,21 @@ namespace EasyLink.Program.Summary.Cardan
                                 // moveDown reserves the rows for the labels, and nextRow tells the
                                 // caller where to resume. Three rows are needed because distance
                                 // mode writes three labels.
-                                moveDown(range, 3, out nextRow);
+                                moveDown(range, 3, ref nextRow);
                                 sheet.Cells[row, col].Value2 = strings.DistanceSC;
                                 sheet.Cells[(row + 1), col].Value2 = strings.Distance12;
                                 sheet.Cells[(row + 2), col].Value2 = strings.ShaftDiameter;
                                 break;
                             case 10: // Angle
-                                moveDown(range, 1, out nextRow);
+                                moveDown(range, 1, ref nextRow);
                                 sheet.Cells[row, col].Value2 = strings.Angle;
                                 break;
                             case 20: // Offset
-                                moveDown(range, 1, out nextRow);
+                                moveDown(range, 1, ref nextRow);
                                 sheet.Cells[row, col].Value2 = strings.Offset;
                                 break;
                             case 50: // Shim --> Adjust feet
-                                moveDown(range, 1, out nextRow);
+                                moveDown(range, 1, ref nextRow);
                                 if(myData.Foot1Locked)
                                 sheet.Cells[row, col].Value2 = strings.Feet+" 2";
                                 else
@@ -437,7 +437,7 @@ namespace EasyLink.Program.Summary.Cardan
                         // The table takes one row per value: three for /dist, one for the others.
                         // calculatedOutPut is null when RefMode is -1, so Count() throws and the
                         // outer catch logs it and returns false.
-                        moveDown(range, calculatedOutPut.Count(), out nextRow);
+                        moveDown(range, calculatedOutPut.Count(), ref nextRow);
 
                         // For angle mode with a usable base length, that length is passed so that
                         // table values match the chart conversion. Otherwise null is passed and

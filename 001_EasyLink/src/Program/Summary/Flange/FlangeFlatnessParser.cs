@@ -12,6 +12,7 @@ using Measurements.Flatness;
 
 using EasyLink.Program.UI.FlangeFlatness;
 using System.Windows.Media.Imaging;
+using FlangeFlatness = Measurements.FlangeFlatness.FlangeFlatness;
 
 namespace EasyLink.Program.Summary.Flange
 {
@@ -1667,7 +1668,7 @@ namespace EasyLink.Program.Summary.Flange
                             {
                                 // A derived series is written by the shared output routine;
                                 // otherwise raw point values are written.
-                                if (!DoOutPutCalculations(range)) return false;
+                                if (!DoOutPutCalculations(range, null)) return false;
                             }
                             else
                             {
@@ -1695,7 +1696,7 @@ namespace EasyLink.Program.Summary.Flange
                         {
                             if (this.calculatedOutPut != null)
                             {
-                                if (!DoOutPutCalculations(range)) return false;
+                                if (!DoOutPutCalculations(range, null)) return false;
                             }
                             else
                             {

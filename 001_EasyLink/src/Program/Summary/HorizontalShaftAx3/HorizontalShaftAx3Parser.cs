@@ -6,7 +6,7 @@ using Measurements;
 using Measurements.Shaft.Train;
 using EasyLink.Program.UI;
 using EasyLink.Program.UI.HorizontalShaftAx3;
-using Measurements.UnitConverter;
+using static Measurements.UnitConverter;
 
 namespace EasyLink.Program.Summary.HorizontalShaftAx3
 {

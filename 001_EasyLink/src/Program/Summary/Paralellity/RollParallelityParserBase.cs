@@ -216,7 +216,7 @@ namespace EasyLink.Program.Summary.Paralellity
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
                         // Tolerance limits yield a single value, or null when no vertical
                         // tolerance type is set, and the callers skip output on null.
-                        if(myData.ToleranceDefinition.VerticalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
+                        if(myData.ToleranceDefinition.VerticalToleranceType != ParallelismToleranceType.None)
                             {
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.ToleranceDefinition.VerticalMinLimit;
@@ -228,7 +228,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
-                        if(myData.ToleranceDefinition.VerticalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
+                        if(myData.ToleranceDefinition.VerticalToleranceType != ParallelismToleranceType.None)
                             {
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.ToleranceDefinition.VerticalMaxLimit;
@@ -243,7 +243,7 @@ namespace EasyLink.Program.Summary.Paralellity
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
                         // Same rule as the vertical limits, gated on the horizontal tolerance
                         // type.
-                        if(myData.ToleranceDefinition.HorizontalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
+                        if(myData.ToleranceDefinition.HorizontalToleranceType != ParallelismToleranceType.None)
                             {
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.ToleranceDefinition.HorizontalMinLimit;
@@ -255,7 +255,7 @@ namespace EasyLink.Program.Summary.Paralellity
                     {
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = UnitType.UNITLEVEL;
-                        if(myData.ToleranceDefinition.HorizontalToleranceType != RollParallelity.TOLERANCETYPE.NONE)
+                        if(myData.ToleranceDefinition.HorizontalToleranceType != ParallelismToleranceType.None)
                         {
                         calculatedOutPut = new double[1];
                         calculatedOutPut[0] = myData.ToleranceDefinition.HorizontalMaxLimit;
@@ -313,7 +313,7 @@ namespace EasyLink.Program.Summary.Paralellity
                                     AngleBaseLengthX = AngleBaseLength;
                                     CalculatedOutPutUnitType = UnitType.UNITLEVEL;
                                 }
-                                else if (AngleBase == ANGLEBASE.DEFAULT || AngleBase == ANGLEBASE.GAP)
+                                else if (AngleBase == ANGLEBASE.APPDEFAULT || AngleBase == ANGLEBASE.GAP)
                                 {
                                     CalculatedOutPutUnitType = MyApp.appSettings.UnitTypeAngle;
                                 }
@@ -443,7 +443,7 @@ namespace EasyLink.Program.Summary.Paralellity
                             bool IsNormalAngle = RefMode == 30 || RefMode == 40 || RefMode == 60 || RefMode == 70 || RefMode == 80 || RefMode == 90;
                             if (IsNormalAngle && AngleBase == ANGLEBASE.APPDEFAULT)
                             {
-                                if (!DoOutPutCalculations(range)) return false;
+                                if (!DoOutPutCalculations(range, null)) return false;
                             }
                             else if (IsNormalAngle && AngleBase == ANGLEBASE.GAP)
                             {
@@ -460,7 +460,7 @@ namespace EasyLink.Program.Summary.Paralellity
                             }
                             else
                             {
-                                if (!DoOutPutCalculations(range)) return false;
+                                if (!DoOutPutCalculations(range, null)) return false;
                             }
                         }
                         }

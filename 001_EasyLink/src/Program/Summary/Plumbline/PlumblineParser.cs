@@ -385,7 +385,7 @@ namespace EasyLink.Program.Summary.Plumbline
                             {
                                 // moveDown makes room for one row per point and returns in nextRow
                                 // where processing continues.
-                                moveDown(range, calculatedOutPut.Count(), out nextRow);
+                                moveDown(range, calculatedOutPut.Count(), ref nextRow);
                                 // Numbers start at 1 and are written with a leading space, so each
                                 // cell stores text.
                                 for (int i = 0; i < calculatedOutPut.Count(); i++) sheet.Cells[row + i, col].Value2 = " " + (i + 1);
@@ -401,12 +401,12 @@ namespace EasyLink.Program.Summary.Plumbline
                             // In raw mode no point is a reference, so the column is only blanked.
                             if (RefMode == 0)
                             {
-                                moveDown(range, calculatedOutPut.Count(), out nextRow);
+                                moveDown(range, calculatedOutPut.Count(), ref nextRow);
                                 for (int i = 0; i < calculatedOutPut.Count(); i++) sheet.Cells[row + i, col].Value2 = "";
                             }
                             else if ((RefMode == 3))
                             {
-                                moveDown(range, calculatedOutPut.Count(), out nextRow);
+                                moveDown(range, calculatedOutPut.Count(), ref nextRow);
                                 sheet.Cells[row, col].Value2 = strings.REF;
                                 for (int i = 1; i < calculatedOutPut.Count(); i++) sheet.Cells[row + i, col].Value2 = "";
                             }
@@ -414,7 +414,7 @@ namespace EasyLink.Program.Summary.Plumbline
                             {
                                 if (refDir == DIRECTION.HOR)
                                 {
-                                    moveDown(range, myData.Line93.Count, out nextRow);
+                                    moveDown(range, myData.Line93.Count, ref nextRow);
                                     for (int i = 0; i < myData.Line93.Count; i++)
                                     {
                                         // IsReferencePoint takes the 1-based point number, so it
@@ -425,7 +425,7 @@ namespace EasyLink.Program.Summary.Plumbline
                                 }
                                 else
                                 {
-                                    moveDown(range, myData.Line612.Count, out nextRow);
+                                    moveDown(range, myData.Line612.Count, ref nextRow);
                                     for (int i = 0; i < myData.Line612.Count; i++)
                                     {
                                         if (myData.Line612.IsReferencePoint(i + 1)) sheet.Cells[row + i, col].Value2 = strings.REF;
@@ -438,7 +438,7 @@ namespace EasyLink.Program.Summary.Plumbline
                         {
                             if (refDir == DIRECTION.HOR)
                             {
-                                moveDown(range, myData.Line93.Count, out nextRow);
+                                moveDown(range, myData.Line93.Count, ref nextRow);
                                 for (int i = 0; i < myData.Line93.Count; i++)
                                 {
                                     // The markers come from the original record's on-screen
@@ -450,7 +450,7 @@ namespace EasyLink.Program.Summary.Plumbline
                             }
                             else
                             {
-                                moveDown(range, myData.Line612.Count, out nextRow);
+                                moveDown(range, myData.Line612.Count, ref nextRow);
                                 for (int i = 0; i < myData.Line612.Count; i++)
                                 {
                                     if (myDataOriginal.Line612.IsReferencePoint(i + 1)) sheet.Cells[row + i, col].Value2 = strings.REF;
@@ -465,8 +465,8 @@ namespace EasyLink.Program.Summary.Plumbline
                         if (!DoCalculations()) return false;
                         // Rows are made room for before the table is written at the command's
                         // position.
-                        moveDown(range, calculatedOutPut.Count(), out nextRow);
-                        if (!DoOutPutCalculations(range)) return false;
+                        moveDown(range, calculatedOutPut.Count(), ref nextRow);
+                        if (!DoOutPutCalculations(range, null)) return false;
                         break;
                         #endregion
                 }

@@ -76,7 +76,7 @@ namespace EasyLink.Program.Summary.Twist
               {
                 // Any failure while drawing or pasting is reported with the reference-point
                 // message.
-                UI.ProgramTopWindow.ShowMessageToUser(UI.strings.Error + " " + this.token + " " + UI.strings.NoRefPointsSpecifiec);
+                UI.ProgramTopWindow.ShowMessageToUser(strings.Error + " " + this.token + " " + strings.NoRefPointsSpecifiec);
                 return false;
               }
 

@@ -86,7 +86,7 @@ namespace EasyLink.Program.Summary.Value
           this.MultiChart = 0;
           this.ChartMode = 0;
 
-          this.GraphLabel = UI.strings.TotalLevel;
+          this.GraphLabel = strings.TotalLevel;
           this.detector = Detector.None;
 
           if (s.IndexOf("#tblval") > -1 || s.IndexOf("#tbl") > -1)
@@ -131,40 +131,40 @@ namespace EasyLink.Program.Summary.Value
           if (s.IndexOf("/ra") > -1)
           {
             this.RefMode = 0;
-            this.GraphLabel = UI.strings.Raw;
+            this.GraphLabel = strings.Raw;
           }
           
           if (s.IndexOf("/r2") > -1)
           {
             this.RefMode = 3;
-            this.GraphLabel = UI.strings.Reference;
+            this.GraphLabel = strings.Reference;
           }
 
           if (s.IndexOf("/rb") > -1)
           {
             this.RefMode = 4;
-            this.GraphLabel = UI.strings.AverageCentered;
+            this.GraphLabel = strings.AverageCentered;
             this.CalcMode = 4;
           }
 
           if (s.IndexOf("/rb+") > -1)
           {
             this.RefMode = 41;
-            this.GraphLabel = UI.strings.Positive;
+            this.GraphLabel = strings.Positive;
             this.CalcMode = 4;
           }
 
           if (s.IndexOf("/rb-") > -1)
           {
             this.RefMode = 42;
-            this.GraphLabel = UI.strings.Negative;
+            this.GraphLabel = strings.Negative;
             this.CalcMode = 4;
           }
 
           if (s.IndexOf("/rbz") > -1)
           {
             this.RefMode = 5;
-            this.GraphLabel = UI.strings.Closest;
+            this.GraphLabel = strings.Closest;
             this.CalcMode = 4;
           }
 
@@ -175,7 +175,7 @@ namespace EasyLink.Program.Summary.Value
             this.ChartMode = 3;
             this.CalcMode = 3;
             this.RefMode = 61;
-            this.GraphLabel = UI.strings.Waviness + " 1";
+            this.GraphLabel = strings.Waviness + " 1";
           }
 
           // "/xws2" and "/xws3" both contain "/xws", so they must come after it to replace mode 61
@@ -185,7 +185,7 @@ namespace EasyLink.Program.Summary.Value
             this.ChartMode = 3;
             this.CalcMode = 3;
             this.RefMode = 62;
-            this.GraphLabel = UI.strings.Waviness + " 2";
+            this.GraphLabel = strings.Waviness + " 2";
           }
 
           if (s.IndexOf("/xws3") > -1)
@@ -193,7 +193,7 @@ namespace EasyLink.Program.Summary.Value
             this.ChartMode = 3;
             this.CalcMode = 3;
             this.RefMode = 63;
-            this.GraphLabel = UI.strings.Waviness + " 3";
+            this.GraphLabel = strings.Waviness + " 3";
           }
 
           // ref points
@@ -226,13 +226,13 @@ namespace EasyLink.Program.Summary.Value
           if (s.IndexOf("/graph") > -1)
           {
             this.RefMode2 = 100;
-            this.GraphLabel = UI.strings.GraphView;
+            this.GraphLabel = strings.GraphView;
           }
 
           if (s.IndexOf("/time") > -1)
           {
             this.RefMode2 = 300;
-            this.GraphLabel = UI.strings.Date;
+            this.GraphLabel = strings.Date;
           }
 
 
@@ -537,7 +537,7 @@ namespace EasyLink.Program.Summary.Value
         {
           // Reports the error to the user and returns false; the partly filled output is left as
           // it is.
-          UI.ProgramTopWindow.ShowMessageToUser(UI.strings.Error + " " + e.ToString());
+          UI.ProgramTopWindow.ShowMessageToUser(strings.Error + " " + e.ToString());
           return false;
         }
 

@@ -48,7 +48,7 @@ namespace EasyLink.Program.Summary.VerticalShaft
                 CalcMode = CALCMODE.ALL;
                 MultiChart = MULTICHART.SINGLE;
 
-                ChartMode = default(CHARTMODE);
+                ChartMode = 0;
                 GraphLabel = strings.TotalLevel;
 
                 ParseForPointSelection(tokenLower);
@@ -84,16 +84,16 @@ namespace EasyLink.Program.Summary.VerticalShaft
                 // default chart mode.
                 if (tokenLower.IndexOf("/t2dl") > -1) ChartMode = CHARTMODE.LAS;
                 if (tokenLower.IndexOf("/t2db") > -1) ChartMode = CHARTMODE.BAR;
-                if (tokenLower.IndexOf("/t2da") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t2ds") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t2dp") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t2dx") > -1) ChartMode = default(CHARTMODE);
+                if (tokenLower.IndexOf("/t2da") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t2ds") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t2dp") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t2dx") > -1) ChartMode = 0;
 
                 if (tokenLower.IndexOf("/t2dc") > -1) ChartMode = CHARTMODE.CPL;
-                if (tokenLower.IndexOf("/t3dc") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t3dl") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t3da") > -1) ChartMode = default(CHARTMODE);
-                if (tokenLower.IndexOf("/t3ds") > -1) ChartMode = default(CHARTMODE);
+                if (tokenLower.IndexOf("/t3dc") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t3dl") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t3da") > -1) ChartMode = 0;
+                if (tokenLower.IndexOf("/t3ds") > -1) ChartMode = 0;
 
                 // Checked last, so "/tm" overrides any chart switch above and forces a
                 // multi-measurement line chart.
