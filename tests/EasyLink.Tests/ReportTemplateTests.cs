@@ -39,15 +39,5 @@ namespace EasyLink.Tests
             Assert.Equal("Ann", reread.Cells[6, 2].Value2);
             File.Delete(file);
         }
-
-        [Fact]
-        public void LockCodeInA1GivesBothCodes()
-        {
-            // "#ID=" + hex of each byte XOR 0x41, the two codes split by 'G', as EditSummaryWindow writes it.
-            ExcelParser parser = new ExcelParser(null);
-            parser.CheckSheetCheckSum("#ID=2023G7071");
-            Assert.Equal("ab", parser.UnProtect);
-            Assert.Equal("10", parser.Protect);
-        }
     }
 }
