@@ -49,50 +49,50 @@ namespace EasyLink.Program.Summary
         {
             switch (appId)
             {
-                case DCF_ApplicationID.BTA:
+                case DCF_ApplicationID.AppId_BTA:
                     BTA.BTAParser bta = new BTA.BTAParser();
                     bta.SetRecord(new BTACalculationsSaveLoad().LoadFile(filePath));
                     return bta;
-                case DCF_ApplicationID.SHAFT_CARDAN:
+                case DCF_ApplicationID.AppId_ShaftCardan:
                     Cardan.CardanParser cardan = new Cardan.CardanParser();
                     cardan.SetRecord(new CardanShaftXml().Load(filePath));
                     return cardan;
-                case DCF_ApplicationID.FLANGE_PARALLELLITY:
+                case DCF_ApplicationID.AppId_FlangeParallellity:
                     FlangeParalellity.FlangeParalellityParser flange = new FlangeParalellity.FlangeParalellityParser();
                     flange.SetRecord(new FlangeParallellityXml().Load(filePath));
                     return flange;
-                case DCF_ApplicationID.SHAFT_TRAIN:
+                case DCF_ApplicationID.AppId_ShaftMachineTrain:
                     MachineTrain.MachineTrainParser train = new MachineTrain.MachineTrainParser();
                     train.SetRecord(TrainMeasurementXml.LoadFromFile(filePath, null));
                     return train;
-                case DCF_ApplicationID.PARALELLITY:
+                case DCF_ApplicationID.AppId_Parallelity:
                     Paralellity.ParalellityParser paralellity = new Paralellity.ParalellityParser();
                     paralellity.SetRecord(new ParalellityXml().Load(filePath));
                     return paralellity;
-                case DCF_ApplicationID.PARALLELITY_A:
-                case DCF_ApplicationID.PARALLELITY_B:
-                    Paralellity.RollParallelityParserBase roll = appId == DCF_ApplicationID.PARALLELITY_A
+                case DCF_ApplicationID.AppId_Paraprism:
+                case DCF_ApplicationID.AppId_Paralens:
+                    Paralellity.RollParallelityParserBase roll = appId == DCF_ApplicationID.AppId_Paraprism
                         ? (Paralellity.RollParallelityParserBase)new Paralellity.RollParallelityParserA() : new Paralellity.RollParallelityParserB();
-                    Measurements.RollParallelity.RollingMillBase mill = appId == DCF_ApplicationID.PARALLELITY_A
-                        ? (Measurements.RollParallelity.RollingMillBase)YAXLibSerializerUtils.DeserializeFromFile(filePath, typeof(Measurements.RollParallelity.RollingMillLens))
-                        : (Measurements.RollParallelity.RollingMillBase)YAXLibSerializerUtils.DeserializeFromFile(filePath, typeof(Measurements.RollParallelity.RollingMillPrism));
+                    Measurements.RollParallelity.RollingMillBase mill = appId == DCF_ApplicationID.AppId_Paraprism
+                        ? (Measurements.RollParallelity.RollingMillBase)YAXLibSerializerUtils.DeserializeFromFile(filePath, typeof(Measurements.RollParallelity.RollingMillPrism))
+                        : (Measurements.RollParallelity.RollingMillBase)YAXLibSerializerUtils.DeserializeFromFile(filePath, typeof(Measurements.RollParallelity.RollingMillLens));
                     mill.SetupAfterLoad(false);
                     mill.FilePath = filePath;
                     roll.SetRecord(mill);
                     return roll;
-                case DCF_ApplicationID.SPINDLE:
+                case DCF_ApplicationID.AppId_SpindleDirection:
                     Spindle.SpindleParser spindle = new Spindle.SpindleParser();
                     spindle.SetRecord(new SpindleXml().Load(filePath));
                     return spindle;
-                case DCF_ApplicationID.SQUARNESS:
+                case DCF_ApplicationID.AppId_Squareness:
                     Squarness.SquarnessParser squarness = new Squarness.SquarnessParser();
                     squarness.SetRecord(new SquarnessXml().Load(filePath));
                     return squarness;
-                case DCF_ApplicationID.SHAFT_VERTICAL:
+                case DCF_ApplicationID.AppId_ShaftVertical:
                     VerticalShaft.VerticalShaftParser vertical = new VerticalShaft.VerticalShaftParser();
                     vertical.SetRecord(VerticalShaftXml.Load(filePath));
                     return vertical;
-                case DCF_ApplicationID.VIBROMETER:
+                case DCF_ApplicationID.AppId_Vibrometer:
                     Measurements.Vibrometer.Vibrometer vibrometer = new Measurements.Vibrometer.Vibrometer();
                     new VibrometerXml(vibrometer).LoadFile(filePath);
                     vibrometer.FilePath = filePath;

@@ -21,7 +21,7 @@ namespace EasyLink.Program.UI.FlangeParalellity
 
         public Bitmap GetImage(int width, int height, Color background, CHARTYPE type)
         {
-            double[] values = myData.Records.Select(r => myData.UnitConverter.ToOutput(Measurements.UnitType.Distance, r.ValueY)).ToArray();
+            double[] values = myData.Records.Select(r => myData.UnitConverter.ToOutput(Measurements.UnitType.AngleFractionShaftDefault, r.ValueY)).ToArray();
             return ReportChart.Draw(width, height, background, type.ToString(), Enumerable.Range(1, values.Length).Select(i => i.ToString()).ToArray(), values);
         }
     }

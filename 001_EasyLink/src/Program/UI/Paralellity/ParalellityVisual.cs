@@ -27,7 +27,7 @@ namespace EasyLink.Program.UI.Paralellity
             for (int i = 0; i < myData.Count; i++)
             {
                 labels.Add(myData[i].name);
-                values.Add(myData.UnitConverter.ToOutput(Measurements.UnitType.Distance, myData[i].y));
+                values.Add(myData.UnitConverter.ToOutput(Measurements.UnitType.AngleFractionRollDefault, myData[i].y));
             }
             return ReportChart.Draw(width, height, background, type.ToString(), labels, values);
         }
