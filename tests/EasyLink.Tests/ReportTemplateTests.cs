@@ -14,7 +14,7 @@ namespace EasyLink.Tests
     {
         private static string CopyDefaultTemplate()
         {
-            string dir = Path.GetDirectoryName(typeof(SummaryParser).Assembly.Location);
+            string dir = System.AppDomain.CurrentDomain.BaseDirectory;
             string copy = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xls");
             File.Copy(Path.Combine(dir, "template", "bta", "default.xls"), copy);
             return copy;

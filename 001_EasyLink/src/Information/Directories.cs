@@ -351,6 +351,13 @@ namespace EasyLink.Information
                     break;
             }
 
+            // A type's own template folder is made on first use, as the top template folder is,
+            // so that the report window finds it.
+            if (getDir != null && key.EndsWith("templatedir") && !Directory.Exists(getDir))
+            {
+                Directory.CreateDirectory(getDir);
+            }
+
             return getDir;
         }
         #endregion

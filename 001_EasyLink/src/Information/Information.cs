@@ -351,7 +351,7 @@ namespace EasyLink.Information
                     break;
                 case Measurements.Common.DCF_ApplicationID.AppId_Paraprism:
                     templateDir = Info.get("parallelityAtemplatedir");
-                    defaultTemplateDir = Info.get("paralellityAtemplatedefaultdir");
+                    defaultTemplateDir = Info.get("parallelityAtemplatedefaultdir");
                     break;
                 case Measurements.Common.DCF_ApplicationID.AppId_Paralens:
                     templateDir = Info.get("parallelityBtemplatedir");
