@@ -116,6 +116,15 @@ namespace EasyLink
             myCOMPort.ReadOldCOMPortsAndStart(this);
 
             new ImportVBCSD2(this).CheckIfToImport();
+
+            Extra.SplashScreen splash = new Extra.SplashScreen();
+            if (splash.IsSplash()) splash.Show(); else splash.Close();
+
+            // News, updates and banners; the check may open a tip window, so its thread is STA.
+            System.Threading.Thread check = new System.Threading.Thread(() => Network.Check.GetInformation(false, true));
+            check.SetApartmentState(System.Threading.ApartmentState.STA);
+            check.IsBackground = true;
+            check.Start();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -220,6 +229,106 @@ namespace EasyLink
             {
                 TreeDisplayUnit.EraseItem(node);
             }
+        }
+
+        /// <summary>
+        /// The file of the selected node in the tree the command came from, or null.
+        /// </summary>
+        private string SelectedFile(object sender)
+        {
+            TreeEasyLink node = SelectedNode(sender is TreeView ? (TreeView)sender : ActiveTree(sender));
+            if (node == null || !node.IsFileItem() || !File.Exists(node.LPath)) return null;
+            return node.LPath;
+        }
+
+        /// <summary>
+        /// Opens the selected measurement file in the viewer for its application id.
+        /// </summary>
+        private void Open_Click(object sender, RoutedEventArgs e)
+        {
+            string path = SelectedFile(sender);
+            if (path == null) return;
+            Measurements.Common.DCF_ApplicationID appId = Measurements.Utilities.Xml.MeasurementXml.Load(path).AppId;
+            Program.UI.ProgramTopWindow w = null;
+            switch (appId)
+            {
+                case Measurements.Common.DCF_ApplicationID.AppId_Flatness: w = new Program.UI.Flatness.Flatness(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_FlangeFlatness: w = new Program.UI.FlangeFlatness.FlangeFlatness(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal_AX3:
+                case Measurements.Common.DCF_ApplicationID.AppId_ShaftHorizontal: w = new Program.UI.HorizontalShaftAx3.HorizontalShaftAx3(this, appId); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_Plumbline: w = new Program.UI.Plumbline.Plumbline(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_Twist: w = new Program.UI.Twist.Twist(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_Values: w = new Program.UI.Value.Value(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_Straightness: w = new Program.UI.Straightness.Straightness(this); break;
+                case Measurements.Common.DCF_ApplicationID.AppId_StraightnessMultiPoints:
+                    Program.UI.Straightness.StraightnessWindow sw = new Program.UI.Straightness.StraightnessWindow();
+                    sw.LoadData(path);
+                    sw.Show();
+                    return;
+                case Measurements.Common.DCF_ApplicationID.AppId_Roundness:
+                case Measurements.Common.DCF_ApplicationID.AppId_RoundnessXY:
+                    OpenRoundness_Click(sender, e);
+                    return;
+                default:
+                    // Types without a viewer go straight to their report.
+                    Report_Click(sender, e);
+                    return;
+            }
+            w.LoadData(path);
+            w.Show();
+        }
+
+        private void OpenRoundness_Click(object sender, RoutedEventArgs e)
+        {
+            string path = SelectedFile(sender);
+            if (path == null) return;
+            Program.UI.Straightness.RoundnessWindow rw = new Program.UI.Straightness.RoundnessWindow();
+            rw.LoadData(path);
+            rw.Show();
+        }
+
+        /// <summary>
+        /// Report on the selected file of a type that has no viewer of its own.
+        /// </summary>
+        private void Report_Click(object sender, RoutedEventArgs e)
+        {
+            string path = SelectedFile(sender);
+            if (path == null) return;
+            Program.Summary.Report.Generate(this, path, Measurements.Utilities.Xml.MeasurementXml.Load(path).AppId);
+        }
+
+        private void Templates_Click(object sender, RoutedEventArgs e)
+        {
+            Program.Summary.CreateSummaryWindow.SUMMARYTYPE type = (Program.Summary.CreateSummaryWindow.SUMMARYTYPE)Enum.Parse(
+                typeof(Program.Summary.CreateSummaryWindow.SUMMARYTYPE), (string)((MenuItem)sender).Tag);
+            new Program.Summary.CreateSummaryWindow(this, type).Show();
+        }
+
+        private void Settings_Click(object sender, RoutedEventArgs e)
+        {
+            Extra.SettingWindow.RESULTBUTTON r = new Extra.SettingWindow(this).ShowMe();
+            Directories.ReLoadRunTimeData();
+            if (r == Extra.SettingWindow.RESULTBUTTON.RESTART)
+            {
+                Default.DoRestart();
+                Close();
+            }
+        }
+
+        private void About_Click(object sender, RoutedEventArgs e)
+        {
+            // CLOSE means an update download was started.
+            if (Extra.AboutWindow.ShowMe(this) == Extra.AboutWindow.RESULTBUTTON.CLOSE) Close();
+        }
+
+        private void SupportEmail_Click(object sender, RoutedEventArgs e)
+        {
+            Extra.AboutWindow.CreateSupportEmail(this);
+        }
+
+        private void Register_Click(object sender, RoutedEventArgs e)
+        {
+            Extra.UserWindow.Show(this, Extra.UserWindow.TYPE.REGISTER);
         }
 
         private void Print_Click(object sender, RoutedEventArgs e)
