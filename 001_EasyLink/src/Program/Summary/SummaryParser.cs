@@ -1066,7 +1066,7 @@ namespace EasyLink.Program.Summary
                 case "#EASYREG":
                     string @is, val1;
                     @is = Info.get("username", "", null);
-                    val1 = Info.get("usercompany", "", null);
+                    val1 = Info.get("usercompanyname", "", null);
                     range.Value2 = @is + ", " + val1;
                     break;
                 case "#EASYVER":

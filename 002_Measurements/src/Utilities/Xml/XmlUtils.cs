@@ -97,7 +97,7 @@ namespace Measurements.Utilities.Xml
             XmlDeclaration myDeclaration = xdoc.CreateXmlDeclaration("1.0", "UTF-8", null);
             xdoc.InsertBefore(myDeclaration, xdoc.DocumentElement);
             if (Mode == 1)
-                mtMeasurements = xdoc.CreateElement("mt", "measurements", "http://www.jaldevo.se/machinetrain");
+                mtMeasurements = xdoc.CreateElement("mt", "measurements", TrainMeasurementXml.XmlSchemaURI);
             else
                 mtMeasurements = xdoc.CreateElement("measurements");
             xdoc.AppendChild(mtMeasurements);
