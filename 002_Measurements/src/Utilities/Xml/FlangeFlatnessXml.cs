@@ -134,7 +134,6 @@ namespace Measurements.Utilities.Xml
                 // defaults apart from the two flags.
                 point.Record.IsInterpolated = point.IsInterpolated;
                 flatness.GetCircle(point.Circle).PointsRaw[point.Index - 1].IsInterpolated = point.IsInterpolated;
-                flatness.GetCircle(point.Circle).PointsRaw[point.Index - 1].IsReference = point.IsReference;
                 if (point.IsMeasured || point.IsInterpolated)
                 {
                     flatness.GetCircle(point.Circle).PointsRaw[point.Index - 1].Record = point.Record;
@@ -143,6 +142,9 @@ namespace Measurements.Utilities.Xml
                     flatness.AddTemperature(ReadDoubleNullable(point.Record.DetectorTemperature));
                     flatness.AddDetectorSerial(point.Record.DetectorSerialNumber);
                 }
+                // Set after the record, since the reference plane takes the point's value when it
+                // becomes a reference.
+                flatness.GetCircle(point.Circle).PointsRaw[point.Index - 1].IsReference = point.IsReference;
             }
 
             // Relies on sectFlatness having been created in LoadFlangeData under the same
