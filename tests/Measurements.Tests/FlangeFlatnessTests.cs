@@ -10,21 +10,24 @@ namespace Measurements.Tests
 {
     public class FlangeFlatnessTests
     {
-        // One circle, diameter 200, four points at 0, 90, 180 and 270 degrees.
-        static string Unit(int index, string y, bool isRef = false)
+        // One circle, diameter 200, points evenly spread from 0 degrees clockwise; an empty value is
+        // an unmeasured point.
+        internal static string File(string values = "1 2 3 2", string reference = "", bool refPoint1 = false)
         {
-            return "<data time='20200101120000'><unit><serial>77</serial><circle>A</circle><point_number>" + index + "</point_number>"
-                + "<angle>" + (index - 1) * 90 + "</angle>" + y + "<ref>" + isRef + "</ref><point_measuered>" + (y.Length > 0) + "</point_measuered>"
-                + "<detector_temperature>20</detector_temperature></unit></data>";
-        }
-
-        internal static string File(string y2 = "<y>2</y>", string reference = "", bool refPoint1 = false)
-        {
+            string[] ys = values.Split(' ');
+            string units = "";
+            for (int i = 0; i < ys.Length; i++)
+            {
+                string y = ys[i] == "-" ? "" : "<y>" + ys[i] + "</y>";
+                units += "<data time='20200101120000'><unit><serial>77</serial><circle>A</circle><point_number>" + (i + 1) + "</point_number>"
+                    + "<angle>" + i * 360 / ys.Length + "</angle>" + y + "<ref>" + (i == 0 && refPoint1) + "</ref>"
+                    + "<point_measuered>" + (y.Length > 0) + "</point_measuered><detector_temperature>20</detector_temperature></unit></data>";
+            }
             return "<?xml version='1.0' encoding='UTF-8'?><measurements><header><software_version>Version 8.1</software_version>"
-                + "<program>6</program><name>flange</name><flange_data><points_per_circle>4</points_per_circle>"
+                + "<program>6</program><name>flange</name><flange_data><points_per_circle>" + ys.Length + "</points_per_circle>"
                 + "<number_of_circles>1</number_of_circles><diameter-a>200</diameter-a><start_angle>0</start_angle>"
                 + "<anti_clockwise>False</anti_clockwise><number_of_sections>0</number_of_sections></flange_data></header>"
-                + "<measurement>" + Unit(1, "<y>1</y>", refPoint1) + Unit(2, y2) + Unit(3, "<y>3</y>") + Unit(4, "<y>2</y>") + "</measurement>"
+                + "<measurement>" + units + "</measurement>"
                 + "<view><reference>" + reference + "</reference><taper>0,0</taper></view></measurements>";
         }
 
@@ -75,7 +78,7 @@ namespace Measurements.Tests
         [Fact]
         public void InterpolateMissingValues_FillsUnmeasuredPointByAngle()
         {
-            using (var f = new TestFile(File(y2: "")))
+            using (var f = new TestFile(File("1 - 3 2")))
             {
                 Flange flange = new FlangeFlatnessXml().Load(f.Path);
                 Assert.Equal(3, flange.MeasuredPoints.Count);
@@ -118,6 +121,72 @@ namespace Measurements.Tests
                 FlangeFlatnessXml xml = new FlangeFlatnessXml();
                 xml.Load(f.Path);
                 Assert.Throws<Exception>(() => xml.GetSectionedFlangeFlatness());
+            }
+        }
+    
+        [Fact]
+        public void Waviness_OfSaddleIsItsPeakToPeak()
+        {
+            using (var f = new TestFile(File("0 1 0 1")))
+            {
+                Flange flange = new FlangeFlatnessXml().Load(f.Path);
+
+                Assert.All(flange.CalculateMaxWaviness(90), w => Assert.Equal(1, w, 6));
+                Assert.All(flange.CalculateWaviness(2), w => Assert.Equal(1, w, 6));
+            }
+        }
+
+        [Fact]
+        public void GravityCompensation_RemovesTwoThetaSagAndResets()
+        {
+            // cos(2 theta) at 45 degree steps.
+            using (var f = new TestFile(File("1 0 -1 0 1 0 -1 0")))
+            {
+                Flange flange = new FlangeFlatnessXml().Load(f.Path);
+
+                flange.SetGravityCompensation();
+                Assert.Equal(2, flange.ReferenceHandler.GravityCompensationP2P, 6);
+                Assert.All(flange.MeasuredValues, v => Assert.Equal(0, v, 6));
+
+                flange.ResetGravityCompensation();
+                Assert.True(double.IsNaN(flange.ReferenceHandler.GravityCompensationP2P));
+                Assert.Equal(1, flange.MeasuredValues[0], 9);
+            }
+        }
+    
+        // Four sections of a flat flange (8 points, overlap 2); each section was zeroed at another
+        // height: section k reads k - 1 everywhere.
+        static string SectionedFile()
+        {
+            string sections = "";
+            for (int k = 0; k < 4; k++)
+            {
+                sections += "<section><section_measurement>";
+                for (int i = 1; i <= 4; i++)
+                    sections += "<data><unit><circle>A</circle><point_number>" + (2 * k + i) + "</point_number><y>" + k
+                        + "</y><point_measuered>True</point_measuered></unit></data>";
+                sections += "</section_measurement></section>";
+            }
+            return "<measurements><header><name>sectioned</name><program>6</program><flange_data>"
+                + "<points_per_circle>8</points_per_circle><number_of_circles>1</number_of_circles><diameter-a>200</diameter-a>"
+                + "<overlap_number>2</overlap_number><number_of_sections>4</number_of_sections></flange_data></header>"
+                + "<measurement/><sections>" + sections + "</sections></measurements>";
+        }
+
+        [Fact]
+        public void SectionedFile_SplicesSectionsIntoFlatFlange()
+        {
+            using (var f = new TestFile(SectionedFile()))
+            {
+                FlangeFlatnessXml xml = new FlangeFlatnessXml();
+                Flange loaded = xml.Load(f.Path);
+                Assert.Equal(4, loaded.Config.NumberOfSections);
+
+                Flange flange = xml.GetSectionedFlangeFlatness().ConvertToUnsectionedFlange();
+                flange.InterpolateMissingValues();
+
+                Assert.Equal(8, flange.MeasuredPoints.Count);
+                Assert.Equal(0, flange.Statistics.PeakToPeak, 6);
             }
         }
     }
