@@ -12,7 +12,7 @@ namespace Measurements.Tests
     {
         // One circle, diameter 200, points evenly spread from 0 degrees clockwise; an empty value is
         // an unmeasured point.
-        internal static string File(string values = "1 2 3 2", string reference = "", bool refPoint1 = false)
+        internal static string File(string values = "1 2 3 2", string reference = "", bool refPoint1 = false, string flangeData = "")
         {
             string[] ys = values.Split(' ');
             string units = "";
@@ -26,7 +26,7 @@ namespace Measurements.Tests
             return "<?xml version='1.0' encoding='UTF-8'?><measurements><header><software_version>Version 8.1</software_version>"
                 + "<program>6</program><name>flange</name><flange_data><points_per_circle>" + ys.Length + "</points_per_circle>"
                 + "<number_of_circles>1</number_of_circles><diameter-a>200</diameter-a><start_angle>0</start_angle>"
-                + "<anti_clockwise>False</anti_clockwise><number_of_sections>0</number_of_sections></flange_data></header>"
+                + "<anti_clockwise>False</anti_clockwise><number_of_sections>0</number_of_sections>" + flangeData + "</flange_data></header>"
                 + "<measurement>" + units + "</measurement>"
                 + "<view><reference>" + reference + "</reference><taper>0,0</taper></view></measurements>";
         }
@@ -187,6 +187,33 @@ namespace Measurements.Tests
 
                 Assert.Equal(8, flange.MeasuredPoints.Count);
                 Assert.Equal(0, flange.Statistics.PeakToPeak, 6);
+            }
+        }
+    
+        [Theory]
+        [InlineData("Custom", false)]
+        [InlineData("None", true)]
+        [InlineData("custom", true)]    // names are case-sensitive; unknown means None
+        public void ToleranceFromFile_ChecksGlobalLimits(string type, bool thirdPointPasses)
+        {
+            string tolerance = "<tolerance_definition><toleranceType>" + type + "</toleranceType>"
+                + "<globalMaxLimit>2.5</globalMaxLimit><globalMinLimit>0</globalMinLimit></tolerance_definition>";
+            using (var f = new TestFile(File(flangeData: tolerance)))
+            {
+                FlangeCircle circle = new FlangeFlatnessXml().Load(f.Path).GetCircle("A");
+
+                Assert.True(circle.Points[1].IsWithinGlobalTolerance);
+                Assert.Equal(thirdPointPasses, circle.Points[2].IsWithinGlobalTolerance);
+            }
+        }
+
+        [Fact]
+        public void SectionedFile_MoreSectionsThanConfigured_Throws()
+        {
+            string xml = SectionedFile().Replace("<sections>", "<sections><section><section_measurement/></section>");
+            using (var f = new TestFile(xml))
+            {
+                Assert.ThrowsAny<Exception>(() => new FlangeFlatnessXml().Load(f.Path));
             }
         }
     }
