@@ -48,25 +48,16 @@ namespace Measurements.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &lt;?xml version=&quot;1.0&quot;?&gt;
-        ///&lt;root&gt;
-        ///  &lt;header&gt;
-        ///    &lt;file_format_version&gt;1.0.2.0&lt;/file_format_version&gt;
-        ///    &lt;software_version&gt;0.90&lt;/software_version&gt;
-        ///    &lt;application_id&gt;WORK.Value System v4.0&lt;/application_id&gt;
-        ///    &lt;header_is_full&gt;true&lt;/header_is_full&gt;
-        ///  &lt;/header&gt;
-        ///  &lt;measuring_system&gt;
-        ///    &lt;user_id&gt;OPERATOR&lt;/user_id&gt;
-        ///    &lt;reference&gt;STATIONARY&lt;/reference&gt;
-        ///  &lt;/measuring_system&gt;
-        ///  &lt;measurements&gt;
-        ///    &lt;distance&gt;3.0&lt;/distance&gt;
-        ///    &lt;spindle_points&gt;
-        ///      &lt;first&gt;
-        ///        &lt;detector_values&gt;
-        ///          &lt;value_a&gt;
-        ///            &lt;horizont [rest of string was truncated]&quot;;.
+        ///   Looks up a localized string similar to &lt;xs:schema xmlns:xs=&quot;http://www.w3.org/2001/XMLSchema&quot; xmlns:mt=&quot;http://www.vendor.example/machinetrain&quot; targetNamespace=&quot;http://www.vendor.example/machinetrain&quot;&gt;
+        ///  &lt;xs:element name=&quot;measurements&quot;&gt;
+        ///    &lt;xs:complexType&gt;
+        ///      &lt;xs:sequence&gt;
+        ///        &lt;xs:element name=&quot;header&quot;&gt;
+        ///          &lt;xs:complexType&gt;
+        ///            &lt;xs:sequence&gt;
+        ///              &lt;xs:element name=&quot;software_version&quot; type=&quot;xs:string&quot; /&gt;
+        ///              &lt;xs:element name=&quot;operator&quot; type=&quot;xs:string&quot; /&gt;
+        ///              &lt;xs:element name=&quot;company&quot; type=&quot;xs:str [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string machine_train {
             get {
