@@ -36,6 +36,8 @@ namespace Measurements.Tests
                 Assert.Equal(2, section.N);
                 Assert.Equal(2, section.M);
                 Assert.Equal(100, section.PointsArray[1, 1].X);
+                Assert.Equal(1, section.PointsArray[1, 0].XIndex);
+                Assert.Equal(1, section.PointsArray[0, 1].YIndex);
                 Assert.Equal(ReferencePlaneMode.SingleReferencePoint, flatness.ReferenceHandler.Mode);
                 Assert.Equal(1, section.Statistics.PeakToPeak, 9);
                 Assert.Equal(0.25, section.Statistics.Average, 9);

@@ -155,6 +155,9 @@ namespace Measurements.Utilities.Xml
 				}
 
 				FlatnessPoint Fp = new FlatnessPoint(x, y, localFlatness.ReferenceHandler);
+				// The point keeps its grid position, which Save writes back and callers match on.
+				Fp.XIndex = tpList[i].xIndex;
+				Fp.YIndex = tpList[i].yIndex;
 				GeoDetectorValue gdV = new GeoDetectorValue();
 				gdV.vertical = tpList[i].z;
 				// Detector and box metadata are optional. Any field that does not parse keeps the

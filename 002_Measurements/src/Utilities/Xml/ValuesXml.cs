@@ -297,14 +297,6 @@ namespace Measurements.Utilities.Xml
 			arIndex = -1;
 			mp = new Measurements.Straightness.StraightnessMeasurementPointSingle(Distance, r);
 			Distance += DistanceStep;
-			if (is_ref)
-			{
-				mp.IsReferencePoint = true;
-				// The reference offsets are copied from the reading's offsets only for units
-				// flagged is_ref.
-				mp.HorizontalReferenceOffset = r.OffsetX;
-				mp.VerticalReferenceOffset = r.OffsetY;
-			}
 			for (int k = 0; k < myData.samples.Count; k++)
 			{
 				// This compares against the first reading of each group. Every group holds at
@@ -321,6 +313,16 @@ namespace Measurements.Utilities.Xml
 				arIndex = myData.samples.Count - 1;
 			}
 			myData.samples[arIndex].MeasurementPoints.Add(mp);
+			// The reference is set once the point belongs to the group's point list, which holds
+			// the reference handler.
+			if (is_ref)
+			{
+				mp.IsReferencePoint = true;
+				// The reference offsets are copied from the reading's offsets only for units
+				// flagged is_ref.
+				mp.HorizontalReferenceOffset = r.OffsetX;
+				mp.VerticalReferenceOffset = r.OffsetY;
+			}
 			myData.samples[arIndex].OriginalSamples.Add(r);
 			// The group's serial is reassigned on each unit, but it always equals the serial that
 			// placed the unit in this group.
