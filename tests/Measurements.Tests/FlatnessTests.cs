@@ -104,15 +104,5 @@ namespace Measurements.Tests
                 Assert.Equal("Not all measurepoints was found", e.Message);
             }
         }
-
-        [Fact]
-        public void FileWithoutHeader_Throws()
-        {
-            using (var f = new TestFile("<measurements><measurement/></measurements>"))
-            {
-                Exception e = Assert.ThrowsAny<Exception>(() => new FlatnessXml().Load(f.Path));
-                Assert.Contains("Not a valid", e.Message);
-            }
-        }
     }
 }

@@ -24,11 +24,11 @@ namespace Measurements.Tests
 
         // Stationary machine (feet 300 apart, FS 100), coupling with SC 123 and SM 246 (23 mm PSD fixture
         // offset at each end), movable machine (feet 100 and 400 on). Only M reads 0.2 at 12 o'clock.
-        internal static string File(string header = Header, string ns = TrainMeasurementXml.XmlSchemaURI, string stationary = "")
+        internal static string File(string header = Header, string ns = TrainMeasurementXml.XmlSchemaURI, string stationary = "", string tolerance = "offset='0.05' angle='0.0005'")
         {
             return "<?xml version='1.0' encoding='utf-8'?><mt:measurements xmlns:mt='" + ns + "'>" + header + "<train_data>"
                 + "<machine" + stationary + "><type>0</type><feet><foot/><foot distance='300'/></feet></machine>"
-                + "<coupling><type>0</type><tolerance offset='0.05' angle='0.0005' name='t'/>"
+                + "<coupling><type>0</type><tolerance " + tolerance + " name='t'/>"
                 + "<compensation direction='horizontal' side='m' angle='0.01' offset='0.2'/>"
                 + "<compensation direction='horizontal' side='s' angle='0.005' offset='0.3'/>"
                 + "<dimensions fs='100' sc='123' sm='246'/>"
@@ -114,6 +114,21 @@ namespace Measurements.Tests
 
                 Assert.Equal("copy", copy.MeasurementName);
                 Assert.Equal(0.1, copy.Train.PopulateCalcObject(false).Couplings[0].CouplingOffsetAngle.VerticalOffset, 9);
+            }
+        }
+    
+        [Theory]
+        [InlineData("offset='0.2' angle='0.02'", true)]
+        [InlineData("offset='0.05' angle='0.02'", false)]      // offsets 0.1 exceed 0.05
+        [InlineData("offset='0.2' angle='0.01'", false)]       // horizontal angle -0.015 exceeds 0.01
+        public void CouplingTolerance_PassOrFail(string tolerance, bool within)
+        {
+            using (var f = new TestFile(File(tolerance: tolerance)))
+            {
+                TrainCoupling c = TrainMeasurementXml.LoadFromFile(f.Path, null).Train.PopulateCalcObject(false).Couplings[0];
+
+                Assert.True(c.Tolerances.Enabled);
+                Assert.Equal(within, c.Tolerances.WithinAllTolerances);
             }
         }
     }

@@ -654,8 +654,8 @@ namespace Measurements.Shaft
 				RegistryKey are = p.CreateSubKey("User tolerances");
 				RegistryKey key = are.CreateSubKey(tolerance.Name);
 
-				// The values are written as doubles, not strings, which the string cast in
-				// LoadUserProfile rejects on reload.
+				// A double is stored as a string value (its ToString in the current culture), which
+				// LoadUserProfile casts and parses back.
 				key.SetValue("Angular tolerance", tolerance.Tolerances.AngularTolerance);
 				key.SetValue("Offset tolerance", tolerance.Tolerances.OffsetTolerance);
 
