@@ -217,13 +217,14 @@ namespace Measurements.Utilities.Xml
         }
 
         /// <summary>
-        /// Parses with the current culture; on failure returns false with NaN.
+        /// Parses with the file culture (a dot as decimal separator); on failure returns false
+        /// with NaN.
         /// </summary>
         private bool TryParseDouble(string source, out double result)
         {
             try
             {
-                result = double.Parse(source);
+                result = double.Parse(source, culture);
             }
             catch
             {

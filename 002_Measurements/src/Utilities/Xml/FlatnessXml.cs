@@ -169,12 +169,12 @@ namespace Measurements.Utilities.Xml
 				catch { }
 				try
 				{
-					gdV.batteryLevel = double.Parse(tpList[i].DetectorBatteryLevel);
+					gdV.batteryLevel = double.Parse(tpList[i].DetectorBatteryLevel, culture);
 				}
 				catch { }
 				try
 				{
-					gdV.temperature = double.Parse(tpList[i].DetectorTemperature);
+					gdV.temperature = double.Parse(tpList[i].DetectorTemperature, culture);
 				}
 				catch { }
 				try
@@ -184,12 +184,12 @@ namespace Measurements.Utilities.Xml
 				catch { }
 				try
 				{
-					gdV.boxBatteryLevel = double.Parse(tpList[i].BoxBatteryLevel);
+					gdV.boxBatteryLevel = double.Parse(tpList[i].BoxBatteryLevel, culture);
 				}
 				catch { }
 				try
 				{
-					gdV.boxTemperature = double.Parse(tpList[i].BoxTemperature);
+					gdV.boxTemperature = double.Parse(tpList[i].BoxTemperature, culture);
 				}
 				catch { }
 				Fp.Values.Add(gdV);

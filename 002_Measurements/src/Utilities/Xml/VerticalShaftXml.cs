@@ -114,10 +114,8 @@ namespace Measurements.Utilities.Xml
                 else if (reader.Name == "Diameter_flange")
                 {
                     reader.Read();
-                    // No culture is passed here, unlike the neighbouring distances, so the current
-                    // thread culture decides the decimal separator. The file holds a diameter, and
-                    // the model keeps the radius: 200 becomes 100.
-                    template.FlangeRadius = Convert.ToSingle(reader.Value) / 2;
+                    // The file holds a diameter, and the model keeps the radius: 200 becomes 100.
+                    template.FlangeRadius = Convert.ToSingle(reader.Value, culture) / 2;
                 }
                 else if (reader.Name == "Number_of_bolts")
                 {
@@ -236,7 +234,6 @@ namespace Measurements.Utilities.Xml
                     string cAngleData = reader.Value;
                     if (record != null)
                     {
-                        // Parsed with the invariant-style culture, unlike Diameter_flange.
                         record.angle = Convert.ToDouble(cAngleData, culture);
                     }
                 } 
