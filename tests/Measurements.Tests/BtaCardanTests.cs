@@ -88,12 +88,17 @@ namespace Measurements.Tests
             }
         }
 
-        [Fact]
-        public void Cardan_LockedFootTwoOfMovable()
+        [Theory]
+        [InlineData("2", "M", true)]
+        [InlineData("2", "S", false)]
+        [InlineData("3", "M", false)]     // there are two feet; others are ignored
+        [InlineData("0", "M", false)]
+        public void Cardan_LockedFoot(string foot, string machine, bool foot2Locked)
         {
-            using (var f = new TestFile(CardanFile("<locked_feet><locked_foot foot='2' machine='M'/></locked_feet>")))
+            string locked = "<locked_feet><locked_foot foot='" + foot + "' machine='" + machine + "'/></locked_feet>";
+            using (var f = new TestFile(CardanFile(locked)))
             {
-                Assert.True(new CardanShaftXml().Load(f.Path).Foot2Locked);
+                Assert.Equal(foot2Locked, new CardanShaftXml().Load(f.Path).Foot2Locked);
             }
         }
     }

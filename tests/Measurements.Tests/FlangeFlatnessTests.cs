@@ -92,18 +92,6 @@ namespace Measurements.Tests
         }
 
         [Fact]
-        public void CreateTaperTable_SameCircleGivesZeros()
-        {
-            using (var f = new TestFile(File()))
-            {
-                Flange flange = new FlangeFlatnessXml().Load(f.Path);
-                FlangeCircle a = flange.GetCircle("A");
-
-                Assert.Equal(new double[4], flange.CreateTaperTable(a, a, ReferencePlaneMode.BestFit, false));
-            }
-        }
-
-        [Fact]
         public void GetCircle_UnknownId_Throws()
         {
             using (var f = new TestFile(File()))
@@ -214,6 +202,38 @@ namespace Measurements.Tests
             using (var f = new TestFile(xml))
             {
                 Assert.ThrowsAny<Exception>(() => new FlangeFlatnessXml().Load(f.Path));
+            }
+        }
+    
+        // Circle A (diameter 200) lies on z = 0.01 x, circle B (diameter 400) on z = 0.01 x + 1.
+        static string TwoCircleFile()
+        {
+            double[] a = { 1, 0, -1, 0 }, b = { 3, 1, -1, 1 };
+            string units = "";
+            for (int i = 0; i < 4; i++)
+                foreach (var c in new[] { Tuple.Create("A", a[i]), Tuple.Create("B", b[i]) })
+                    units += "<data><unit><circle>" + c.Item1 + "</circle><point_number>" + (i + 1) + "</point_number><y>" + c.Item2
+                        + "</y><point_measuered>True</point_measuered></unit></data>";
+            return "<measurements><header><name>two</name><program>6</program><flange_data><points_per_circle>4</points_per_circle>"
+                + "<number_of_circles>2</number_of_circles><diameter-a>200</diameter-a><diameter-b>400</diameter-b>"
+                + "<number_of_sections>0</number_of_sections></flange_data></header><measurement>" + units + "</measurement></measurements>";
+        }
+
+        [Theory]
+        [InlineData(ReferencePlaneMode.NoReference, new[] { -2.0, -1, 0, -1 })]
+        [InlineData(ReferencePlaneMode.BestFit, new[] { -1.0, -1, -1, -1 })]
+        [InlineData(ReferencePlaneMode.SingleReferencePoint, new[] { -1.0, -1, -1, -1 })]   // global best reference
+        public void CreateTaperTable_DifferenceBetweenCircles(ReferencePlaneMode mode, double[] expected)
+        {
+            using (var f = new TestFile(TwoCircleFile()))
+            {
+                Flange flange = new FlangeFlatnessXml().Load(f.Path);
+
+                double[] taper = flange.CreateTaperTable(flange.GetCircle("A"), flange.GetCircle("B"), mode, false);
+
+                for (int i = 0; i < 4; i++)
+                    Assert.Equal(expected[i], taper[i], 6);
+                Assert.Equal(ReferencePlaneMode.NoReference, flange.ReferenceHandler.Mode);
             }
         }
     }

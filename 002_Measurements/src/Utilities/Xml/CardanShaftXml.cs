@@ -241,10 +241,8 @@ namespace Measurements.Utilities.Xml
                             // well.
                             int foot = int.Parse(myXmlReader.GetAttribute("foot"));
                             int machine = (myXmlReader.GetAttribute("machine").Trim().ToLower() == "s" ? 1 : 0);
-                            // The bounds check is on the foot number, not on the computed index.
-                            // Foot 0 gives index -2 or -1, and foot 3 gives index 4 or 5, so both
-                            // go out of the array.
-                            if (foot > -1 && foot < lockedFoot.Length)
+                            // Feet are numbered 1 and 2; any other foot number is ignored.
+                            if (foot > 0 && foot <= lockedFoot.Length / 2)
                                 lockedFoot[(foot - 1) * 2 + machine] = true;
 
                             break;
