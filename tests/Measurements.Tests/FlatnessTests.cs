@@ -10,7 +10,7 @@ namespace Measurements.Tests
         // 2 x 2 grid, 100 mm apart; only the corner (2,2) is raised by 1 mm.
         internal static string File(int refCount = 1, string corner = "<z>1</z>")
         {
-            return "<?xml version='1.0' encoding='UTF-8'?><measurements><header><name>table</name><program>4</program>"
+            return "<?xml version='1.0' encoding='UTF-8'?><measurements><header><name>table</name><program>17</program>"
                 + "<flatness_data><distance_x>100</distance_x><distance_y>100</distance_y></flatness_data></header>"
                 + "<measurement id='1'>"
                 + Point(1, 1, 0, refCount > 0) + Point(2, 1, 0, refCount > 1) + Point(1, 2, 0, refCount > 2)
