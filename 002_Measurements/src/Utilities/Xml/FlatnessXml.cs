@@ -155,6 +155,9 @@ namespace Measurements.Utilities.Xml
 				}
 
 				FlatnessPoint Fp = new FlatnessPoint(x, y, localFlatness.ReferenceHandler);
+				// The point keeps its grid position, which Save writes back and callers match on.
+				Fp.XIndex = tpList[i].xIndex;
+				Fp.YIndex = tpList[i].yIndex;
 				GeoDetectorValue gdV = new GeoDetectorValue();
 				gdV.vertical = tpList[i].z;
 				// Detector and box metadata are optional. Any field that does not parse keeps the
@@ -166,12 +169,12 @@ namespace Measurements.Utilities.Xml
 				catch { }
 				try
 				{
-					gdV.batteryLevel = double.Parse(tpList[i].DetectorBatteryLevel);
+					gdV.batteryLevel = double.Parse(tpList[i].DetectorBatteryLevel, culture);
 				}
 				catch { }
 				try
 				{
-					gdV.temperature = double.Parse(tpList[i].DetectorTemperature);
+					gdV.temperature = double.Parse(tpList[i].DetectorTemperature, culture);
 				}
 				catch { }
 				try
@@ -181,12 +184,12 @@ namespace Measurements.Utilities.Xml
 				catch { }
 				try
 				{
-					gdV.boxBatteryLevel = double.Parse(tpList[i].BoxBatteryLevel);
+					gdV.boxBatteryLevel = double.Parse(tpList[i].BoxBatteryLevel, culture);
 				}
 				catch { }
 				try
 				{
-					gdV.boxTemperature = double.Parse(tpList[i].BoxTemperature);
+					gdV.boxTemperature = double.Parse(tpList[i].BoxTemperature, culture);
 				}
 				catch { }
 				Fp.Values.Add(gdV);
