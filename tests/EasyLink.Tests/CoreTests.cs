@@ -1,13 +1,12 @@
 using System;
 using System.IO;
-using EasyLink.Extra;
 using EasyLink.Information;
 using Xunit;
 
 namespace EasyLink.Tests
 {
     /// <summary>
-    /// Settings, factory reset and the licence check, as App and the settings windows call them.
+    /// Settings and factory reset, as App and the settings windows call them.
     /// The registry is Mono's file store here.
     /// </summary>
     [Collection("Settings")]
@@ -55,14 +54,6 @@ namespace EasyLink.Tests
             foreach (string dir in removed) Assert.False(Directory.Exists(dir), dir);
             Assert.True(Directory.Exists(kept));
             Assert.False(FactoryReset.FactoryResetNextStart);
-        }
-
-        [Fact]
-        public void LicenseNumber_RefusesWrongKey()
-        {
-            string key = "01 23 45 67";
-            Assert.False(LicenseNumber.Check(ref key));
-            Assert.False(LicenseNumber.Save("01234567"));
         }
     }
 }

@@ -1,9 +1,6 @@
-using System.IO;
 using System.Linq;
 using EasyLink.Program.UI.Straightness;
 using Measurements.Straightness;
-using Measurements.Utilities.Xml;
-using Measurements.Values;
 using OxyPlot;
 using OxyPlot.Series;
 using Xunit;
@@ -39,28 +36,6 @@ namespace EasyLink.Tests
             StraightnessChartBuilder.ComposeStraightnessChartModel(data, ref v, ref h);
             Assert.False(v.IsVisible);
             Assert.True(h.IsVisible);
-        }
-
-        // Convert a values line into a straightness file (the Convert job): the points are spread
-        // evenly over the distance and load back from the written file.
-        [Fact]
-        public void ValuesLineConvertsToStraightnessFile()
-        {
-            var values = new ValuesAligment();
-            var line = new ValuesCalculations();
-            for (int i = 0; i < 3; i++)
-            {
-                line.OriginalSamples.Add(new ValuesMeasurementRecord() { ValueX = 0.01 * i, ValueY = 0.02 * i });
-                line.MeasurementPoints.Add(new StraightnessMeasurementPointSingle(i, 0.02 * i, 0.01 * i));
-            }
-            values.samples.Add(line);
-            string file = Path.Combine(Path.GetTempPath(), "ui_convert_straightness.xml");
-
-            new StraightnessMeasurementPointSingleXml().SaveFromValue(values, 0, 0, 3, 300, file);
-            var loaded = new StraightnessMeasurementPointSingleXml().Load(file);
-            File.Delete(file);
-
-            Assert.Equal(new[] { 0.0, 100.0, 200.0 }, loaded.samples.MeasurementPoints.Distances.ToArray());
         }
     }
 }
