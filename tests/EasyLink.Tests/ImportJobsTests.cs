@@ -7,6 +7,7 @@ using EasyLink.Program.Import.DU.DSerie;
 using EasyLink.Program.Import.VBDB;
 using Measurements;
 using Measurements.Common;
+using Measurements.Shaft.Horizontal;
 using Measurements.Utilities.Xml;
 using Xunit;
 
@@ -79,6 +80,21 @@ namespace EasyLink.Tests
             Assert.Equal("Tester", m.Operator);
             Assert.Equal("pump1", m.MeasurementName);
             Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 0), m.Time);
+        }
+
+        [Fact]
+        public void DSerieHorizontalDump_ReadBackByShaftLoader_WithTheSameAlignment()
+        {
+            HeadDbox head = new HeadDbox();
+            Assert.True(head.Clean(Dump("Horizontal", "H 0.10 0.05 0.0 0.0", "V 0.20 0.02 0.0 0.0"), dir));
+
+            HorizontalShaftAlignment h = new HorizontalXml().Load(Write(head));
+
+            // Offsets in mm, angles in mm/100 mm as the unit prints them.
+            Assert.Equal(0.1, h.HorizontalOffset, 9);
+            Assert.Equal(0.0005, h.HorizontalAngle, 9);
+            Assert.Equal(0.2, h.VerticalOffset, 9);
+            Assert.Equal(0.0002, h.VerticalAngle, 9);
         }
 
         [Fact]

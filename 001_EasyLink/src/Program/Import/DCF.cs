@@ -54,19 +54,27 @@ namespace EasyLink.Program.Import
         }
 
         /// <summary>
+        /// The detectors sit this far (mm) inside each measuring point; the Measurements shaft
+        /// calculations (ShaftAlignment, the train's DetectorValue) take it off both ends.
+        /// </summary>
+        private const double PsdFixtureOffset = 23;
+
+        /// <summary>
         /// Turns an alignment (angle as a slope, offset at the coupling centre) into the readings
-        /// of the S and M detectors: S lies distSC before the centre, M distCM after it. The first
-        /// pair of outputs comes from the first angle/offset pair, the second from the second.
-        /// distSM and distSC2 are not needed for this; x is the PSD x reading, 0.
+        /// of the S and M detectors that the Measurements shaft calculations turn back into the
+        /// same angle and offset: S lies distSC before the centre, M distCM after it, each less
+        /// the fixture offset. The first pair of outputs comes from the first angle/offset pair,
+        /// the second from the second. distSM and distSC2 are not needed for this; x is the PSD x
+        /// reading, 0.
         /// </summary>
         public static void GetPsd(double distSM, double distSC, double distSC2, double distCM,
             double angle1, double offset1, double angle2, double offset2,
             out double s1, out double m1, out double s2, out double m2, out double x)
         {
-            s1 = offset1 - angle1 * distSC;
-            m1 = offset1 + angle1 * distCM;
-            s2 = offset2 - angle2 * distSC;
-            m2 = offset2 + angle2 * distCM;
+            s1 = offset1 - angle1 * (distSC - PsdFixtureOffset);
+            m1 = offset1 + angle1 * (distCM - PsdFixtureOffset);
+            s2 = offset2 - angle2 * (distSC - PsdFixtureOffset);
+            m2 = offset2 + angle2 * (distCM - PsdFixtureOffset);
             x = 0;
         }
 
