@@ -7,6 +7,7 @@ using EasyLink.Program.Import.DU.DSerie;
 using EasyLink.Program.Import.VBDB;
 using Measurements;
 using Measurements.Common;
+using Measurements.Shaft;
 using Measurements.Shaft.Horizontal;
 using Measurements.Utilities.Xml;
 using Xunit;
@@ -95,6 +96,28 @@ namespace EasyLink.Tests
             Assert.Equal(0.0005, h.HorizontalAngle, 9);
             Assert.Equal(0.2, h.VerticalOffset, 9);
             Assert.Equal(0.0002, h.VerticalAngle, 9);
+        }
+
+        [Fact]
+        public void DSerieMachineTrainDump_LoadsAsTrain_WithTheSameCouplingAlignment()
+        {
+            HeadDbox head = new HeadDbox();
+            Assert.True(head.Clean(Dump("Machine train",
+                "1-2 : 400", "Foot 1 Foot 2", "H: 0.10 0.20", "V: 0.30 0.40",
+                "A 1-S 1-C 1-M 1-3 1-4", "200 350 500 600 900",
+                "A-Angle Offset Foot3 Foot4", "H: 0.05 0.10 0.0 0.0", "V: 0.02 0.20 0.0 0.0"), dir));
+
+            TrainMeasurementXml t = TrainMeasurementXml.LoadFromFile(Write(head), null);
+            IOffsetAngle c = t.Train.PopulateCalcObject(true).Couplings[0].CouplingOffsetAngle;
+
+            // Machine S (feet 1-2: 400), coupling A (S 200, C 350, M 500), machine A (feet at 600
+            // and 900, so 100 and 300 apart). Offsets in mm, angles in mm/100 mm as printed.
+            Assert.Equal(2, t.Train.Count);
+            Assert.Equal(300, t.Train[1].Feet(1), 9);
+            Assert.Equal(0.1, c.HorizontalOffset, 9);
+            Assert.Equal(0.0005, c.HorizontalAngle, 9);
+            Assert.Equal(0.2, c.VerticalOffset, 9);
+            Assert.Equal(0.0002, c.VerticalAngle, 9);
         }
 
         [Fact]

@@ -161,13 +161,22 @@ namespace EasyLink.Program.Import.XML
             double H_M;
             double X;
 
+            // The train file holds detector serials as integers (TrainMeasurementXml parses them
+            // as int); a serial that is not a number, or none, is written as 0.
+            int serialS, serialM;
+            int.TryParse(myHead.GetDetectorSerialNumber(0), out serialS);
+            int.TryParse(myHead.GetDetectorSerialNumber(1), out serialM);
+
             // Turns the coupling's angle and offset values into detector readings; the distances
-            // passed are all relative to _1_S, with the last one being M minus C.
+            // passed are all relative to _1_S, with the last one being M minus C. The vertical
+            // pair goes first, so H_S and H_M receive the vertical readings and V_S and V_M the
+            // horizontal ones.
             DCF.GetPsd(mt._1_M - mt._1_S, mt._1_C - mt._1_S, mt._1_C - mt._1_S, mt._1_M - mt._1_C, mt.V_ang, mt.V_offset, mt.H_ang, mt.H_offset, out H_S, out H_M, out V_S, out V_M, out X);
 
             double YS;
             double YM;
-            // At -90 degrees only the vertical reading counts, so YS = V_S and YM = V_M.
+            // The train fits each reading as -X sin(angle) + Y cos(angle): at -90 degrees only the
+            // horizontal reading counts, so YS = V_S and YM = V_M.
             YS = 0.0 * 0.0 + H_S * 0.0 + V_S * 1.0;
             YM = 0.0 * 0.0 + H_M * 0.0 + V_M * 1.0;
             dataNode = xdoc.CreateElement("data");
@@ -175,10 +184,10 @@ namespace EasyLink.Program.Import.XML
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(0));
+            DCF.SetAttribute(unitNode, "serial", serialS);
             // Internal type 258 marks the S unit and 259 the M unit, as in ShaftHorizontalXML.
             DCF.SetAttribute(unitNode, "internal_type", 258.ToString());
-            // The detector software version field is filled with the same value as the serial.
+            // The detector software version field is filled with the serial text the unit sent.
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(0));
             DCF.SetAttribute(unitNode, "angle", -90.0);
             DCF.SetAttribute(unitNode, "y", YS);
@@ -194,7 +203,7 @@ namespace EasyLink.Program.Import.XML
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "M");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(1));
+            DCF.SetAttribute(unitNode, "serial", serialM);
             DCF.SetAttribute(unitNode, "internal_type", 259.ToString());
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(1));
             DCF.SetAttribute(unitNode, "angle", -90.0);
@@ -210,7 +219,7 @@ namespace EasyLink.Program.Import.XML
             measurementNode.AppendChild(dataNode);
 
 
-            // At 0 degrees only the horizontal reading counts, so YS = H_S.
+            // At 0 degrees only the vertical reading counts, so YS = H_S.
             YS = 0.0 * 1.0 + H_S * 1.0 + V_S * 0.0;
             YM = 0.0 * 1.0 + H_M * 1.0 + V_M * 0.0;
             dataNode = xdoc.CreateElement("data");
@@ -218,7 +227,7 @@ namespace EasyLink.Program.Import.XML
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(0));
+            DCF.SetAttribute(unitNode, "serial", serialS);
             DCF.SetAttribute(unitNode, "internal_type", 258.ToString());
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(0));
             DCF.SetAttribute(unitNode, "angle", 0.0);
@@ -232,7 +241,7 @@ namespace EasyLink.Program.Import.XML
             
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "M");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(1));
+            DCF.SetAttribute(unitNode, "serial", serialM);
             DCF.SetAttribute(unitNode, "internal_type", 259.ToString());
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(1));
             DCF.SetAttribute(unitNode, "angle", 0.0);
@@ -246,15 +255,15 @@ namespace EasyLink.Program.Import.XML
             measurementNode.AppendChild(dataNode);
 
 
-            // At 90 degrees the horizontal reading is negated, so H_S 12 gives YS -12.
-            YS = 0.0 * 0.0 + H_S * -1.0 + V_S * 0.0;
-            YM = 0.0 * 0.0 + H_M * -1.0 + V_M * 0.0;
+            // At 90 degrees the horizontal reading is negated, so V_S 12 gives YS -12.
+            YS = 0.0 * 0.0 + H_S * 0.0 + V_S * -1.0;
+            YM = 0.0 * 0.0 + H_M * 0.0 + V_M * -1.0;
             dataNode = xdoc.CreateElement("data");
             DCF.SetAttribute(dataNode, "time", Measurements.Utilities.Xml.XmlUtils.CreateDateTime(myHead.date, Measurements.Utilities.Xml.XmlUtils.DATETYPE.DATA));
 
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "S");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(0));
+            DCF.SetAttribute(unitNode, "serial", serialS);
             DCF.SetAttribute(unitNode, "internal_type", 258.ToString());
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(0));
             DCF.SetAttribute(unitNode, "angle", 90.0);
@@ -267,7 +276,7 @@ namespace EasyLink.Program.Import.XML
             dataNode.AppendChild(unitNode);
             unitNode = xdoc.CreateElement("unit");
             DCF.SetAttribute(unitNode, "type", "M");
-            DCF.SetAttribute(unitNode, "serial", myHead.GetDetectorSerialNumber(1));
+            DCF.SetAttribute(unitNode, "serial", serialM);
             DCF.SetAttribute(unitNode, "internal_type", 259.ToString());
             DCF.SetAttribute(unitNode, "detector_software_version", myHead.GetDetectorSerialNumber(1));
             DCF.SetAttribute(unitNode, "angle", 90.0);
