@@ -60,8 +60,9 @@ namespace EasyLink.Program.Import.XML
                 double M_H;
                 double X;
 
-                // The out order here is S_V, M_V, S_H, M_H, unlike MachineTrainXML, which passes
-                // the horizontal values first; keep this in mind before changing either call.
+                // The out order here is S_V, M_V, S_H, M_H. MachineTrainXML passes the vertical
+                // values first too, but names its outputs H_S, H_M, V_S, V_M; keep this in mind
+                // before changing either call.
                 DCF.GetPsd(myHead.SM, myHead.SC, myHead.SC, myHead.SM - myHead.SC, new_vAngle, new_vOffset, new_hAngle, new_hOffset, out S_V, out M_V, out S_H, out M_H, out X);
 
                 DCF.AddXMLChild(xdoc, flangeDataNode, "sRef", 0.0);
