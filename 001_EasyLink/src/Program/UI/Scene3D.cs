@@ -9,6 +9,70 @@ using System.Windows.Media.Media3D;
 namespace EasyLink.Program.UI
 {
     /// <summary>
+    /// A 3D viewer's drawing: what the 3D window and the report call on it (camera, light,
+    /// redraw on resize or on a legend or scale toggle, the image) goes to its Scene3D.
+    /// </summary>
+    public abstract class Scene3DVisual : ProgramTopVisual
+    {
+        public bool showLegendPoint = false;
+        public bool showReferenceVisual = false;
+        public bool showScalePoint = false;
+
+        private protected Scene3D myScene;
+
+        public abstract void ReDrawModel();
+
+        /// <summary>
+        /// The reference plane and the scale plane, when they are switched on.
+        /// </summary>
+        private protected void AddPlanes()
+        {
+            if (showReferenceVisual) myScene.AddPlane(1.1, 0, Colors.Gray);
+            if (showScalePoint) myScene.AddPlane(1.1, -0.5, Colors.LightGray);
+        }
+
+        public void SetSizeChanged(Size size)
+        {
+            ReDrawModel();
+        }
+
+        public void AddLegendVisual() { ReDrawModel(); }
+        public void DeleteLegendVisual() { ReDrawModel(); }
+        public void AddScaleVisual() { ReDrawModel(); }
+        public void DeleteScaleVisual() { ReDrawModel(); }
+
+        public void CameraHasNewPosition(double x, double y, double z, double s, double zoom)
+        {
+            myScene.SetView(x, y, z, s, zoom);
+        }
+
+        public void TransformView()
+        {
+            myScene.SetView();
+        }
+
+        public void TransformView(double x, double y, double z, double s, double zoom)
+        {
+            myScene.SetView(x, y, z, s, zoom);
+        }
+
+        public void SetCameraDistance()
+        {
+            myScene.SetCameraDistance();
+        }
+
+        public void SetAmbientLight(bool onOff, Color colour)
+        {
+            myScene.SetAmbientLight(onOff, colour);
+        }
+
+        public BitmapSource GetImage(int width, int height)
+        {
+            return myScene.GetImage(width, height);
+        }
+    }
+
+    /// <summary>
     /// Plain 3D scene for the 3D viewers: one small box per measured point, coloured from blue
     /// (lowest) to red (highest), seen by a perspective camera that the view sliders turn and zoom.
     /// Each box carries a tag (the measured point) for mouse hits.

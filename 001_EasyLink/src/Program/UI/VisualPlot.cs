@@ -23,6 +23,37 @@ namespace EasyLink.Program.UI
     }
 
     /// <summary>
+    /// A 2D viewer's drawing on a canvas: redrawn on resize, and reset to the unzoomed scale.
+    /// </summary>
+    public abstract class CanvasVisual : ProgramTopVisual
+    {
+        public double ScaleFactor = 1.0;
+
+        private protected Canvas myViewPort;
+        private protected Size myViewPortSize;
+
+        protected CanvasVisual(Canvas canvas, Size size)
+        {
+            myViewPort = canvas;
+            myViewPortSize = size;
+        }
+
+        public abstract void ReDrawModel();
+
+        public void ResetModel()
+        {
+            ScaleFactor = 1.0;
+            ReDrawModel();
+        }
+
+        public void SetSizeChanged(Size newSize)
+        {
+            myViewPortSize = newSize;
+            ReDrawModel();
+        }
+    }
+
+    /// <summary>
     /// Plain line chart drawn on a canvas for the 2D viewers: the curves scaled to the size, a zero
     /// line and a mark on every point. The y range is the largest absolute value divided by the
     /// scale factor, so a larger factor zooms in.
@@ -31,6 +62,14 @@ namespace EasyLink.Program.UI
     {
         public const double Margin = 30;
         public List<VisualSeries> Series = new List<VisualSeries>();
+
+        /// <summary>
+        /// Adds a curve in the legend's colour, tagged with the legend for the mouse lookups.
+        /// </summary>
+        public void AddSeries(Information.Default.LegendColour legend, double[] x, double[] y)
+        {
+            Series.Add(new VisualSeries() { X = x, Y = y, Brush = Information.Default.GetLegendColour(legend), Tag = legend });
+        }
         public double ScaleFactor = 1.0;
         private double minX, maxX, maxY, width, height;
 

@@ -14,18 +14,14 @@ namespace EasyLink.Program.UI.FlangeFlatness
     /// Draws the flange points in 3D (one box per point at its position and value) and picks
     /// reference points with the mouse.
     /// </summary>
-    public class FlangeFlatnessVisual : ProgramTopVisual
+    public class FlangeFlatnessVisual : Scene3DVisual
     {
         public enum REFERENCEMODE { NONE, ONEPOINT, THREEPOINT }
 
         public Measurements.FlangeFlatness.FlangeFlatness myData;
         public Viewport3D myViewPort;
         public REFERENCEMODE refMode = REFERENCEMODE.NONE;
-        public bool showLegendPoint = false;
-        public bool showReferenceVisual = false;
-        public bool showScalePoint = false;
 
-        private Scene3D myScene;
         private List<FlangePoint> myPicked = new List<FlangePoint>();
 
         public FlangeFlatnessVisual(Measurements.FlangeFlatness.FlangeFlatness newData, int segments, int width, int height)
@@ -46,7 +42,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
             get { return myData.Circles.SelectMany(c => c.Points).Where(p => p.IsMeasured && !double.IsNaN(p.Value)).ToArray(); }
         }
 
-        public void ReDrawModel()
+        public override void ReDrawModel()
         {
             myScene.Clear();
             FlangePoint[] points = MeasuredPoints;
@@ -61,8 +57,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 myScene.AddBox(new Point3D(p.Position.X / size, p.Position.Y / size, 0.5 * p.Value / height), isRef ? 0.08 : 0.05,
                     isRef ? Colors.Black : Scene3D.GetColour(p.Value, min, max), p);
             }
-            if (showReferenceVisual) myScene.AddPlane(1.1, 0, Colors.Gray);
-            if (showScalePoint) myScene.AddPlane(1.1, -0.5, Colors.LightGray);
+            AddPlanes();
         }
 
         public void ResetModel()
@@ -71,17 +66,8 @@ namespace EasyLink.Program.UI.FlangeFlatness
             ReDrawModel();
         }
 
-        public void SetSizeChanged(Size size)
-        {
-            ReDrawModel();
-        }
-
-        public void AddLegendVisual() { ReDrawModel(); }
-        public void DeleteLegendVisual() { ReDrawModel(); }
         public void AddReferenceVisual() { ReDrawModel(); }
         public void DeleteReferenceVisual() { ReDrawModel(); }
-        public void AddScaleVisual() { ReDrawModel(); }
-        public void DeleteScaleVisual() { ReDrawModel(); }
 
         /// <summary>Angle (degrees) opposite to the point with the highest value.</summary>
         public double AngleOppositeToHighestValue()
@@ -89,31 +75,6 @@ namespace EasyLink.Program.UI.FlangeFlatness
             FlangePoint[] points = MeasuredPoints;
             if (points.Length == 0) return 0;
             return (points.OrderByDescending(p => p.Value).First().Angle + 180) % 360;
-        }
-
-        public void CameraHasNewPosition(double x, double y, double z, double s, double zoom)
-        {
-            myScene.SetView(x, y, z, s, zoom);
-        }
-
-        public void TransformView()
-        {
-            myScene.SetView();
-        }
-
-        public void TransformView(double x, double y, double z, double s, double zoom)
-        {
-            myScene.SetView(x, y, z, s, zoom);
-        }
-
-        public void SetCameraDistance()
-        {
-            myScene.SetCameraDistance();
-        }
-
-        public void SetAmbientLight(bool onOff, Color colour)
-        {
-            myScene.SetAmbientLight(onOff, colour);
         }
 
         /// <summary>
@@ -139,11 +100,6 @@ namespace EasyLink.Program.UI.FlangeFlatness
             ReDrawModel();
             return true;
         }
-
-        public BitmapSource GetImage(int width, int height)
-        {
-            return myScene.GetImage(width, height);
-        }
     }
 
     /// <summary>
@@ -158,6 +114,13 @@ namespace EasyLink.Program.UI.FlangeFlatness
 
         protected Canvas myViewPort;
         protected Size myViewPortSize;
+
+        protected FlangeFlatnessChartVisual(Measurements.FlangeFlatness.FlangeFlatness newData, Canvas canvas, Size size)
+        {
+            myData = newData;
+            myViewPort = canvas;
+            myViewPortSize = size;
+        }
 
         protected FlangeCircle GetCircle(string id)
         {
@@ -197,10 +160,8 @@ namespace EasyLink.Program.UI.FlangeFlatness
         public double[] Taper;
 
         public FlangeFlatnessTaperVisual(Measurements.FlangeFlatness.FlangeFlatness newData, Canvas canvas, Size size)
+            : base(newData, canvas, size)
         {
-            myData = newData;
-            myViewPort = canvas;
-            myViewPortSize = size;
         }
 
         protected override double[] Calculate()
@@ -235,10 +196,8 @@ namespace EasyLink.Program.UI.FlangeFlatness
         public double[] Waviness;
 
         public FlangeFlatnessWavinessVisual(Measurements.FlangeFlatness.FlangeFlatness newData, Canvas canvas, Size size)
+            : base(newData, canvas, size)
         {
-            myData = newData;
-            myViewPort = canvas;
-            myViewPortSize = size;
         }
 
         protected override double[] Calculate()

@@ -14,18 +14,14 @@ namespace EasyLink.Program.UI.Flatness
     /// Draws the measured flatness points in 3D (one box per point at its x, y and value) and
     /// picks reference points with the mouse.
     /// </summary>
-    public class FlatnessVisual : ProgramTopVisual
+    public class FlatnessVisual : Scene3DVisual
     {
         public Measurements.Flatness.Flatness myData;
         public Measurements.Flatness.Flatness myTopData;
         public MP[] myRefPoints = new MP[0];
         public bool Ref1Mode = false;
         public bool Ref3Mode = false;
-        public bool showLegendPoint = false;
-        public bool showReferenceVisual = false;
-        public bool showScalePoint = false;
 
-        private Scene3D myScene;
         private List<FlatnessPoint> myPicked = new List<FlatnessPoint>();
 
         public FlatnessVisual(Measurements.Flatness.Flatness newData, int width, int height)
@@ -46,7 +42,7 @@ namespace EasyLink.Program.UI.Flatness
             get { return myData.PointsArray.Cast<FlatnessPoint>().Where(p => p != null && p.IsMeasured); }
         }
 
-        public void ReDrawModel()
+        public override void ReDrawModel()
         {
             myScene.Clear();
             FlatnessPoint[] points = MeasuredPoints.ToArray();
@@ -61,8 +57,7 @@ namespace EasyLink.Program.UI.Flatness
                 Point3D c = new Point3D(2 * (p.X - minX) / size - 1, 2 * (p.Y - minY) / size - 1, 0.5 * p.Value / height);
                 myScene.AddBox(c, myPicked.Contains(p) || p.IsReference ? 0.1 : 0.06, p.IsReference ? Colors.Black : Scene3D.GetColour(p.Value, min, max), p);
             }
-            if (showReferenceVisual) myScene.AddPlane(1.1, 0, Colors.Gray);
-            if (showScalePoint) myScene.AddPlane(1.1, -0.5, Colors.LightGray);
+            AddPlanes();
         }
 
         public void ResetModel()
@@ -72,42 +67,8 @@ namespace EasyLink.Program.UI.Flatness
             ReDrawModel();
         }
 
-        public void SetSizeChanged(Size size)
-        {
-            ReDrawModel();
-        }
-
-        public void AddLegendVisual() { ReDrawModel(); }
-        public void DeleteLegendVisual() { ReDrawModel(); }
         public void AddReferencePlaneVisual() { ReDrawModel(); }
         public void DeleteReferencePlaneVisual() { ReDrawModel(); }
-        public void AddScaleVisual() { ReDrawModel(); }
-        public void DeleteScaleVisual() { ReDrawModel(); }
-
-        public void CameraHasNewPosition(double x, double y, double z, double s, double zoom)
-        {
-            myScene.SetView(x, y, z, s, zoom);
-        }
-
-        public void TransformView()
-        {
-            myScene.SetView();
-        }
-
-        public void TransformView(double x, double y, double z, double s, double zoom)
-        {
-            myScene.SetView(x, y, z, s, zoom);
-        }
-
-        public void SetCameraDistance()
-        {
-            myScene.SetCameraDistance();
-        }
-
-        public void SetAmbientLight(bool onOff, Color colour)
-        {
-            myScene.SetAmbientLight(onOff, colour);
-        }
 
         /// <summary>
         /// A hit point becomes the single reference (Ref1Mode) or one of three (Ref3Mode; the plane
@@ -133,11 +94,6 @@ namespace EasyLink.Program.UI.Flatness
             myRefPoints = myPicked.Select(f => new MP() { OrigXIndex = f.XIndex, OrigYIndex = f.YIndex, X = f.X, Y = f.Y, Z = f.Z, isref = true, Parent = f }).ToArray();
             ReDrawModel();
             return true;
-        }
-
-        public BitmapSource GetImage(int width, int height)
-        {
-            return myScene.GetImage(width, height);
         }
     }
 }

@@ -42,11 +42,9 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
             double[] x = feet.Select(f => f.Distance).ToArray();
             VisualPlot plot = new VisualPlot();
             if (vertical)
-                plot.Series.Add(new VisualSeries() { X = x, Y = feet.Select(f => f.VerticalValue).ToArray(),
-                    Brush = Default.GetLegendColour(Default.LegendColour.Vertical) });
+                plot.AddSeries(Default.LegendColour.Vertical, x, feet.Select(f => f.VerticalValue).ToArray());
             if (horizontal)
-                plot.Series.Add(new VisualSeries() { X = x, Y = feet.Select(f => f.HorizontalValue).ToArray(),
-                    Brush = Default.GetLegendColour(Default.LegendColour.Horizontal) });
+                plot.AddSeries(Default.LegendColour.Horizontal, x, feet.Select(f => f.HorizontalValue).ToArray());
             myViewPort.Children.Clear();
             plot.Draw(this, myViewPort, size);
         }

@@ -10,15 +10,12 @@ namespace EasyLink.Program.UI.Plumbline
     /// Draws the plumb line results of the 9-3 direction (upper half) and the 6-12 direction
     /// (lower half) against the point number.
     /// </summary>
-    public class PlumblineVisual : ProgramTopVisual
+    public class PlumblineVisual : CanvasVisual
     {
         public enum CHARTYPE { DIRECTION93, DIRECTION612 }
 
         public Measurements.Plumbline.Plumbline myData;
-        public double ScaleFactor = 1.0;
 
-        private Canvas myViewPort;
-        private Size myViewPortSize;
         private VisualPlot myPlot93;
         private VisualPlot myPlot612;
 
@@ -28,10 +25,9 @@ namespace EasyLink.Program.UI.Plumbline
         }
 
         public PlumblineVisual(Measurements.Plumbline.Plumbline newData, Canvas newCanvas, Size newSize)
+            : base(newCanvas, newSize)
         {
             myData = newData;
-            myViewPort = newCanvas;
-            myViewPortSize = newSize;
             ReDrawModel();
         }
 
@@ -60,22 +56,11 @@ namespace EasyLink.Program.UI.Plumbline
             myPlot612 = show612 ? GetPlot(myData.Line612, myViewPort, half, show93 ? half.Height : 0) : null;
         }
 
-        public void ReDrawModel()
+        public override void ReDrawModel()
         {
             Draw(myViewPortSize, true, true);
         }
 
-        public void ResetModel()
-        {
-            ScaleFactor = 1.0;
-            ReDrawModel();
-        }
-
-        public void SetSizeChanged(Size newSize)
-        {
-            myViewPortSize = newSize;
-            ReDrawModel();
-        }
 
         /// <summary>
         /// The line ("9-3" or "6-12") and point number under the position; index is -1 when no

@@ -9,7 +9,7 @@ namespace EasyLink.Program.UI.Straightness
     /// <summary>
     /// Draws the vertical and horizontal straightness curves against the distance.
     /// </summary>
-    public class StraightnessVisual : ProgramTopVisual
+    public class StraightnessVisual : CanvasVisual
     {
         public enum CHARTYPE { ALL }
 
@@ -18,11 +18,8 @@ namespace EasyLink.Program.UI.Straightness
         public bool IsRawData = false;
         public bool ShowHorizontal = true;
         public bool ShowVertical = true;
-        public double ScaleFactor = 1.0;
         public double myHorVerOrigoDX = 1.0;
 
-        private Canvas myViewPort;
-        private Size myViewPortSize;
         private VisualPlot myPlot = new VisualPlot();
 
         public StraightnessVisual(StraightnessMeasurementPointSingleAligment newData, int width, int height)
@@ -31,39 +28,25 @@ namespace EasyLink.Program.UI.Straightness
         }
 
         public StraightnessVisual(StraightnessMeasurementPointSingleAligment newData, Canvas newCanvas, Size newSize)
+            : base(newCanvas, newSize)
         {
             myData = newData;
-            myViewPort = newCanvas;
-            myViewPortSize = newSize;
             ReDrawModel();
         }
 
-        public void ReDrawModel()
+        public override void ReDrawModel()
         {
             StraightnessMeasurementPoints points = myData.samples.MeasurementPoints;
             myPlot = new VisualPlot() { ScaleFactor = ScaleFactor };
             if (ShowVertical)
-                myPlot.Series.Add(new VisualSeries() { X = points.Distances, Y = IsRawData ? points.VerticalRawValues : points.VerticalValues,
-                    Brush = Default.GetLegendColour(Default.LegendColour.Vertical), Tag = Default.LegendColour.Vertical });
+                myPlot.AddSeries(Default.LegendColour.Vertical, points.Distances, IsRawData ? points.VerticalRawValues : points.VerticalValues);
             if (ShowHorizontal)
-                myPlot.Series.Add(new VisualSeries() { X = points.Distances, Y = IsRawData ? points.HorizontalRawValues : points.HorizontalValues,
-                    Brush = Default.GetLegendColour(Default.LegendColour.Horizontal), Tag = Default.LegendColour.Horizontal });
+                myPlot.AddSeries(Default.LegendColour.Horizontal, points.Distances, IsRawData ? points.HorizontalRawValues : points.HorizontalValues);
             myViewPort.Children.Clear();
             myPlot.Draw(this, myViewPort, myViewPortSize);
             myHorVerOrigoDX = myPlot.StepX;
         }
 
-        public void ResetModel()
-        {
-            ScaleFactor = 1.0;
-            ReDrawModel();
-        }
-
-        public void SetSizeChanged(Size newSize)
-        {
-            myViewPortSize = newSize;
-            ReDrawModel();
-        }
 
         /// <summary>
         /// The curve, point and value nearest to the mouse; distance is horizontal, in pixels.

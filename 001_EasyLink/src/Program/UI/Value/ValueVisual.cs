@@ -13,28 +13,24 @@ namespace EasyLink.Program.UI.Value
     /// horizontal values of every detector against the point number, and each further tab holds
     /// one detector's list.
     /// </summary>
-    public class ValueVisual : ProgramTopVisual
+    public class ValueVisual : CanvasVisual
     {
         public ValuesAligment myData;
         public bool IsRawData = false;
         public bool ShowAngle = false;
         public bool ShowHorizontal = true;
         public bool ShowVertical = true;
-        public double ScaleFactor = 1.0;
         public double myHorVerOrigoDX = 1.0;
         public List<ListView> myListView = new List<ListView>();
         public TabControl myTabControl = new TabControl();
 
-        private Canvas myViewPort;
         private Canvas myChart = new Canvas();
-        private Size myViewPortSize;
         private VisualPlot myPlot = new VisualPlot();
 
         public ValueVisual(ValuesAligment newData, Canvas newCanvas, Size newSize)
+            : base(newCanvas, newSize)
         {
             myData = newData;
-            myViewPort = newCanvas;
-            myViewPortSize = newSize;
 
             myTabControl.Items.Add(new TabItem() { Header = strings.Value, Content = myChart });
             foreach (ValuesCalculations sample in myData.samples)
@@ -47,7 +43,7 @@ namespace EasyLink.Program.UI.Value
             ReDrawModel();
         }
 
-        public void ReDrawModel()
+        public override void ReDrawModel()
         {
             myPlot = new VisualPlot() { ScaleFactor = ScaleFactor };
             foreach (ValuesCalculations sample in myData.samples)
@@ -58,14 +54,11 @@ namespace EasyLink.Program.UI.Value
                 double[] v = points.Select((p, i) => p.VerticalValue - (IsRawData || i >= sample.OriginalSamples.Count ? 0 : sample.OriginalSamples[i].OffsetY)).ToArray();
                 double[] h = points.Select((p, i) => p.HorizontalValue - (IsRawData || i >= sample.OriginalSamples.Count ? 0 : sample.OriginalSamples[i].OffsetX)).ToArray();
                 if (ShowAngle)
-                    myPlot.Series.Add(new VisualSeries() { X = x, Y = points.Select(p => p.Angle).ToArray(),
-                        Brush = Default.GetLegendColour(Default.LegendColour.Angle), Tag = Default.LegendColour.Angle });
+                    myPlot.AddSeries(Default.LegendColour.Angle, x, points.Select(p => p.Angle).ToArray());
                 if (ShowVertical)
-                    myPlot.Series.Add(new VisualSeries() { X = x, Y = v,
-                        Brush = Default.GetLegendColour(Default.LegendColour.Vertical), Tag = Default.LegendColour.Vertical });
+                    myPlot.AddSeries(Default.LegendColour.Vertical, x, v);
                 if (ShowHorizontal)
-                    myPlot.Series.Add(new VisualSeries() { X = x, Y = h,
-                        Brush = Default.GetLegendColour(Default.LegendColour.Horizontal), Tag = Default.LegendColour.Horizontal });
+                    myPlot.AddSeries(Default.LegendColour.Horizontal, x, h);
             }
             myTabControl.Width = myViewPortSize.Width;
             myTabControl.Height = myViewPortSize.Height;
@@ -76,17 +69,6 @@ namespace EasyLink.Program.UI.Value
             myHorVerOrigoDX = myPlot.StepX;
         }
 
-        public void ResetModel()
-        {
-            ScaleFactor = 1.0;
-            ReDrawModel();
-        }
-
-        public void SetSizeChanged(Size newSize)
-        {
-            myViewPortSize = newSize;
-            ReDrawModel();
-        }
 
         internal bool GetDistance(out Default.LegendColour legend, out int index, out double value, out double distance)
         {
