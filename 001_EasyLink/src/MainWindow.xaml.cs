@@ -271,7 +271,7 @@ namespace EasyLink
                     return;
                 default:
                     // Types without a viewer go straight to their report.
-                    Report_Click(sender, e);
+                    Program.Summary.Report.Generate(this, path, appId);
                     return;
             }
             w.LoadData(path);
