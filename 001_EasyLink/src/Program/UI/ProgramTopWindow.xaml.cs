@@ -171,9 +171,8 @@ namespace EasyLink.Program.UI
 
         public void SetPosition()
         {
-            // This reads "windowmaximized", while Window_Closing writes "measurewindowmaximized",
-            // so the state saved on close is not the one read here.
-            if (Info.get("windowmaximized", "false").Equals("true"))
+            // The state Window_Closing saved.
+            if (Info.get("measurewindowmaximized", "false").Equals("true"))
             {
                 WindowState = System.Windows.WindowState.Maximized;
             }
