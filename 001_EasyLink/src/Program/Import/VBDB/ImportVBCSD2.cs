@@ -156,6 +156,11 @@ namespace EasyLink.Program.Import.VBDB
             string csdp;
             if (CSDExist(out csdp))
             {
+                // Asked once for each change of the database file: the menu's import stores the
+                // same creation time.
+                string changed = XmlUtils.CreateDateTime(File.GetCreationTime(csdp), XmlUtils.DATETYPE.DATA);
+                if (changed.Equals(Info.get("lastcsdchange"))) return;
+                Info.set("lastcsdchange", changed, Info.TYPE.USER);
                 if (EasyLink.Extra.MessageBox.ShowMe(strings.FoundOlderDB, "", null, EasyLink.Extra.MessageBox.TYPE.YESNO) == EasyLink.Extra.MessageBox.RESULTBUTTON.YES)
                 {
                     // Runs on this same worker thread, unlike StartImportThread.
