@@ -119,10 +119,11 @@ namespace EasyLink
                 sem = CL.get("factoryreset");
                 if (sem != null || FactoryReset.FactoryResetNextStart)
                 {
-                    // The reset is followed by a restart, so the version check and batch mode
-                    // below are not reached in this run.
+                    // The reset is followed by a restart and this run ends, so the version check and
+                    // batch mode below are not reached in it.
                     FactoryReset.DoFactoryReset();
                     Default.DoRestart();
+                    Environment.Exit(0);
                 }
 
 

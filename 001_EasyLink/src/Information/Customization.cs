@@ -56,7 +56,9 @@ namespace EasyLink.Information
          new CustomizationData("temperature", null),
          new CustomizationData("distance", null),
          new CustomizationData("language", null),
-         new CustomizationData("licensenumber", null)
+         new CustomizationData("licensenumber", null),
+         new CustomizationData("datatopdir", null),
+         new CustomizationData("templatedir", null)
       };
 
 

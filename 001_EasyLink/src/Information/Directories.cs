@@ -409,11 +409,12 @@ namespace EasyLink.Information
         #region public static void SetDataTopDir(string s)
         /// <summary>
         /// Overrides the data top folder for the rest of the run. Folders already derived from it,
-        /// such as tr, are not recomputed.
+        /// such as tr, are not recomputed until ReLoadRunTimeData, which keeps the override.
         /// </summary>
         public static void SetDataTopDir(string s)
         {
             dd = s;
+            Customization.set(DATATOPDIR, s);
         }
         #endregion
 
@@ -486,7 +487,8 @@ namespace EasyLink.Information
 
         #region private static string GetDataTopDirectory()
         /// <summary>
-        /// Resolves the data top folder. The registry value is used only if it passes the write
+        /// Resolves the data top folder. The customization value, else the registry value, is used
+        /// only if it passes the write
         /// probe. Otherwise the fallback is "&lt;ApplicationDataDir&gt;\datatopdir". The folder is
         /// then created. If creation fails, the exception reaches the caller.
         /// </summary>
@@ -498,7 +500,7 @@ namespace EasyLink.Information
             {
                 // A missing or unreadable registry entry leaves dir null or "", and the fallback
                 // below then applies.
-                dir = Registry.get("datatopdir", null);
+                dir = Customization.get(DATATOPDIR) ?? Registry.get("datatopdir", null);
             }
             catch
             {
@@ -554,18 +556,20 @@ namespace EasyLink.Information
 
         #region public static void SetTemplateDir(string s)
         /// <summary>
-        /// Overrides the template folder for the rest of the run. No existence or write check is
-        /// made.
+        /// Overrides the template folder for the rest of the run, ReLoadRunTimeData included. No
+        /// existence or write check is made.
         /// </summary>
         public static void SetTemplateDir(string s)
         {
             tr = s;
+            Customization.set("templatedir", s);
         }
         #endregion
 
         #region private static string GetTemplateDirectory()
         /// <summary>
-        /// Resolves the template folder from the registry. If there is no entry, it uses
+        /// Resolves the template folder from the customization, else the registry. If there is no
+        /// entry, it uses
         /// "&lt;dd&gt;\template". The chosen folder is created. Unlike the data folder, there is no
         /// write probe, so an unusable configured path makes CreateDirectory throw out of the
         /// getter.
@@ -576,7 +580,7 @@ namespace EasyLink.Information
 
             try
             {
-                dir = Registry.get("templatedir", null);
+                dir = Customization.get("templatedir") ?? Registry.get("templatedir", null);
             }
             catch
             {
@@ -830,18 +834,19 @@ namespace EasyLink.Information
             {
             }
 
-            string templateTop = "";
             string templateThis = "";
+            string templateDefault = "";
 
-            // Only templateThis is removed. templateTop is shared by all types and is left in
-            // place.
+            // GetTemplateDirectories gives the user's folder for the type first and the shipped
+            // default folder beside the program second. Only templateThis, the user's folder, is
+            // removed; the shipped defaults stay.
             foreach (Default.PrgStrTrans_t Type in Default.PrgStrTrans)
             {
                 try
                 {
-                    templateTop = "";
                     templateThis = "";
-                    Default.GetTemplateDirectories(Type.did, out templateTop, out templateThis);
+                    templateDefault = "";
+                    Default.GetTemplateDirectories(Type.did, out templateThis, out templateDefault);
 
                     // An empty path is skipped so that no deletion is attempted on "".
                     if (templateThis.Length > 0)
