@@ -573,8 +573,8 @@ namespace EasyLink.Extra
         private static TreeFile myPrintNode = null;
         private static TreeLevel myPrintUnitNode = null;
         /// <summary>
-        /// The counter is reset only when a unit is passed. When a file is passed, the value left
-        /// over from the previous print decides which child is printed next.
+        /// The index of the next child to print; Print sets it to the child after the first one
+        /// printed.
         /// </summary>
         private static int myPrintNodeCnt = 0;
 
@@ -595,6 +595,7 @@ namespace EasyLink.Extra
             {
                 myPrintUnitNode = (TreeLevel)fromNode.Parent;
                 myPrintNode = (TreeFile)fromNode;
+                myPrintNodeCnt = myPrintUnitNode.Items.IndexOf(fromNode) + 1;
             } else
             {
                 myPrintUnitNode = (TreeLevel)fromNode;
@@ -612,9 +613,8 @@ namespace EasyLink.Extra
             System.Drawing.Printing.PrintDocument pd2 = new PrintDocument();
             pd2.DefaultPageSettings.Landscape = true;
             pdialog.Document = pd2;
-            // The dialog result is not checked, so printing on pd2 goes ahead even after Cancel.
-            // The pd created above is never used.
-            pdialog.ShowDialog();
+            // Cancel prints nothing. The pd created above is never used.
+            if (pdialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
 
             pd2.PrintPage += new PrintPageEventHandler(PrintHelper);
             pd2.Print();

@@ -883,10 +883,11 @@ namespace EasyLink.Extra
 
         public void PrintHelperPageHeader(PrintPageEventArgs e)
         {
-            // The unit path is printed relative to datadir by cutting the datadir length plus one
-            // separator. This assumes the folder lies under datadir; otherwise Substring can throw
-            // or produce a wrong path.
-            string path=TreeImportedFile.myPrintUnitNode.LPath.Substring(Info.get("datadir", "", null).Length+1);
+            // A folder under datadir is printed relative to it; one outside it (the Report folder,
+            // for example) is printed with its whole path.
+            string path=TreeImportedFile.myPrintUnitNode.LPath;
+            string dataDir=Info.get("datadir", "", null)+Path.DirectorySeparatorChar;
+            if (path.StartsWith(dataDir)) path=path.Substring(dataDir.Length);
 
             PrintHelperUnitHelper(strings.UnitType, path, e);
 

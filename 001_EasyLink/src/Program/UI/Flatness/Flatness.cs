@@ -111,13 +111,13 @@ namespace EasyLink.Program.UI.Flatness
 					FlatnessXml xml = new FlatnessXml();
 					Message.LogFile.PrintToLogFile("Flatness: Reading the measurement file '" + FilePath + "'");
                     Measurements.Flatness.Flatness flatness = xml.Load(FilePath);
-                    // The loaded reference state is cleared, but the three points read next are
-                    // still taken from the handler and kept in fp1..fp3 for later use.
-                    flatness.ReferenceHandler.Clear();
-
+                    // The three points the file held are taken from the handler and kept in
+                    // fp1..fp3 for later use; then the loaded reference state is cleared.
                     fp1 = flatness.ReferenceHandler.ReferencePoint1;
                     fp2 = flatness.ReferenceHandler.ReferencePoint2;
                     fp3 = flatness.ReferenceHandler.ReferencePoint3;
+
+                    flatness.ReferenceHandler.Clear();
 
                     // The visual is created only after the reference points are captured, so the
                     // captured points are the ones the file held before Clear; the three-point and
