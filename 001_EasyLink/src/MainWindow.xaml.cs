@@ -288,13 +288,12 @@ namespace EasyLink
         }
 
         /// <summary>
-        /// Report on the selected file of a type that has no viewer of its own.
+        /// Report on the selected file, sent as Open sends it: a type without a viewer goes to its
+        /// report, a type with a viewer opens in it and reports from its Report button.
         /// </summary>
         private void Report_Click(object sender, RoutedEventArgs e)
         {
-            string path = SelectedFile(sender);
-            if (path == null) return;
-            Program.Summary.Report.Generate(this, path, Measurements.Utilities.Xml.MeasurementXml.Load(path).AppId);
+            Open_Click(sender, e);
         }
 
         private void Templates_Click(object sender, RoutedEventArgs e)

@@ -355,7 +355,7 @@ namespace EasyLink.Information
                     break;
                 case Measurements.Common.DCF_ApplicationID.AppId_Paralens:
                     templateDir = Info.get("parallelityBtemplatedir");
-                    defaultTemplateDir = Info.get("paralellitytemplatedefaultdir");
+                    defaultTemplateDir = Info.get("parallelityBtemplatedefaultdir");
                     break;
                 case Measurements.Common.DCF_ApplicationID.AppId_Flatness:
                     templateDir = Info.get("flatnesstemplatedir");

@@ -64,7 +64,7 @@ namespace EasyLink.Program.Summary
             new ListChoice_t(DCF_ApplicationID.AppId_FlangeFlatness, strings.FlangeFlatness),
             new ListChoice_t(DCF_ApplicationID.AppId_FlangeParallellity, strings.FlangeParallellity),
             new ListChoice_t(DCF_ApplicationID.AppId_Flatness, strings.Flatness),
-            new ListChoice_t(DCF_ApplicationID.AppId_ShaftHorizontal, strings.HorizontalShaft),
+            new ListChoice_t(DCF_ApplicationID.AppId_ShaftHorizontal_AX3, strings.HorizontalShaft),
             new ListChoice_t(DCF_ApplicationID.AppId_ShaftMachineTrain, strings.MachineTrain),
             new ListChoice_t(DCF_ApplicationID.AppId_Parallelity, strings.Parallellity),
             new ListChoice_t(DCF_ApplicationID.AppId_Plumbline, strings.Plumbline),

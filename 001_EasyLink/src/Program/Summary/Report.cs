@@ -62,6 +62,7 @@ namespace EasyLink.Program.Summary
                     flange.SetRecord(new FlangeParallellityXml().Load(filePath));
                     return flange;
                 case DCF_ApplicationID.AppId_ShaftMachineTrain:
+                case DCF_ApplicationID.AppId_ShaftMachineTrainSmall:
                     MachineTrain.MachineTrainParser train = new MachineTrain.MachineTrainParser();
                     train.SetRecord(TrainMeasurementXml.LoadFromFile(filePath, null));
                     return train;

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Measurements.Common;
+using Measurements.Utilities.Xml;
+using Xunit;
+using EasyLink.Program.Summary;
+
+namespace EasyLink.Tests
+{
+    public class ReportTests
+    {
+        // A small machine train file (program 23) is reported with the machine-train parser, so
+        // Report.Generate fills its template instead of deleting the copy.
+        [Fact]
+        public void SmallMachineTrainGetsTheMachineTrainParser()
+        {
+            SettingsTests.Prepare();
+            string unit = "<unit type='{0}' internal_type='258' serial='11' detector_software_version='1.0' angle='{1}' y='0' battery_level='4'"
+                + " box_temperature='20' box_battery_level='4' detector_temperature='20'/>";
+            string data = "";
+            foreach (int a in new[] { -90, 0, 90 })
+                data += "<data time='20200101120000'>" + string.Format(unit, "S", a) + string.Format(unit, "M", a) + "</data>";
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(path, "<?xml version='1.0' encoding='utf-8'?><mt:measurements xmlns:mt='" + TrainMeasurementXml.XmlSchemaURI + "'>"
+                + "<header><software_version>1.0</software_version><operator>op</operator><company>co</company><time>2020.01.02 03:04:05</time>"
+                + "<program>23</program><name>train</name><unit_system>millimeter</unit_system><barcode></barcode><box_serial>5</box_serial></header>"
+                + "<train_data><machine><type>0</type><feet><foot/><foot distance='300'/></feet></machine>"
+                + "<coupling><type>0</type><dimensions fs='100' sc='123' sm='246'/><measurement id='1' method='auto'>" + data + "</measurement></coupling>"
+                + "<machine><type>1</type><feet><foot distance='100'/><foot distance='400'/></feet></machine></train_data></mt:measurements>");
+            try
+            {
+                Assert.IsType<Program.Summary.MachineTrain.MachineTrainParser>(Report.CreateParser(path, DCF_ApplicationID.AppId_ShaftMachineTrainSmall));
+            }
+            finally { File.Delete(path); }
+        }
+    }
+}
