@@ -20,13 +20,12 @@ namespace EasyLink.Tests
 
         public NetworkCheckTests()
         {
-            SettingsTests.Prepare();
+            TestEnvironment.Prepare();
             bannerDir = Path.Combine(dir, "banner");
             Directory.CreateDirectory(bannerDir);
             Info.set("bannerdir", bannerDir);
             Info.set("nonetworkaccess", "No");
             Info.set("nosearchbanner", "No");
-            // Every setting the check reads is stored (see SettingsTests.Prepare).
             Info.set("language", "en-GB");
         }
 

@@ -14,7 +14,7 @@ namespace EasyLink.Tests
         [Fact]
         public void SmallMachineTrainGetsTheMachineTrainParser()
         {
-            SettingsTests.Prepare();
+            TestEnvironment.Prepare();
             string unit = "<unit type='{0}' internal_type='258' serial='11' detector_software_version='1.0' angle='{1}' y='0' battery_level='4'"
                 + " box_temperature='20' box_battery_level='4' detector_temperature='20'/>";
             string data = "";

@@ -11,19 +11,9 @@ namespace EasyLink.Tests
     [Collection("Settings")]
     public class SettingsTests : IDisposable
     {
-        public SettingsTests() { Prepare(); }
+        public SettingsTests() { TestEnvironment.Prepare(); }
 
         public void Dispose() { DeleteUserValues("licensenumber"); }
-
-        // Registry.get reads PROCESSOR_ARCHITECTURE, which only Windows sets. Under Mono the first
-        // compile of Info.get fails on Directories (its image fields are WPF types); later compiles
-        // succeed, and a test stores every setting its path reads so Directories is never reached.
-        internal static void Prepare()
-        {
-            if (Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE") == null)
-                Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64");
-            try { Info.get("el_tests_warm_up"); } catch (TypeLoadException) { }
-        }
 
         // Takes the values a test stored back out of the user's settings store (the registry).
         internal static void DeleteUserValues(params string[] names)
