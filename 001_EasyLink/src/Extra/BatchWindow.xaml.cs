@@ -116,12 +116,13 @@ namespace EasyLink.Extra
         {
             set
             {
-                // The UI update runs inside the lock, so a worker holding _locker blocks here
-                // while the UI thread finishes the update; a UI thread waiting on _locker at the
-                // same time would deadlock with it.
+                // The UI update runs outside the lock, so a worker waiting for the UI thread
+                // never holds _locker while the UI thread waits on it.
                 lock (_locker)
                 {
                     Monitor.PulseAll(_locker);
+                }
+                {
                     if (CountDown.Dispatcher.CheckAccess())
                     {
                         CountDown.Content = "";
