@@ -80,6 +80,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             {
                 // Only a failed distance parse reaches this point. The dialog stays open with the
                 // default distance and the first detector selected again.
+                pressedButton = ConvertToStraightnessWindow.RESULTBUTTON.CANCEL;
                 MessageBox.ShowMe(strings.ValueToLarge);
                 SetUpDefaultValues();
                 ConvertComboBox.SelectedIndex = 0;
@@ -204,6 +205,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             // When the end is not after the start, the end falls back to the last point.
             if (!(newStart < newStop))
             {
+                newStop = NrOfPoint;
                 EndPointTextBox.Text = NrOfPoint.ToString();
             }
             //
@@ -211,8 +213,9 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             PointAxisLbael.Content = s;
             //
             StartPointTextBox.Text = newStart.ToString();
-            // Focus moves to the other box, so its LostKeyboardFocus check runs too.
-            EndPointTextBox.Focus();
+            // When the start was corrected, focus moves to the other box, so its LostKeyboardFocus
+            // check runs too.
+            if (newStart != a) EndPointTextBox.Focus();
         }
 
         private void EndPointTextBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -247,18 +250,18 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 newStop = 2;
             }
             if (newStop > NrOfPoint) newStop = NrOfPoint;
-            // When the end is not after the start, the end text is briefly set to one before the
-            // end. The line below replaces it with the clamped end.
+            // When the end is not after the start, the start is moved to one before the end.
             if (!(newStop > newStart))
             {
-                EndPointTextBox.Text = (newStop - 1).ToString();
+                newStart = newStop - 1;
+                StartPointTextBox.Text = newStart.ToString();
             }
             //
             s = (newStop - newStart + 1).ToString();
             PointAxisLbael.Content = s;
             //
             EndPointTextBox.Text = newStop.ToString();
-            StartPointTextBox.Focus();
+            if (newStop != b) StartPointTextBox.Focus();
         }
     }
 }
