@@ -46,10 +46,9 @@ namespace EasyLink.Message
          TriedToCreateLogFile = true;
 
          CurrentLogDirectory = EasyLink.Information.Info.get("applicationdatadir", "");
-         if (CurrentLogDirectory == null)
+         if (string.IsNullOrEmpty(CurrentLogDirectory))
          {
-            // A missing setting falls back to a fixed folder. An empty string is kept as is, which
-            // makes CreateDirectory fail.
+            // A missing or empty setting falls back to a fixed folder.
             CurrentLogDirectory = @"C:\Temp\EasyLink";
          }
 
