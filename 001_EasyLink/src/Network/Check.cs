@@ -19,6 +19,7 @@ namespace EasyLink.Network
 {
     class Check
     {
+        [ThreadStatic]
         private static string BannerUrl = "";
         private static bool useGUI = true;
 
@@ -315,8 +316,8 @@ namespace EasyLink.Network
                 {
                     case "download":
                         {
-                            // BannerUrl is a static field that DownloadBanner reads when its
-                            // thread runs, so a later download entry may overwrite it first.
+                            // BannerUrl is held per thread; each download thread is given its own
+                            // copy before DownloadBanner runs.
                             BannerUrl = "";
                             if (t1.InnerText != null)
                             {
@@ -348,7 +349,8 @@ namespace EasyLink.Network
                                         foundBanner = true;
                                         if (!File.Exists(bannerPath))
                                         {
-                                            Thread t = new Thread(() => DownloadBanner());
+                                            string url = BannerUrl;
+                                            Thread t = new Thread(() => { BannerUrl = url; DownloadBanner(); });
                                             t.SetApartmentState(ApartmentState.STA);
                                             t.Start();
                                         }
@@ -416,8 +418,6 @@ namespace EasyLink.Network
                 WebResponse webResponse = httpWebRequest.GetResponse();
                 Stream stream = webResponse.GetResponseStream();
                 image = Image.FromStream(stream);
-                stream.Close();
-                stream.Close();
 
                 path = Info.get("bannerdir", "");
 
@@ -445,6 +445,7 @@ namespace EasyLink.Network
 
                     }
                 }
+                stream.Close();
             }
             catch (Exception ex)
             {
