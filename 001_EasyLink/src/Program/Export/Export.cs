@@ -109,7 +109,7 @@ namespace EasyLink.Program.Export
             if (!outIsDirectory)
             {
                 outIsDirectory = false;
-                outFilename = Path.GetDirectoryName(outFilename) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(outFilename) + ".csv";
+                outFilename = Path.Combine(Path.GetDirectoryName(outFilename), Path.GetFileNameWithoutExtension(outFilename) + ".csv");
             }
 
             // CSV is the default when no export type is given. The type is matched
