@@ -362,9 +362,9 @@ namespace EasyLink.Program.Import.DU
                                 Array.Copy(partBuff, buff, buff.Length);
                             }
 
-                            // A unit is recognised by ESC followed by 'A' or 'W'; this reads
-                            // buff[1], so a single-byte read throws and ends the thread.
-                            if (buff[0] == '\x1B' && (buff[1] == 'A' || buff[1] == 'W'))
+                            // A unit is recognised by ESC followed by 'A' or 'W'; reads shorter
+                            // than two bytes are not recognised.
+                            if (buff.Length > 1 && buff[0] == '\x1B' && (buff[1] == 'A' || buff[1] == 'W'))
                             {
                                 if (lookingForDisplayUnit)
                                 {
