@@ -337,6 +337,7 @@ namespace EasyLink.Program.Import.DU.DSerie
 
             for (int i = HeaderEnd; i < Temp.Count(); i++)
             {
+                if (Temp[i].IndexOf("____") > -1) break;
                 string[] itemVal = Temp[i].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (itemVal.Length > 2)
                 {
