@@ -62,12 +62,14 @@ namespace EasyLink.Program.Import.DU
         {
             if (myDiscAddWatcher != null)
             {
+                myDiscAddWatcher.Stop();
                 myDiscAddWatcher.Dispose();
                 myDiscAddWatcher = null;
             }
 
             if (myDiscRemoveWatcher != null)
             {
+                myDiscRemoveWatcher.Stop();
                 myDiscRemoveWatcher.Dispose();
                 myDiscRemoveWatcher = null;
             }
