@@ -342,13 +342,13 @@ namespace EasyLink.Program.Import
             S2 = S2.Trim();
             S2 = S2.Replace("/", ",");
             // The Fahrenheit check looks only at the last character of the whole line, so one
-            // trailing F converts every temperature on the line. After that, every 'F' and 'C' is
-            // removed so that only numbers are left.
+            // trailing F converts every temperature on the line. After that, every 'F' and 'C', in
+            // either case, is removed so that only numbers are left.
             if (S2.Trim().ToUpper().EndsWith("F"))
                 Fahrenheit = true;
 
-            S2 = S2.Replace("F", "");
-            S2 = S2.Replace("C", "");
+            S2 = S2.Replace("F", "").Replace("f", "");
+            S2 = S2.Replace("C", "").Replace("c", "");
     
             string[] SS = S2.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             String S3 = String.Join(",", SS);
