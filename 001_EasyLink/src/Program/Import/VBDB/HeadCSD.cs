@@ -336,7 +336,7 @@ namespace EasyLink.Program.Import.VBDB {
 					case "par":
 						// Each point takes four fields from index 11: reference flag, width, angle
 						// and id; a trailing partial group is ignored.
-						int NrPoint = (Temp.Length - 12) / 4;
+						int NrPoint = (Temp.Length - 11) / 4;
 						PAR.nrOfPoint = NrPoint;
 						PAR.Point = new Head.PAR_t.PARPoint_t[NrPoint];
 						int o = 0;
@@ -480,7 +480,7 @@ namespace EasyLink.Program.Import.VBDB {
 								} else return false;
 								
 								i++;
-								PLU.P[pluPosi].nrOfPoint = int.Parse(Temp[i].Trim());
+								PLU.P[pluPosi].nrOfPoint = int.Parse(Temp[i++].Trim());
 								PLU.P[pluPosi].Point = new Head.PLU_t.PLUPoint_t.Point_t[PLU.P[pluPosi].nrOfPoint];
 								
 								int aDist;
