@@ -28,7 +28,7 @@ namespace EasyLink.Program.Import.XML
 
                 node = DCF.CreateMeasurementNode(myHead, xdoc);
                 // Measuring point number is fixed at 1, so the detector temperature is read from
-                // index 2.
+                // index 1.
                 node.AppendChild(DataNode(myHead, xdoc, 1, myHead.VIB.vibrationLevelHP, myHead.VIB.vibrationLevelLP, myHead.VIB.bearingCondition));
             }
             catch (Exception)
@@ -61,11 +61,11 @@ namespace EasyLink.Program.Import.XML
             {
                 DCF.AddXMLChild(xdoc, unitNode, "box_temperature", myHead.GetDetectorTemperature(0));
             }
-            // Detector temperature for point p sits at index p+1, after the box temperature at
+            // Detector temperature for point p sits at index p, after the box temperature at
             // index 0.
-            if (myHead.NrOfTemperature() > p + 1)
+            if (myHead.NrOfTemperature() > p)
             {
-                DCF.AddXMLChild(xdoc, unitNode, "detector_temperature", myHead.GetDetectorTemperature(p + 1));
+                DCF.AddXMLChild(xdoc, unitNode, "detector_temperature", myHead.GetDetectorTemperature(p));
             }
             dataNode.AppendChild(unitNode);
             return dataNode;
