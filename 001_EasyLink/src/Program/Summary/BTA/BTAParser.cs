@@ -24,13 +24,15 @@ namespace EasyLink.Program.Summary.BTA
                 myData = new Measurements.BTA.BTA();
                 Measurements.Utilities.Xml.BTACalculationsSaveLoad myMeasurement = new Measurements.Utilities.Xml.BTACalculationsSaveLoad();
                 // The record is reloaded from its file and only the unit converter is carried over
-                // from the caller's instance. If loading throws, the error is swallowed and myData
-                // keeps whatever was assigned before the throw.
+                // from the caller's instance. If loading throws, the error is logged and myData
+                // falls back to the caller's instance.
                 myData = myMeasurement.LoadFile(newMyData.FilePath);
                 myData.UnitConverter = newMyData.UnitConverter;
             }
             catch (Exception err)
             {
+                myData = newMyData;
+                AddExceptionToLogFile(err);
             }
         }
 
@@ -175,6 +177,7 @@ namespace EasyLink.Program.Summary.BTA
                         } break;
                     case 20: //Offset
                         {
+                            CalculatedOutPutUnitType = UnitType.SmallDistance;
                             double offsetA = 0;
                             double offsetB = 0;
 
@@ -194,6 +197,7 @@ namespace EasyLink.Program.Summary.BTA
                     case 30: //Shim
                         {
                             calculatedOutPut = new double[1];
+                            CalculatedOutPutUnitType = UnitType.SmallDistance;
                             switch (refDir)
                             {
                                 case DIRECTION.HOR:
@@ -277,6 +281,8 @@ namespace EasyLink.Program.Summary.BTA
                             }
                             catch (Exception err)
                             {
+                                AddExceptionToLogFile(err);
+                                return false;
                             }
                         } break;
                     case "#IMAGE": 
