@@ -16,8 +16,8 @@ namespace EasyLink.Program.Summary.Cardan
         private ShaftAlignmentCardan myData;
 
         /// <summary>
-        /// If the record's file cannot be loaded, the error is swallowed and myData keeps its
-        /// previous value, possibly null. Later calls then fail inside their own try blocks.
+        /// If the record's file cannot be loaded, the error is logged and myData is cleared
+        /// to null. Later calls then fail inside their own try blocks.
         /// </summary>
         public void SetRecord(ShaftAlignmentCardan newMyData)
         {
@@ -30,9 +30,10 @@ namespace EasyLink.Program.Summary.Cardan
                 myData = (new Measurements.Utilities.Xml.CardanShaftXml()).Load(newMyData.FilePath);
                 myData.UnitConverter = newMyData.UnitConverter;
             }
-            catch
+            catch (Exception exception)
             {
-
+                myData = null;
+                AddExceptionToLogFile(exception);
             }
 
 
@@ -196,6 +197,7 @@ namespace EasyLink.Program.Summary.Cardan
 
                         break;
                     case 20:
+                        CalculatedOutPutUnitType = UnitType.SmallDistance;
 
                         switch (refDir)
                         {
@@ -218,6 +220,7 @@ namespace EasyLink.Program.Summary.Cardan
 
                         break;
                     case 50:
+                        CalculatedOutPutUnitType = UnitType.SmallDistance;
 
                         switch (refDir)
                         {
