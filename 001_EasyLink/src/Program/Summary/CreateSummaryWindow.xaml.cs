@@ -335,9 +335,8 @@ namespace EasyLink.Program.Summary
                 fileName = Directories.GetCleanFilename(fileName, '_');
 
                 // The loop repeats until the name is non-empty and no file of that name exists in
-                // srcDir, or until the user cancels. After the user renames a clash, redo is
-                // cleared without checking the new name again, so that name can still exist and is
-                // then overwritten by the copy below.
+                // srcDir, or until the user cancels. After the user renames a clash, the new name
+                // goes through the same checks again.
                 while (redo)
                 {
 
@@ -372,7 +371,7 @@ namespace EasyLink.Program.Summary
 
                         fileName = Directories.GetCleanFilename(fileName, '_');
 
-                        if (fileName.Length > 0) redo = false;
+                        continue;
                     }
                     else
                     {
