@@ -220,7 +220,7 @@ namespace EasyLink.Program.Summary.Flange
                 if (FlangePointValue < 0) FlangePointValue += 360;
                 FlangePointValue %= 360;
                 FlangePointValue = Math.Abs(180 - FlangePointValue);
-                if (FlangePointValue > adjdeg1) adjpos1 = i;
+                if (FlangePointValue > adjdeg1) { adjdeg1 = FlangePointValue; adjpos1 = i; }
             }
             AdjPos[0] = adjpos1;
             adjpos1 = -1;
@@ -235,7 +235,7 @@ namespace EasyLink.Program.Summary.Flange
                 // taken. For example 250 becomes 130, giving a distance of 10.
                 FlangePointValue -= 120;
                 FlangePointValue = Math.Abs(120 - FlangePointValue);
-                if (FlangePointValue < adjdeg1) adjpos1 = i;
+                if (FlangePointValue < adjdeg1) { adjdeg1 = FlangePointValue; adjpos1 = i; }
             }
             AdjPos[1] = adjpos1;
 
@@ -244,13 +244,13 @@ namespace EasyLink.Program.Summary.Flange
             // check for 240
             for (int i = 0; i < circleQuery.ElementAt(circleQuery.Count() - 1).Points.Count; i++)
             {
-                // This time 120 is subtracted before normalising, and the distance is taken from
-                // 240. For example 10 becomes −110, then 250, giving a distance of 10.
-                FlangePointValue = circleQuery.ElementAt(circleQuery.Count() - 1).Points[i].Angle - 120;
+                // This time 120 is added before normalising, and the distance is taken from
+                // 240. For example 130 becomes 250, giving a distance of 10.
+                FlangePointValue = circleQuery.ElementAt(circleQuery.Count() - 1).Points[i].Angle + 120;
                 if (FlangePointValue < 0) FlangePointValue += 360;
                 FlangePointValue %= 360;
                 FlangePointValue = Math.Abs(240 - FlangePointValue);
-                if (FlangePointValue < adjdeg1) adjpos1 = i;
+                if (FlangePointValue < adjdeg1) { adjdeg1 = FlangePointValue; adjpos1 = i; }
             }
             AdjPos[2] = adjpos1;
         }
@@ -1335,7 +1335,7 @@ namespace EasyLink.Program.Summary.Flange
                             // chosen ones, joined with " / ".
                             if (GetChosenCircleNumber() == 0)
                             {
-                                for (Int32 i1 = 1; i1 <= myData.Circles.Count(); i1++)
+                                for (Int32 i1 = 0; i1 < myData.Circles.Count(); i1++)
                                 {
                                     if (diamTxt.Length == 0)
                                         diamTxt = this.myData.UnitConverter.ToOutputString(UnitType.LargeDistance, circleQuery.ElementAt(i1).Diameter) ?? "";
@@ -1411,7 +1411,7 @@ namespace EasyLink.Program.Summary.Flange
                             var memoryStream = new System.IO.MemoryStream();
                             encoder.Frames.Add(BitmapFrame.Create(MYBMP));
                             encoder.Save(memoryStream);
-
+                            memoryStream.Position = 0;
 
                             //now, I manually cast from bitmapSource for PNG to a system.Drawing.bitmap
                             System.Drawing.Bitmap newImage = new System.Drawing.Bitmap(this.DiagramSizeX, this.DiagramSizeY);
