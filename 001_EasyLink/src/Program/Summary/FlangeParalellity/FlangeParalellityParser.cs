@@ -199,6 +199,7 @@ namespace EasyLink.Program.Summary.FlangeParalellity
                         try
                         {
                             if (!DoCalculations()) return false;
+                            if (calculatedOutPut == null) return false;
                             //Inser numbers below result line
                             if (RefMode == 90)
                             {//Case Paralellity
@@ -226,6 +227,7 @@ namespace EasyLink.Program.Summary.FlangeParalellity
                         try
                         {
                             if (!DoCalculations()) return false;
+                            if (calculatedOutPut == null) return false;
                             //Inser numbers below result line
                             moveDown(range, calculatedOutPut.Count(), ref nextRow);
                             if (!DoOutPutCalculations(range,null,true))
