@@ -35,8 +35,8 @@ namespace EasyLink.Program.Summary.Flatness {
             myDataOriginal = newMyData;
             SetMeasureData(myDataOriginal);
 
-            // If loading fails, myData and myDataSection keep their previous values, or stay null
-            // on first use. Later calls then throw inside their own try blocks.
+            // If loading fails, myData and myDataSection are cleared and the failure is logged.
+            // Later calls then throw inside their own try blocks.
             try {
                 // Daten refrehen
                 FlatnessXml flatnessXml = new FlatnessXml();
@@ -50,7 +50,11 @@ namespace EasyLink.Program.Summary.Flatness {
 
                 // Referenz der Section
                 myDataSection = myData.Sections[0];
-            } catch { }
+            } catch (Exception exc) {
+                myData = null;
+                myDataSection = null;
+                AddExceptionToLogFile(exc);
+            }
         }
 
         //------------------------------------------------------------------------------------------
@@ -293,8 +297,8 @@ namespace EasyLink.Program.Summary.Flatness {
 
                 #region 3 PUNKTE
                     // Case 3 has no break. After the three grid references are set, control falls
-                    // into the GUI block, which replaces them with the user's points. A null
-                    // myRefPoint makes that block throw, and the catch returns false.
+                    // into the GUI block, which replaces them with the user's points. Without
+                    // three user points that block is skipped, and the grid references stay.
                     case 3:
                     if (this.AdjPos != null) {
                         if (this.AdjPos[0] > -1 && this.AdjPos[1] > -1 && this.AdjPos[2] > -1) {
@@ -314,10 +318,12 @@ namespace EasyLink.Program.Summary.Flatness {
                     // PUNKTE WURDEN VOM BENUTZER SELEKTIERT
                     #region WERT GUI
                     // Wert UP-B(F) ist in der Mitte - UL-A(A) 1.Punkt - LL-N(N) 2. Punkt - LR-S(S) 3.Punkt
-                    FlatnessPoint refPoint1 = myData.PointsArray[(int)this.myRefPoint[0].OrigXIndex, (int)myRefPoint[0].OrigYIndex];
-                    FlatnessPoint refPoint2 = myData.PointsArray[(int)this.myRefPoint[1].OrigXIndex, (int)myRefPoint[1].OrigYIndex];
-                    FlatnessPoint refPoint3 = myData.PointsArray[(int)this.myRefPoint[2].OrigXIndex, (int)myRefPoint[2].OrigYIndex];
-                    myDataSection.ReferenceHandler.SetThreeReferencePoints(refPoint1, refPoint2, refPoint3);
+                    if (this.myRefPoint != null && this.myRefPoint.Length == 3) {
+                        FlatnessPoint refPoint1 = myData.PointsArray[(int)this.myRefPoint[0].OrigXIndex, (int)myRefPoint[0].OrigYIndex];
+                        FlatnessPoint refPoint2 = myData.PointsArray[(int)this.myRefPoint[1].OrigXIndex, (int)myRefPoint[1].OrigYIndex];
+                        FlatnessPoint refPoint3 = myData.PointsArray[(int)this.myRefPoint[2].OrigXIndex, (int)myRefPoint[2].OrigYIndex];
+                        myDataSection.ReferenceHandler.SetThreeReferencePoints(refPoint1, refPoint2, refPoint3);
+                    }
                     #endregion
                     break;
 
@@ -390,6 +396,7 @@ namespace EasyLink.Program.Summary.Flatness {
                         }
                     }
                 }
+                result = true;
             } catch {
                 result = false;
             }
@@ -438,10 +445,8 @@ namespace EasyLink.Program.Summary.Flatness {
                     case 52:
                     // Nur wenn nicht manuell ausgewählt
                     if (this.ScrMode == 0) {
-                        // The return value of DoFitRefCalculations is overwritten below, so a
-                        // failed fit still reaches DoCalculateMinMaxP2P and returns true unless an
-                        // exception is thrown.
-                        result = this.DoFitRefCalculations(this.RefMode);
+                        // A failed fit or reference calculation ends the calculation with false.
+                        if (!this.DoFitRefCalculations(this.RefMode)) return false;
                     } else {
                         FlatnessPoint[,] flatnessPointsTmp = myDataOriginal.PointsArray;
                         this.calculatedOutPut = new double[this.myDataSection.N * this.myDataSection.M];
@@ -635,6 +640,7 @@ namespace EasyLink.Program.Summary.Flatness {
                         var stream = new MemoryStream();
                         encoder.Frames.Add(BitmapFrame.Create(bmpImage));
                         encoder.Save(stream);
+                        stream.Position = 0;
                         Bitmap defBitmap = new Bitmap(DiagramSizeX, DiagramSizeY);
                         System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(defBitmap);
                         g.FillRectangle(new SolidBrush(BKGC), 0, 0, DiagramSizeX, DiagramSizeY);
