@@ -32,8 +32,8 @@ namespace EasyLink.Program.Summary.MachineTrain
             try
             {
                 // The record is reloaded from its file rather than used as passed; if loading or
-                // calculation throws, the error is swallowed and the previous train and
-                // calculation stay in place.
+                // calculation throws, the error is swallowed and the train and calculation are
+                // cleared so later commands report failure.
                 this.myData = TrainMeasurementXml.LoadFromFile(newMyData.FilePath, null);
 
                 // The reloaded record does not carry the caller's unit settings, so the converter
@@ -44,6 +44,8 @@ namespace EasyLink.Program.Summary.MachineTrain
             }
             catch
             {
+                this.myData = null;
+                this.myDataCalc = null;
             }
         }
 
@@ -345,7 +347,7 @@ namespace EasyLink.Program.Summary.MachineTrain
                                 double gap = Double.NaN;
                                 // A gap base is drawn as plain angle here; only a custom base with
                                 // a set length passes a base length to the chart.
-                                if (this.AngleBase == ANGLEBASE.GAP || this.AngleBase == ANGLEBASE.APPDEFAULT)
+                                if (this.RefMode == 10 && (this.AngleBase == ANGLEBASE.GAP || this.AngleBase == ANGLEBASE.APPDEFAULT))
                                 {
                                     this.CalculatedOutPutUnitType = UnitType.AngleFractionShaftDefault;
                                 }
@@ -469,12 +471,11 @@ namespace EasyLink.Program.Summary.MachineTrain
                             return false;
                         break;
                     case "#TBL":
-                        // The rows are sized from the output of the previous command, before this
-                        // command's values are calculated; if that output is null, this line
-                        // throws and the outer handler logs it and returns false.
-                        this.moveDown(range, this.calculatedOutPut.Count(), ref nextRow);
+                        // The rows are sized from this command's output once its values are
+                        // calculated.
                         if (!this.DoCalculations())
                             return false;
+                        this.moveDown(range, this.calculatedOutPut.Count(), ref nextRow);
                         // Gap bases apply to angle tables only; every other mode and base writes
                         // its values without a base length.
                         if (this.RefMode == 10 && this.AngleBase == ANGLEBASE.GAP)
