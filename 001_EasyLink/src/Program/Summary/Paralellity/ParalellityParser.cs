@@ -22,8 +22,8 @@ namespace EasyLink.Program.Summary.Paralellity
         private Measurements.Parallelity.ParalellityAligment myDataOriginal = null;
 
         /// <summary>
-        /// If reloading from the file fails, myData keeps its earlier value, which is null on first
-        /// use, so later steps that read it then throw.
+        /// If reloading from the file fails, the user is told and myData is cleared, so later steps
+        /// that read it then throw.
         /// </summary>
         public void SetRecord(Measurements.Parallelity.ParalellityAligment newMyData)
         {
@@ -39,8 +39,10 @@ namespace EasyLink.Program.Summary.Paralellity
                 // copied over to keep units the same in both copies.
                 myData.UnitConverter = newMyData.UnitConverter; 
             }
-            catch
+            catch (Exception e)
             {
+                myData = null;
+                ProgramTopWindow.ShowMessageToUser(strings.Error + " " + e.ToString());
             }
         }
 
