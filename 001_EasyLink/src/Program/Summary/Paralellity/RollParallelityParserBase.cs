@@ -129,12 +129,15 @@ namespace EasyLink.Program.Summary.Paralellity
             bool rvalue = false;
             try
             {
-                // RefMode 5 and 20 have no case here, so calculatedOutPut keeps whatever an
-                // earlier call left in it.
+                // RefMode 5 has no case here, so calculatedOutPut keeps whatever an earlier call
+                // left in it; RefMode 20 yields no output.
                 switch (RefMode)
                 {
 
                     case 6:
+                        break;
+                    case 20:
+                        calculatedOutPut = null;
                         break;
                     case 10:
                         CalculatedOutPutUnitType = UnitType.LargeDistance;
