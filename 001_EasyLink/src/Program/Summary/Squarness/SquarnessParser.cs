@@ -21,8 +21,8 @@ namespace EasyLink.Program.Summary.Squarness
 
         /// <summary>
         /// The record is handed to the base class first, so base settings are in place even if
-        /// reloading the file fails. On failure the exception is swallowed and myData keeps its
-        /// previous value, which can be null on first use.
+        /// reloading the file fails. On failure the exception is logged and myData falls back to
+        /// the caller's record as passed.
         /// </summary>
         public void SetRecord(Measurements.Squarness.Squarness newMyData)
         {
@@ -40,8 +40,10 @@ namespace EasyLink.Program.Summary.Squarness
                 // object loaded from file does not carry the caller's unit settings.
                 myData.UnitConverter = newMyData.UnitConverter;
             }
-            catch
+            catch (Exception e)
             {
+                AddExceptionToLogFile(e);
+                myData = newMyData;
             }
         }
 
@@ -248,7 +250,8 @@ namespace EasyLink.Program.Summary.Squarness
                             if (ScanForCPIData() == false) return true;
 
                             // This overrides the unit type DoCalculations chose. Only the CUSTOM
-                            // and GAP branches below switch it back to AngleCustomRefLength.
+                            // and GAP branches below switch it to AngleCustomRefLength, and distance
+                            // mode gets its distance unit back after them.
                             CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSquarenessDefault;
 
                             double recVal = double.NaN;
@@ -292,6 +295,7 @@ namespace EasyLink.Program.Summary.Squarness
 
                                 CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
+                            if (RefMode == REFERENCES.DISTANCE) CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
 
                             ViewDiagramLineBar viewChart = new ViewDiagramLineBar(BKGC, DiagramSizeX, DiagramSizeY, Gradient);
 
