@@ -127,12 +127,12 @@ namespace EasyLink.Program.Summary.Straightness
 			String ftoken = token.ToLower();
 
 			// Serial falls back to Box when no "#serial" switch is given. The chain stops at the
-			// first substring that matches, so "/d1" is found before "/d10" through "/d16" are
-			// ever tested.
+			// first switch that matches; "/d1" is not taken when a digit 0 to 6 follows it, so
+			// "/d10" through "/d16" are tested further down.
 			serial = Serial.Box;
 			if (ftoken.IndexOf("#serial") > -1)
 			{
-				if (ftoken.IndexOf("/d1") > -1) serial = Serial.DET01;
+				if (Regex.IsMatch(ftoken, "/d1(?![0-6])")) serial = Serial.DET01;
 				else if (ftoken.IndexOf("/d2") > -1) serial = Serial.DET02;
 				else if (ftoken.IndexOf("/d3") > -1) serial = Serial.DET03;
 				else if (ftoken.IndexOf("/d4") > -1) serial = Serial.DET04;
@@ -405,7 +405,7 @@ namespace EasyLink.Program.Summary.Straightness
 						// Measured series take the user-facing selected circle numbers only when
 						// there is one series per selected circle. Otherwise they are numbered 1,
 						// 2, 3 in order.
-						if (SelectedCircles.Length != 0 && SelectedCircles.Length == measuredSeries.Count())
+						if (SelectedCircles != null && SelectedCircles.Length != 0 && SelectedCircles.Length == measuredSeries.Count())
 							series.Title = measuredLegendPrefix + (SelectedCircles[seriesIndex] + 1).ToString();
 						else
 							series.Title = measuredLegendPrefix + (seriesIndex + 1).ToString();
