@@ -129,7 +129,7 @@ namespace EasyLink.Program.Summary
 
             if (S.IndexOf("#serial") > -1)
             {
-                if (S.IndexOf("/d1") > -1) serial = Serial.DET01;
+                if (Regex.IsMatch(S, "/d1(?![0-6])")) serial = Serial.DET01;
                 else if (S.IndexOf("/d2") > -1) serial = Serial.DET02;
                 else if (S.IndexOf("/d3") > -1) serial = Serial.DET03;
                 else if (S.IndexOf("/d4") > -1) serial = Serial.DET04;
@@ -647,7 +647,7 @@ namespace EasyLink.Program.Summary
                 try
                 {
                     str = str.Replace(",", ".");
-                    val = double.Parse(str);
+                    val = double.Parse(str, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -752,6 +752,7 @@ namespace EasyLink.Program.Summary
         /// <returns>true if the parser did not fail</returns>
         public bool replace(Range range, out int nextRow) {
             bool retVal = true;
+            int cmdNextRow;
             nextRow = -1;
             if (range == null) // reset mode detector
             {
@@ -789,7 +790,11 @@ namespace EasyLink.Program.Summary
                         if (VarName.Length > 0 && VarName.Contains("#") && VarName != "#")
                         {
                             retVal = InterpretateCommonCommand(range, out nextRow);
-                            if (retVal) retVal = InterpretateCommand(range, out nextRow);
+                            if (retVal)
+                            {
+                                retVal = InterpretateCommand(range, out cmdNextRow);
+                                if (cmdNextRow != -1) nextRow = cmdNextRow;
+                            }
                         }
                         else // do nothing
                         {
@@ -837,7 +842,11 @@ namespace EasyLink.Program.Summary
                         {
                             state = STATE.START;
                             retVal = InterpretateCommonCommand(range, out nextRow);
-                            if (retVal) retVal = InterpretateCommand(range, out nextRow);
+                            if (retVal)
+                            {
+                                retVal = InterpretateCommand(range, out cmdNextRow);
+                                if (cmdNextRow != -1) nextRow = cmdNextRow;
+                            }
                         }
                         break;
                     
@@ -1039,7 +1048,7 @@ namespace EasyLink.Program.Summary
                     catch { }
                     break;
                 case "#DISTUNIT":
-                    range.Value2 = "(" + (this.myMeasurementData.UnitConverter.UnitSystem == UnitConverter.UnitSystems.Metric ? strings.mm : strings.Inch) + ")";
+                    range.Value2 = "(" + (this.myUnitConverter.UnitSystem == UnitConverter.UnitSystems.Metric ? strings.mm : strings.Inch) + ")";
                     break;
                 case "#DLGBOX1":
                     state = STATE.DLGBOX1;
