@@ -27,8 +27,8 @@ namespace EasyLink.Program.Summary.Value
       private int RefMode2 = 0;
 
       /// <summary>
-      /// Bit mask of measuring lines: bit i stands for line i+1. It is reset to 1 (line 1) before
-      /// each scan.
+      /// Bit mask of measuring lines: bit i stands for line i+1. It is reset before each scan and
+      /// falls back to 1 (line 1) when no line is given.
       /// </summary>
       int lineChoice = 0;
 
@@ -50,8 +50,7 @@ namespace EasyLink.Program.Summary.Value
       {
         this.myDataOriginal = newMyData;
         this.SetMeasureData(this.myDataOriginal);
-        // If loading fails, the exception is swallowed and myData keeps its previous value, which
-        // may still be null.
+        // If loading fails, myData is cleared so no previous record's data is used.
         try
         {
           Measurements.Utilities.Xml.ValuesXml valxml = new Measurements.Utilities.Xml.ValuesXml();
@@ -59,7 +58,9 @@ namespace EasyLink.Program.Summary.Value
           this.myData.UnitConverter = newMyData.UnitConverter;
         }
         catch
-        { }
+        {
+          this.myData = null;
+        }
       }
 
       /// <summary>
@@ -78,7 +79,7 @@ namespace EasyLink.Program.Summary.Value
           this.GraphLabel = "";
 
           // Every setting is reset here so that options from the previous cell do not carry over.
-          this.lineChoice = 1;
+          this.lineChoice = 0;
           this.RefMode2 = 0;
           this.RefMode = 0;
 
@@ -115,16 +116,18 @@ namespace EasyLink.Program.Summary.Value
 
           ParseForPointSelection(s);
 
-          // A match only counts when IndexOf returns more than 1. Also, "/d1" is found inside
-          // "/d10" etc., so a two-digit option sets bit 0 as well.
+          // A match only counts when it starts after index 1. "/d1" followed by a digit 0 to 6
+          // is "/d10" to "/d16", so it does not set bit 0.
           for (int i = 0; i < 16; i++)
           {
-            if (s.IndexOf("/d" + (i + 1).ToString()) > 1)
+            if (System.Text.RegularExpressions.Regex.Match(s, "/d" + (i + 1).ToString() + "(?![0-6])").Index > 1)
             {
               this.lineChoice |= 1 << i;
             }
 
           }
+
+          if (this.lineChoice == 0) this.lineChoice = 1;
 
           // These checks run in sequence, so the last matching one decides. "/rb+", "/rb-" and
           // "/rbz" all contain "/rb" and override its settings.
