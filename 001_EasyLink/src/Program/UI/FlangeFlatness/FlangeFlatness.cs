@@ -140,7 +140,7 @@ namespace EasyLink.Program.UI.FlangeFlatness
                 {
                     // List height is tied to the copy button height as a rough row unit; ten rows
                     // are reserved for the other content.
-                    myScrollViewer[count].Height = myViewPortSize.Height - CopyButton.ActualHeight * 10;
+                    myScrollViewer[count].Height = Math.Max(0, myViewPortSize.Height - CopyButton.ActualHeight * 10);
                 }
             }
         }
@@ -1026,22 +1026,23 @@ namespace EasyLink.Program.UI.FlangeFlatness
                         else
                             resultValue = "";
 
-                        // Reference point Index is 1-based, so it is compared with count + 1.
+                        // A point is marked REF only when it is the reference point itself, so
+                        // the same point number on another circle is not marked.
                         if (myVisual.myData.ReferenceHandler.ReferencePoint1 != null)
                         {
-                            if (myVisual.myData.ReferenceHandler.ReferencePoint1.Index == (count + 1))
+                            if (myVisual.myData.ReferenceHandler.ReferencePoint1 == myVisual.myData.Circles[circle].Points[count])
                                 isREF = true;
                         }
 
                         if (myVisual.myData.ReferenceHandler.ReferencePoint2 != null)
                         {
-                            if (myVisual.myData.ReferenceHandler.ReferencePoint2.Index == (count + 1))
+                            if (myVisual.myData.ReferenceHandler.ReferencePoint2 == myVisual.myData.Circles[circle].Points[count])
                                 isREF = true;
                         }
 
                         if (myVisual.myData.ReferenceHandler.ReferencePoint3 != null)
                         {
-                            if (myVisual.myData.ReferenceHandler.ReferencePoint3.Index == (count + 1))
+                            if (myVisual.myData.ReferenceHandler.ReferencePoint3 == myVisual.myData.Circles[circle].Points[count])
                                 isREF = true;
                         }
 
