@@ -48,7 +48,7 @@ namespace EasyLink.Program.UI
 
             // The result fits inside width x height at the viewport's ratio. With a 400x200
             // viewport and a 300x300 request, r is 2 and the height is 150, which fits, so the
-            // size stays 300x300 and only mySize is used for layout.
+            // size becomes 300x150.
             if (keepAspectRatio)
             {
                 double r = myViewPortSize.Width / myViewPortSize.Height;
@@ -57,11 +57,13 @@ namespace EasyLink.Program.UI
                 if (newheight > height)
                 {
                     // height has reached max before width
-                    width = height;
-                    // In this branch the new height is the old height times r. For a 200x400
-                    // viewport (r 0.5) asked for 300x100, the width becomes 100 and the height 50.
-                    height = (int)((double)height*r);
+                    newheight = height;
+                    // In this branch the new width is the old height times r. For a 200x400
+                    // viewport (r 0.5) asked for 300x100, the width becomes 50 and the height 100.
+                    newwidth = (int)((double)height*r);
                 }
+                width = newwidth;
+                height = newheight;
                 mySize = new Size(width, height);
             }
 
@@ -89,6 +91,7 @@ namespace EasyLink.Program.UI
             {
                 encoder.Frames.Add(BitmapFrame.Create(rtb));
                 encoder.Save(memoryStream);
+                memoryStream.Position = 0;
                 bImgGr.DrawImage(System.Drawing.Image.FromStream(memoryStream), 0, 0, width, height);
             }
             // reset layout transformation
