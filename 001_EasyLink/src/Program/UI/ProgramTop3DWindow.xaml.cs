@@ -75,9 +75,11 @@ namespace EasyLink.Program.UI
                 if (newheight > height)
                 {
                     // height has reached max before width
-                    width = height;
-                    height = (int)((double)height * r);
+                    newheight = height;
+                    newwidth = (int)((double)height * r);
                 }
+                width = newwidth;
+                height = newheight;
                 mySize = new Size(width, height);
             }
 
@@ -99,6 +101,7 @@ namespace EasyLink.Program.UI
             {
                 encoder.Frames.Add(BitmapFrame.Create(rtb));
                 encoder.Save(memoryStream);
+                memoryStream.Position = 0;
                 bImgGr.DrawImage(System.Drawing.Image.FromStream(memoryStream), 0, 0, width, height);
             }
             return bImg;
