@@ -86,7 +86,7 @@ namespace EasyLink.Program.UI.Straightness
       {
         // The list is given the viewport height minus eight button heights, so the controls under
         // it stay visible.
-        myScrollViewer.Height = myNewViewPortSize.Height - CopyButton.ActualHeight * 8;
+        myScrollViewer.Height = Math.Max(0, myNewViewPortSize.Height - CopyButton.ActualHeight * 8);
       }
     }
     
@@ -505,6 +505,7 @@ namespace EasyLink.Program.UI.Straightness
         {
           // References are restored from the remembered indices instead of being recalculated, so
           // the user's last two picks survive a switch to another mode and back.
+          myVisual.myData.samples.ReferenceHandler.ClearReferences();
           if (OldReference1 > -1)
             myVisual.myData.samples.MeasurementPoints[OldReference1].IsReferencePoint = true;
           if (OldReference2 > -1)
