@@ -261,6 +261,7 @@ namespace EasyLink.Program.UI.Straightness
             double circleScale = CalculateCircleScale(data, false);
             
             model.Series.Clear();
+            model.Annotations.Clear();
             // A null selection leaves the axes set up but with no series.
             if (selectedCircles == null)
                 return model;
