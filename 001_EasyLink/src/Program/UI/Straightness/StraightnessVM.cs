@@ -300,6 +300,7 @@ namespace EasyLink.Program.UI.Straightness
                 UpdateDataPoints();
 
                 LinePlotModel = StraightnessChartBuilder.ComposeStraightnessChartModel(Data, ref _verticalLineSeries, ref _horizontalLineSeries);
+                UpdateStatistics();
 
                 int numberOfCircles = this.Data.samples.MeasurementPoints.Count;
 
