@@ -287,6 +287,7 @@ namespace EasyLink.Program.UI.Twist
 
             encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(renderTargetBitmap));
             encoder.Save(memoryStream);
+            memoryStream.Position = 0;
 
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height);
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
