@@ -78,7 +78,7 @@ namespace EasyLink.Program.UI.Value
                 for (int c = 0; c < myScrollViewer.Count(); c++)
                 {
                     // Each table fills the viewport height minus room for eight button heights.
-                    myScrollViewer[c].Height = myPortSize.Height - CopyButton.ActualHeight * 8;
+                    myScrollViewer[c].Height = Math.Max(0, myPortSize.Height - CopyButton.ActualHeight * 8);
                 }
             }
         }
@@ -745,7 +745,7 @@ namespace EasyLink.Program.UI.Value
                         // Stored timestamps use the fixed form yyyyMMddHHmmss and are shown in the
                         // general date/time format of the current culture. Any text that does not
                         // parse is shown as stored.
-                        DateTime UTCTime = DateTime.ParseExact(tempValues.OriginalSamples[c2].TimeStamp, "yyyyMMddHHmmss", null);
+                        DateTime UTCTime = DateTime.ParseExact(tempValues.OriginalSamples[c2].TimeStamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
                         cT = UTCTime.ToString("G");
                     }
                     catch
@@ -822,7 +822,7 @@ namespace EasyLink.Program.UI.Value
         {
             // Unlike the list, this parse has no fallback, so a timestamp that is not in the fixed
             // form throws.
-            return DateTime.ParseExact(myVisual.myData.samples[detector].OriginalSamples[point].TimeStamp, "yyyyMMddHHmmss", null);
+            return DateTime.ParseExact(myVisual.myData.samples[detector].OriginalSamples[point].TimeStamp, "yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -831,7 +831,9 @@ namespace EasyLink.Program.UI.Value
         /// <returns>the data mode as string</returns>
         public string GetSelectedDataMode()
         {
-            if (allRaw.IsChecked.Value)
+            if (displayValues.IsChecked.Value)
+                return displayValues.Content.ToString();
+            else if (allRaw.IsChecked.Value)
                 return allRaw.Content.ToString();
             else if (SingleReference.IsChecked.Value)
                 return SingleReference.Content.ToString();
@@ -905,7 +907,7 @@ namespace EasyLink.Program.UI.Value
 
             // Only the first detector is checked for an existing reference. Clicking a point that
             // is already a reference leaves the pair unchanged.
-            if (myVisual.myData.samples[0].MeasurementPoints[newReference].IsReferencePoint) return;
+            if (newReference < myVisual.myData.samples[0].MeasurementPoints.Count && myVisual.myData.samples[0].MeasurementPoints[newReference].IsReferencePoint) return;
 
             HandleNewReference(newReference);
         }
@@ -959,7 +961,8 @@ namespace EasyLink.Program.UI.Value
             {
                 for (int c = 0; c < myVisual.myData.samples.Count; c++)
                 {
-                    myVisual.myData.samples[c].MeasurementPoints[OldReference1].IsReferencePoint = true;
+                    if (OldReference1 < myVisual.myData.samples[c].MeasurementPoints.Count)
+                        myVisual.myData.samples[c].MeasurementPoints[OldReference1].IsReferencePoint = true;
                 }
             }
 
@@ -974,7 +977,8 @@ namespace EasyLink.Program.UI.Value
                 {
                     for (int c = 0; c < myVisual.myData.samples.Count; c++)
                     {
-                        myVisual.myData.samples[c].MeasurementPoints[OldReference2].IsReferencePoint = true;
+                        if (OldReference2 < myVisual.myData.samples[c].MeasurementPoints.Count)
+                            myVisual.myData.samples[c].MeasurementPoints[OldReference2].IsReferencePoint = true;
                     }
                 }
                 SetUpModel();
