@@ -203,8 +203,8 @@ namespace EasyLink
                 characterCount = value.ToString("F" + decimalDigits).Length;
             }
 
-            // This final check counts the sign as a character, unlike the checks above.
-            if ((decimalDigits == 0) && (characterCount > maxTotalDigits))
+            // This final check also leaves the sign out of the count, like the checks above.
+            if ((decimalDigits == 0) && ((characterCount - isFirstCharacterSign) > maxTotalDigits))
                 return overflowText;
 
             return value.ToString("F" + decimalDigits);
@@ -246,7 +246,7 @@ namespace EasyLink
                 characterCount = value.ToString("F" + decimalDigits).Length;
             }
 
-            if ((decimalDigits == 0) && (characterCount > maxTotalDigits))
+            if ((decimalDigits == 0) && ((characterCount - isFirstCharacterSign) > maxTotalDigits))
                 return overflowText;
 
             return value.ToString("F" + decimalDigits);
