@@ -27,7 +27,7 @@ namespace Measurements.Common {
         [YAXAttributeFor("data")]
         [YAXSerializeAs("time")]
         public string timeStampString {
-            get { return timeStamp.ToString(XmlUtils.data_datetime_format); }
+            get { return timeStamp.ToString(XmlUtils.data_datetime_format, CultureInfo.InvariantCulture); }
             set {
                timeStamp = DateTime.ParseExact(value, XmlUtils.data_datetime_format, CultureInfo.InvariantCulture);
             }
