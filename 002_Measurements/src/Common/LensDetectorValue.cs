@@ -6,8 +6,8 @@ namespace Measurements.Common
     public class LensDetectorValue : DetectorValueBase, ICopyable<LensDetectorValue>
     {
         /// <summary>
-        /// The three 180 angles are not serialized and are also skipped by Copy, so both a load and
-        /// a copy leave them at 0.
+        /// The three 180 angles are not serialized, so a load leaves them at 0; Copy carries them
+        /// over value by value.
         /// </summary>
         public double angleXY180;
 
@@ -64,6 +64,9 @@ namespace Measurements.Common
             myCopy.angleXYincl = angleXYincl;
             myCopy.angleZXincl = angleZXincl;
             myCopy.angleZYincl = angleZYincl;
+            myCopy.angleXY180 = angleXY180;
+            myCopy.angleZX180 = angleZX180;
+            myCopy.angleZY180 = angleZY180;
             myCopy.isRotating = isRotating;
             return myCopy;
         }
