@@ -15,9 +15,12 @@ namespace Measurements.FlangeFlatness {
 			if ( _circles.Count >= 5 ) {
 				throw new Exception ( "Maximum 5 circles are allowed (A, B, C, D, E /*, F, G, H, I, J*/)." );
 			}
-			// The key comes from the count, so the first circle is "A" and the fifth is "E". If
-			// that key already exists, Dictionary.Add throws.
-			string index = GetExcelColumnName(_circles.Count + 1);
+			// The key is the first unused letter, so the first circle is "A" and the fifth is "E".
+			// A removed letter is taken again by the next added circle.
+			int n = 1;
+			while ( _circles.ContainsKey ( GetExcelColumnName ( n ) ) )
+				n += 1;
+			string index = GetExcelColumnName ( n );
 			_circles.Add ( index, diameter );
 		}
 		public void RemoveCircle(string id) {
