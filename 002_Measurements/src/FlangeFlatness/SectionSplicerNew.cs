@@ -1313,6 +1313,9 @@ namespace Measurements.FlangeFlatness
                     }
                 }
 
+                overlappersThisSeam1[_config.CircleCount - 1, _config.OverlapNumber - 1].Record.SkipInSplicing = false;
+                overlappersThisSeam2[_config.CircleCount - 1, _config.OverlapNumber - 1].Record.SkipInSplicing = false;
+
                 if (iMin > -1 && jMin > -1)
                 {
                     overlappersThisSeam1[iMin, jMin].Record.SkipInSplicing = true;
