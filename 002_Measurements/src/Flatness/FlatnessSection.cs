@@ -241,7 +241,7 @@ namespace Measurements.Flatness
             {
                 // Spacing along the first row, rebuilt from point X positions; a grid of N columns
                 // gives N - 1 deltas. The setter's stored list is not used here.
-                List<double> hd = new List<double>(N - 1);
+                List<double> hd = new List<double>(Math.Max(0, N - 1));
                 for(int x = 0; x < N - 1; x++)
                 {
                     hd.Add(PointsArray[x + 1, 0].X - PointsArray[x, 0].X);
@@ -263,7 +263,7 @@ namespace Measurements.Flatness
             get
             {
                 // Spacing along the first column; M rows give M - 1 deltas.
-                List<double> vd = new List<double>(M - 1);
+                List<double> vd = new List<double>(Math.Max(0, M - 1));
                 for (int y = 0; y < M - 1; y++)
                 {
                     vd.Add(PointsArray[0, y + 1].Y - PointsArray[0, y].Y);
