@@ -137,6 +137,7 @@ namespace Measurements.Flatness
             int BestPoint1 = -1;
             int BestPoint2 = 0;
             int BestPoint3 = 0;
+            Plane candidate = new Plane();
 
             for (int i = 0; i < points.Length; i++)
                 for (int j = 0; j < i; j++)
@@ -145,7 +146,7 @@ namespace Measurements.Flatness
                         if (MakeGoodOrtogonalRefereance(points[i], points[j], points[k]))
                         {
 
-                            _plane.SetPlane(points[i].X, points[i].Y, points[i].Z, points[j].X, points[j].Y, points[j].Z, points[k].X, points[k].Y, points[k].Z);
+                            candidate.SetPlane(points[i].X, points[i].Y, points[i].Z, points[j].X, points[j].Y, points[j].Z, points[k].X, points[k].Y, points[k].Z);
 
                             // peakMax keeps the smallest residual and peakMin the largest, so
                             // peakMin - peakMax is the peak-to-peak spread.
@@ -154,7 +155,7 @@ namespace Measurements.Flatness
                             double localRms = 0;
                             foreach (T p in points)
                             {
-                                double diff = p.Z - _plane.GetZ(p.X, p.Y);
+                                double diff = p.Z - candidate.GetZ(p.X, p.Y);
                                 if (diff < peakMax)
                                     peakMax = diff;
                                 if (diff > peakMin)
