@@ -585,9 +585,12 @@ namespace Measurements
             }
 
             // Temperatures are replayed through AddTemperature so that the target's count, sum and
-            // extremes follow the copied list, but only its list is cleared first and earlier
-            // statistics on the target stay.
+            // extremes follow the copied list; its list and statistics are cleared first.
             measurement._temperature.Clear();
+            measurement._noTemperatures = 0;
+            measurement._sumTemperatures = 0.0;
+            measurement._minTemperature = Double.PositiveInfinity;
+            measurement._maxTemperature = Double.NegativeInfinity;
             // Copy the temperature list
             foreach (double temperature in this._temperature)
             {
@@ -959,6 +962,10 @@ namespace Measurements
                 {
                     return value;
                 }
+            }
+            else if (type == UnitType.AngleFractionRollDefault)
+            {
+                return value / (this.UnitSystem == UnitSystems.Metric ? 1000.0 : 12.0);
             }
             else
             {
