@@ -455,7 +455,15 @@ namespace Measurements.Plumbline {
 			// The list is kept sorted so that the first reference is always the lower point
 			// number.
 			_references.Sort();
-			this.Plumbline();  //Re-calculate
+			try
+			{
+				this.Plumbline();  //Re-calculate
+			}
+			catch
+			{
+				_references.Remove(PointNumber);
+				throw;
+			}
 		}
 	}
     
