@@ -571,8 +571,8 @@ namespace Measurements.RollParallelity
         {
             // This expects LensDetectorValue to be set. If it is null, this line throws rather
             // than returning NaN.
-            double h_value = this.HorizontalAngleRaw - _laserRef.RefAngleHorizontal;
             double radians = _rollDataLens.LensDetectorValue.angleZYincl * Math.PI / 180;
+            double h_value = _rollDataLens.LensDetectorValue.horizontal / Math.Cos(radians) - _laserRef.RefAngleHorizontal;
             // Only measurements forward
             return h_value + v_value  * Math.Sin(radians) / Math.Cos(radians);
         }
