@@ -160,6 +160,7 @@ namespace Measurements.Shaft
 			_measurementPoints.Clear();
 			_manualPosition = null;
 			_position.Clear();
+			_havePosition = false;
 			OnOffsetAngleChanged();
 		}
 
@@ -348,29 +349,29 @@ namespace Measurements.Shaft
 
 		/// <summary>
 		/// Solves the circle model for X at a 3 or 9 o'clock reading, keeping Y and Dr fixed. At an
-		/// angle where cos is 0, this divides by zero.
+		/// angle where sin is 0, this divides by zero.
 		/// </summary>
 		private void SetLiveHorizontal(ShaftAlignmentMeasurementPoint livePoint)
 		{
 			var angle = ((livePoint.Stationary.Angle)) * Math.PI / 180;
 
 			this._position.MovableX =
-				(livePoint.Movable.PsdY
-				- this._position.MovableY * Math.Sin(angle)
-				- this._position.MovableDr) / Math.Cos(angle);
+				-(livePoint.Movable.PsdY
+				- this._position.MovableY * Math.Cos(angle)
+				- this._position.MovableDr) / Math.Sin(angle);
 
 
 			this._position.StationaryX =
-				(livePoint.Stationary.PsdY
-				 - this._position.StationaryY * Math.Sin(angle)
-				 - this._position.StationaryDr) / Math.Cos(angle);
+				-(livePoint.Stationary.PsdY
+				 - this._position.StationaryY * Math.Cos(angle)
+				 - this._position.StationaryDr) / Math.Sin(angle);
 
 
 			this.OnOffsetAngleChanged();
 		}
 
 		/// <summary>
-		/// Solves for Y at a 6 or 12 o'clock reading, keeping X and Dr fixed. At an angle where sin
+		/// Solves for Y at a 6 or 12 o'clock reading, keeping X and Dr fixed. At an angle where cos
 		/// is 0, this divides by zero.
 		/// </summary>
 		private void SetLiveVertical(ShaftAlignmentMeasurementPoint livePoint)
@@ -379,14 +380,14 @@ namespace Measurements.Shaft
 
 			this._position.MovableY =
 				(livePoint.Movable.PsdY
-				- this._position.MovableX * Math.Cos(angle)
-				- this._position.MovableDr) / Math.Sin(angle);
+				+ this._position.MovableX * Math.Sin(angle)
+				- this._position.MovableDr) / Math.Cos(angle);
 
 
 			this._position.StationaryY =
 				(livePoint.Stationary.PsdY
-				 - this._position.StationaryX * Math.Cos(angle)
-				 - this._position.StationaryDr) / Math.Sin(angle);
+				 + this._position.StationaryX * Math.Sin(angle)
+				 - this._position.StationaryDr) / Math.Cos(angle);
 
 			this.OnOffsetAngleChanged();
 		}
