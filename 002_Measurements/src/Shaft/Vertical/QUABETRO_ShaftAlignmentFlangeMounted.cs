@@ -257,6 +257,7 @@ namespace Measurements.Shaft.Vertical
             // Bolts are not zeroed in ResetDistances, so that call leaves the bolt count as it
             // was.
             _flange_bolts = 0; // Zero flange bolts
+            Array.Clear(_liveInitialized, 0, _liveInitialized.Length);
         }
 
         #region Greške
