@@ -206,7 +206,9 @@ namespace Measurements.Squarness
 		[YAXSerializeAs("detector_values_x_axis_using_h")]
 		[YAXErrorIfMissed(YAXExceptionTypes.Ignore)]
 		public bool UsingHChannelOnPSDforXaxis
-		{ get; set; }
+		{ get { return _usingHChannelOnPSDforXaxis; } set { _usingHChannelOnPSDforXaxis = value; ReCalc(); } }
+
+		private bool _usingHChannelOnPSDforXaxis;
 
 		[YAXCommentAttribute("Tells which PSD channel was used for measured points on y-axis." +
 							 "\nFor NormalSquareness its nodes <value3> and <value4>. For MultiSquareness its node <values_y>." +
@@ -216,7 +218,9 @@ namespace Measurements.Squarness
 		[YAXSerializeAs("detector_values_y_axis_using_h")]
 		[YAXErrorIfMissed(YAXExceptionTypes.Ignore)]
 		public bool UsingHChannelOnPSDforYaxis
-		{ get; set; }
+		{ get { return _usingHChannelOnPSDforYaxis; } set { _usingHChannelOnPSDforYaxis = value; ReCalc(); } }
+
+		private bool _usingHChannelOnPSDforYaxis;
 
 		#endregion
 		#region IMeasurement Members
