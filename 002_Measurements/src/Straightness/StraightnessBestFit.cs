@@ -290,7 +290,7 @@ namespace Measurements.Straightness
             
 
             // Ties go to the positive side; if neither side was found both indices stay -1.
-            if (optNeg < optPos)
+            if (optNeg < optPos || optPosIndex1 == -1)
             {
                 ref1 = optNegIndex1;
                 ref2 = optNegIndex2;
@@ -556,14 +556,14 @@ namespace Measurements.Straightness
         //Returns value represents inclination value, i.e. normal addition: x*incline + offset.
         private double OptimizePeakToPeak(double[] x, double[] y)
         {
-            // Slopes are searched only within [-100, 100]; the bounds are swapped when the
-            // derivative at +100 is not positive so bisection still converges.
+            // Slopes are searched only within [-100, 100]; when the derivative at +100 is not
+            // positive the bisection converges towards +100.
             double tmin = -100, tmax = 100, lower, upper;
 
             if (DerivativePeakToPeak(x, y, tmax) <= 0)
             {
-                lower = tmax;
-                upper = tmin;
+                lower = tmin;
+                upper = tmax;
             }
             else
             {
