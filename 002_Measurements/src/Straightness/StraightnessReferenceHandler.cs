@@ -286,8 +286,9 @@ namespace Measurements.Straightness
                 case StraightnessReferenceMode.ReferenceLineBestFitPositive:
                 case StraightnessReferenceMode.ReferenceLineBestFitAroundZero:
                 case StraightnessReferenceMode.ReferenceLineBestFitAverage:
-                    // Choosing a point while a fitted line or no reference is in effect starts
-                    // again from one point.
+                case StraightnessReferenceMode.CustomReference:
+                    // Choosing a point while a fitted or custom line or no reference is in effect
+                    // starts again from one point.
                     _referencePoints[0] = referencePoint;
                     _mode = StraightnessReferenceMode.SingleReferencePoint;
                     break;
