@@ -52,7 +52,8 @@ namespace Measurements.Utilities.Calculations.Interpolation
             for (int i = 0; i < n; ++i)
             {
                 int index = (i == n - 1) ? 0 : i + 1;
-                rhsX[i] = 3 * (values[index].X - values[i].X);
+                int prev = (i == 0) ? n - 1 : i - 1;
+                rhsX[i] = 3 * (values[index].X - values[prev].X);
             }
 
             double[] xX = Cyclic.Solve(e, f, h, 1, 1, rhsX);
@@ -62,7 +63,8 @@ namespace Measurements.Utilities.Calculations.Interpolation
             {
                 int index = (i == n - 1) ? 0 : i + 1;
                 // rhsX is refilled with Y differences only after the X solve has returned.
-                rhsX[i] = 3 * (values[index].Y - values[i].Y);
+                int prev = (i == 0) ? n - 1 : i - 1;
+                rhsX[i] = 3 * (values[index].Y - values[prev].Y);
             }
             double[] xY = Cyclic.Solve(e, f, h, 1, 1, rhsX);
 
