@@ -80,9 +80,10 @@ namespace Measurements.Utilities.Calculations
 
             if (!zb.IsEmpty())
             {
+                Matrix mdInit = md.Clone();
                 for (int i = 0; i < zc.RowCount; i++)
                 {
-                    md = Matrix.CopyVectorToColumn(md, Matrix.GetColumnVector(md, (int)zc[i, 0]), i + zb.RowCount);
+                    md = Matrix.CopyVectorToColumn(md, Matrix.GetColumnVector(mdInit, (int)zc[i, 0]), i + zb.RowCount);
                 }
                 for (int i = 0; i < zb.RowCount; i++)
                 {
