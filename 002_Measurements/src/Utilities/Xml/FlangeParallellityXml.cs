@@ -86,9 +86,7 @@ namespace Measurements.Utilities.Xml
 
             //Unit System
             writer.WriteStartElement("unit_system");
-            // The unit system is always written as millimeter, whatever the values were captured
-            // in.
-            writer.WriteString("millimeter");
+            writer.WriteString(myData.UnitConverter.UnitSystem == UnitConverter.UnitSystems.Imperial ? "imperial" : "millimeter");
             writer.WriteEndElement();
 
             //EAN
@@ -201,9 +199,8 @@ namespace Measurements.Utilities.Xml
 
         public FlangeParallellityMeasurement LoadFromString(string str)
         {
-            // The string is encoded as ASCII, so any non-ASCII character in it becomes '?' before
-            // parsing.
-            using (MemoryStream s = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+            // The string is encoded as UTF-8 before parsing.
+            using (MemoryStream s = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(s);
             }
@@ -211,7 +208,7 @@ namespace Measurements.Utilities.Xml
 
         public FlangeParallellityMeasurement Load(string filename)
         {
-            using (FileStream stream = new FileStream(filename, FileMode.Open))
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 FlangeParallellityMeasurement returnRecord = LoadFromStream(stream);
                 returnRecord.FilePath = filename;
