@@ -19,11 +19,11 @@ namespace Measurements.Utilities.Xml
     {
         #region Public methods
         /// <summary>
-        /// The string is encoded as ASCII, so any non-ASCII character becomes '?' before parsing.
+        /// The string is encoded as UTF-8 before parsing.
         /// </summary>
         public HorizontalShaftAlignment LoadFromString(string str)
         {
-            using (MemoryStream fs = new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream fs = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(fs);
             }
@@ -35,7 +35,7 @@ namespace Measurements.Utilities.Xml
         /// </summary>
         public HorizontalShaftAlignment Load(string filename)
         {
-            using (FileStream fs = new System.IO.FileStream(filename, FileMode.Open))
+            using (FileStream fs = new System.IO.FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 HorizontalShaftAlignment h = LoadFromStream(fs);
                 h.FilePath = filename;
