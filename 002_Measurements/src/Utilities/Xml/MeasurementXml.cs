@@ -24,11 +24,11 @@ namespace Measurements.Utilities.Xml
         private const string string_unit_resolution = "resolution";
 
         /// <summary>
-        /// Non-ASCII characters in the string become '?' before parsing.
+        /// The string is encoded as UTF-8 before parsing.
         /// </summary>
         public static Measurement LoadFromString(string str)
         {
-            using (MemoryStream ms = new MemoryStream(ASCIIEncoding.ASCII.GetBytes(str)))
+            using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(ms);
             }
@@ -36,7 +36,7 @@ namespace Measurements.Utilities.Xml
 
         public static Measurement Load(string filename)
         {
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 Measurement m = LoadFromStream(fs);
                 m.FilePath = filename;
@@ -245,8 +245,8 @@ namespace Measurements.Utilities.Xml
             header.AppendChild(doc.CreateElement(string_time)).AppendChild(doc.CreateTextNode(CreateDateTime(measurement.Time, DATETYPE.HEADER)));
             header.AppendChild(doc.CreateElement(string_program)).AppendChild(doc.CreateTextNode(((int)measurement.AppId).ToString()));
             header.AppendChild(doc.CreateElement(string_name)).AppendChild(doc.CreateTextNode(measurement.MeasurementName));
-            // The unit system is always written as millimeter here, whatever the converter holds.
-            header.AppendChild(doc.CreateElement(string_unit_system)).AppendChild(doc.CreateTextNode("millimeter"));
+            // The unit system is written from the converter; anything that is not Imperial is written as millimeter.
+            header.AppendChild(doc.CreateElement(string_unit_system)).AppendChild(doc.CreateTextNode(GetUnitSystem(measurement.UnitConverter)));
             header.AppendChild(doc.CreateElement(string_barcode)).AppendChild(doc.CreateTextNode(measurement.EAN));
             header.AppendChild(doc.CreateElement(string_box_serial)).AppendChild(doc.CreateTextNode(measurement.BoxSerial));
 
