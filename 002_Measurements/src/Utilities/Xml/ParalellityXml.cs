@@ -14,9 +14,9 @@ namespace Measurements.Utilities.Xml
     {
         public ParalellityAligment LoadFromString(string str)
         {
-            // ASCII encoding turns every non-ASCII character of the input into '?', so such text
-            // in names or serials does not survive this path.
-            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+            // UTF-8 encoding keeps every character of the input, so non-ASCII text in names or
+            // serials survives this path.
+            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(stream);
             }
@@ -26,7 +26,7 @@ namespace Measurements.Utilities.Xml
         {
             // FileMode.Open throws if the file is missing; FilePath is set only after a successful
             // parse.
-            using (FileStream stream = new FileStream(filename, FileMode.Open))
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 ParalellityAligment p = LoadFromStream(stream);
                 p.FilePath = filename;
