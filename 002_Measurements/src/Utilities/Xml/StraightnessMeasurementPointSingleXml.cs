@@ -31,9 +31,8 @@ namespace Measurements.Utilities.Xml
         /// <returns>measurement in a StraightnessMeasurement object</returns>
         public StraightnessMeasurementPointSingleAligment LoadFromString(string str)
         {
-            // The string is turned into ASCII bytes, so any character outside ASCII becomes '?'
-            // before the XML parser sees it.
-            using (MemoryStream memStream = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+            // The string is turned into UTF-8 bytes before the XML parser sees it.
+            using (MemoryStream memStream = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(memStream);
             }
@@ -46,7 +45,7 @@ namespace Measurements.Utilities.Xml
         /// <returns>measurement in a StraightnessMeasurement object</returns>
         public StraightnessMeasurementPointSingleAligment Load(string filename)
         {
-            using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+            using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 StraightnessMeasurementPointSingleAligment s = LoadFromStream(fileStream);
                 // FilePath is set only when loading from a file; LoadFromString and LoadFromStream
@@ -71,13 +70,13 @@ namespace Measurements.Utilities.Xml
 
             //the settings node is in the saf digital-file but not in the dcf file so we need them as fallback
             this.LowerHorizontalTolerance = 0;
-            // The tolerances are reset on every load because this instance keeps them in fields;
-            // without the reset a file lacking a settings node would inherit the values of the
-            // previously loaded file. ReferenceDiameter is not reset here, so it carries over from
-            // an earlier load when the settings node has no reference_diameter.
+            // The tolerances and the reference diameter are reset on every load because this
+            // instance keeps them in fields; without the reset a file lacking a settings node
+            // would inherit the values of the previously loaded file.
             this.UpperHorizontalTolerance = 0;
             this.LowerVerticalTolerance = 0;
             this.UpperVerticalTolerance = 0;
+            this.ReferenceDiameter = 0;
 
             //read all the nodes in the xml file
             while (reader.Read())
