@@ -34,7 +34,7 @@ namespace Measurements.Utilities.Xml
         {
             get
             {
-                for (int m = 0; m < Train.Count - 1; m++)
+                for (int m = 0; m < Train.Count; m++)
                 {
                     if (!Train.Machines[m].AllFeetActive)
                         return false;
@@ -352,8 +352,8 @@ namespace Measurements.Utilities.Xml
                 try
                 {
                     // The method name is matched case-insensitively. A missing or unknown value
-                    // falls back to auto. The result is stored in the field "method", which
-                    // EncodeUnit reads later.
+                    // falls back to auto. The result is stored in the field "method" and passed to
+                    // the measurement.
                     method = (Measurements.Shaft.Train.Measuringmethod)Enum.Parse(typeof(Measurements.Shaft.Train.Measuringmethod), measurement.Attributes["method"].Value, true);
                 }
                 catch
@@ -687,6 +687,7 @@ namespace Measurements.Utilities.Xml
                 // Writes the enum name, which matches the strings the loader's switch accepts.
                 measurement.Attributes.Append(doc.CreateAttribute("comp")).Value = cm.Adjustment.ToString();
                 measurement.Attributes.Append(doc.CreateAttribute("method")).Value = cm.Method.ToString();
+                method = cm.Method;
                 if (!string.IsNullOrEmpty(cm.Note))
                 {
                     measurement.Attributes.Append(doc.CreateAttribute("note")).Value = cm.Note;
