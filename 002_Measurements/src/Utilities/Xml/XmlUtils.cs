@@ -475,7 +475,7 @@ namespace Measurements.Utilities.Xml
                 }
             }
             catch
-            {  }
+            { oldTag = null; }
 
             xmlDoc.RemoveAll();
             xmlDoc = null;
