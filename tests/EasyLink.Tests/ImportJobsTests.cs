@@ -70,6 +70,8 @@ namespace EasyLink.Tests
         [InlineData("Vibrometer", DCF_ApplicationID.AppId_Vibrometer, new[] { "Vibration level HP: 1.5", "Bearing condition: 0.3" })]
         [InlineData("Squareness", DCF_ApplicationID.AppId_Squareness, new[] { "1000 1000 0.05" })]
         [InlineData("Spindle", DCF_ApplicationID.AppId_SpindleDirection, new[] { "H 0.10", "V 0.20" })]
+        // Text after the flatness grid's closing rule is not read as grid points.
+        [InlineData("Flatness", DCF_ApplicationID.AppId_Flatness, new[] { "1 1 0.10", "1 2 0.20", "______________", "Flatness within tolerance" })]
         public void DSerieDump_BecomesMeasurementFile_WithItsHeader(string program, DCF_ApplicationID appId, string[] data)
         {
             HeadDbox head = new HeadDbox();
