@@ -153,6 +153,36 @@ namespace EasyLink.Tests
         }
 
         [Fact]
+        public void OldDatabaseParallelismLine_KeepsEveryPoint()
+        {
+            HeadCSD head = new HeadCSD();
+            bool isXml;
+            Assert.True(head.Clean("db,1,par1,PAR,20.01.02,03:04,mm,1234 / D1,20,,,1,1000,0.25,roll A,0,1200,-0.5,roll B", dir, out isXml));
+
+            Measurements.Parallelity.ParalellityAligment p = new ParalellityXml().Load(Write(head));
+
+            Assert.Equal(2, p.Count);
+            Assert.Equal("roll B", p[1].name);
+            Assert.Equal(1200, p[1].width, 9);
+        }
+
+        [Fact]
+        public void OldDatabasePlumblineLine_ReadsEachPointAfterTheCount()
+        {
+            HeadCSD head = new HeadCSD();
+            bool isXml;
+            Assert.True(head.Clean("db,1,plu1,PLU,20.01.02,03:04,mm,1234 / D1,20,,,9-3,2,1,0,0,0.0,0.2,0,2,0,100,0.0,0.4,0", dir, out isXml));
+
+            Measurements.Plumbline.Plumbline p = new PlumblineXml().Load(Write(head));
+
+            // 9 o'clock reads 0 and 3 o'clock 0.2 and 0.4, so the deviations are 0.1 and 0.2.
+            double[] v = p.Line93.Plumbline();
+            Assert.Equal(2, v.Length);
+            Assert.Equal(0.1, v[0], 9);
+            Assert.Equal(0.2, v[1], 9);
+        }
+
+        [Fact]
         public void DSerieDump_WithoutDateLine_IsRefused()
         {
             byte[] broken = Encoding.ASCII.GetBytes("\x1b" + "AProgram: Spindle\r\nOperator: Tester\r\n____\r\nH 0.10\r\n");
