@@ -183,6 +183,14 @@ namespace EasyLink.Tests
         }
 
         [Fact]
+        public void Head_ReadsLowercaseTemperatureUnit()
+        {
+            Head head = new Head();
+            head.SetTemperature("68f");
+            Assert.Equal(20, head.GetDetectorTemperature(0), 9);
+        }
+
+        [Fact]
         public void DSerieDump_WithoutDateLine_IsRefused()
         {
             byte[] broken = Encoding.ASCII.GetBytes("\x1b" + "AProgram: Spindle\r\nOperator: Tester\r\n____\r\nH 0.10\r\n");
