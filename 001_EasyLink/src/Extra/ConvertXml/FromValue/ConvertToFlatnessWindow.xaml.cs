@@ -75,6 +75,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             }
             catch (Exception)
             {
+                pressedButton = RESULTBUTTON.CANCEL;
                 EasyLink.Extra.MessageBox.ShowMe(strings.ValueToLarge, "");
                 SetUpDefaultValues();
                 // Resetting to the first line rebuilds the size list and can enable Convert again.
