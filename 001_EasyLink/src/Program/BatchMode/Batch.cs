@@ -282,6 +282,7 @@ namespace EasyLink.Program.BatchMode
 
          if (myDiscAddWatcher != null)
          {
+            myDiscAddWatcher.Stop();
             myDiscAddWatcher.Dispose();
          }
          
