@@ -219,8 +219,8 @@ namespace EasyLink.Program.Summary.Spindle
                             // Missing chart data skips the image but still reports success.
                             if (ScanForCPIData() == false) return true;
 
-                            // Forces AngleFractionSpindleDefault even in distance mode. Only the CUSTOM and GAP
-                            // branches set AngleCustomRefLength.
+                            // Forces AngleFractionSpindleDefault; the CUSTOM and GAP branches set
+                            // AngleCustomRefLength, and distance mode gets its distance unit back after them.
                             CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionSpindleDefault;
 
                             double recVal = double.NaN;
@@ -258,6 +258,7 @@ namespace EasyLink.Program.Summary.Spindle
 
                                 CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                             }
+                            if (RefMode == REFERENCES.DISTANCE) CalculatedOutPutUnitType = Measurements.UnitType.LargeDistance;
 
 
                             ViewDiagramLineBar viewChart = new ViewDiagramLineBar(BKGC,  DiagramSizeX, DiagramSizeY, Gradient);
