@@ -33,8 +33,7 @@ namespace EasyLink.Program.Summary.Vibrometer
 			myDataOriginal = newMyData;
 			SetMeasureData(myDataOriginal);
 
-			// If reloading fails the exception is swallowed and myData keeps whatever state it
-			// had, which may be an empty Vibrometer or null.
+			// If reloading fails the error is logged and myData falls back to the passed record.
 			try
 			{
 				myData = new Measurements.Vibrometer.Vibrometer();
@@ -43,8 +42,10 @@ namespace EasyLink.Program.Summary.Vibrometer
 				xml.LoadFile(myDataOriginal.FilePath);
 				myData.UnitConverter = newMyData.UnitConverter;
 			}
-			catch
+			catch (Exception e)
 			{
+				myData = myDataOriginal;
+				AddExceptionToLogFile(e);
 			}
 		}
 
