@@ -1,9 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Measurements.Common;
 using Measurements.Utilities.Xml;
 using Xunit;
 using EasyLink.Program.Summary;
+using Microsoft.Office.Interop.Excel;
 
 namespace EasyLink.Tests
 {
@@ -32,6 +35,33 @@ namespace EasyLink.Tests
                 Assert.IsType<Program.Summary.MachineTrain.MachineTrainParser>(Report.CreateParser(path, DCF_ApplicationID.AppId_ShaftMachineTrainSmall));
             }
             finally { File.Delete(path); }
+        }
+
+        /// <summary>A sheet whose column A holds the given numbers, read through the Excel stand-in.</summary>
+        static Worksheet Sheet(params double[] cells)
+        {
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var s = book.CreateSheet("s");
+            for (int i = 0; i < cells.Length; i++) s.CreateRow(i).CreateCell(0).SetCellValue(cells[i]);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
+            using (var fs = File.Create(path)) book.Write(fs);
+            try { return (Worksheet)new Application().Workbooks.Open(path).Worksheets[1]; }
+            finally { File.Delete(path); }
+        }
+
+        // A limit cell named by "#CHRTLIMIT A1,A2" on a system that writes decimals with a comma.
+        [Fact]
+        public void ChartLimitCellIsReadOnCommaDecimalSystems()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var parser = new Program.Summary.BTA.BTAParser();
+                parser.sheet = Sheet(2.5);
+                Assert.Equal(2.5, parser.GetCellValue("A1"));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }
