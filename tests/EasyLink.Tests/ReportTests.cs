@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Measurements.Common;
 using Measurements.Utilities.Xml;
@@ -62,6 +63,32 @@ namespace EasyLink.Tests
                 Assert.Equal(2.5, parser.GetCellValue("A1"));
             }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        // Twelve points 30 degrees apart on one flange circle. The adjusting points of a three-point
+        // reference are the points nearest 0, 240 and 120 degrees. The parser's calculation also
+        // loads the WPF views, which do not run here, so the step is called on its own.
+        [Fact]
+        public void FlangeAdjustingPointsAreTheNearestTo0_240And120Degrees()
+        {
+            TestEnvironment.Prepare();
+            string units = "";
+            for (int i = 0; i < 12; i++)
+                units += "<data time='20200101120000'><unit><serial>77</serial><circle>A</circle><point_number>" + (i + 1) + "</point_number><angle>"
+                    + i * 30 + "</angle><y>0</y><ref>False</ref><point_measuered>True</point_measuered><detector_temperature>20</detector_temperature></unit></data>";
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(path, "<?xml version='1.0' encoding='UTF-8'?><measurements><header><software_version>Version 8.1</software_version>"
+                + "<program>6</program><name>flange</name><flange_data><points_per_circle>12</points_per_circle><number_of_circles>1</number_of_circles>"
+                + "<diameter-a>200</diameter-a><start_angle>0</start_angle><anti_clockwise>False</anti_clockwise><number_of_sections>0</number_of_sections>"
+                + "</flange_data></header><measurement>" + units + "</measurement><view><reference></reference><taper>0,0</taper></view></measurements>");
+            try
+            {
+                var parser = new Program.Summary.Flange.FlangeFlatnessParser();
+                parser.SetRecord(new FlangeFlatnessXml().Load(path));
+                typeof(Program.Summary.Flange.FlangeFlatnessParser).GetMethod("CalculateADJPos", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(parser, null);
+                Assert.Equal(new[] { 0, 8, 4 }, parser.AdjPos);
+            }
+            finally { File.Delete(path); }
         }
     }
 }
