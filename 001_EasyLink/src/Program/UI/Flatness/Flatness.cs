@@ -87,7 +87,7 @@ namespace EasyLink.Program.UI.Flatness
                 {
                     // This leaves room for the buttons below the table, at eight button heights;
                     // if ActualHeight is still 0, the table takes the full viewport height.
-                    myScrollViewer[i].Height = myViewPortSize.Height - CopyButton.ActualHeight * 8;
+                    myScrollViewer[i].Height = Math.Max(0, myViewPortSize.Height - CopyButton.ActualHeight * 8);
                 }
             }
         }
