@@ -155,6 +155,7 @@ namespace EasyLink.Program.UI
             MemoryStream memoryStream = new MemoryStream();
             encoder.Frames.Add(BitmapFrame.Create(Render(element, width, height)));
             encoder.Save(memoryStream);
+            memoryStream.Position = 0;
 
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height);
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
