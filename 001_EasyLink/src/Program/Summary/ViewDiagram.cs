@@ -606,6 +606,7 @@ namespace EasyLink.Program.Summary
             b.Render(myTestCanvas);
             encoder.Frames.Add(BitmapFrame.Create(b));
             encoder.Save(ms);
+            ms.Position = 0;
 
             if (Gradient)
             {
