@@ -49,19 +49,19 @@ namespace EasyLink.Program.Export.ExportCSV
                 foreach (FlangePoint point in circle.Points)
                 {
                     iscalc = false;
-                    // A point gets flag 1 if its Index matches any of the up to three reference
-                    // points that are set.
+                    // A point gets flag 1 if it is one of the up to three reference points that
+                    // are set, so the same point number on another circle is not flagged.
                     if (myFlange.ReferenceHandler.ReferencePoint1 != null)
                     {
-                        if (myFlange.ReferenceHandler.ReferencePoint1.Index == point.Index) iscalc = true;
+                        if (myFlange.ReferenceHandler.ReferencePoint1 == point) iscalc = true;
                     }
                     if (myFlange.ReferenceHandler.ReferencePoint2 != null)
                     {
-                        if (myFlange.ReferenceHandler.ReferencePoint2.Index == point.Index) iscalc = true;
+                        if (myFlange.ReferenceHandler.ReferencePoint2 == point) iscalc = true;
                     }
                     if (myFlange.ReferenceHandler.ReferencePoint3 != null)
                     {
-                        if (myFlange.ReferenceHandler.ReferencePoint3.Index == point.Index) iscalc = true;
+                        if (myFlange.ReferenceHandler.ReferencePoint3 == point) iscalc = true;
                     }
 
                     if(iscalc)
