@@ -103,6 +103,18 @@ namespace EasyLink.Tests
         }
 
         [Fact]
+        public void FlangeFlatnessFlagsReferenceOnlyOnItsCircle()
+        {
+            string[] f = Save(Write("F2", 6,
+                "<flange_data><number_of_circles>2</number_of_circles><points_per_circle>4</points_per_circle><box_serial>B1</box_serial>"
+                + "<diameter-a>500</diameter-a><diameter-b>600</diameter-b><anti_clockwise>false</anti_clockwise></flange_data>",
+                "<data><unit><serial>D1</serial><circle>B</circle><point_number>1</point_number><y>0.1</y><ref>true</ref><point_measuered>true</point_measuered></unit></data>"));
+
+            // point 1 of circle A, then point 1 of circle B
+            Assert.Equal(new[] { "0", "1" }, new[] { f[17], f[25] });
+        }
+
+        [Fact]
         public void TypeWithoutLineIsRefused()
         {
             // Flatness has a CSV program name but no line builder in Save's switch.
