@@ -55,7 +55,7 @@ namespace Measurements.Shaft.Train {
         [YAXSerializeAs("time"), YAXAttributeFor("data"), YAXSerializableField]
         public string timeStampString {
             get {
-                return (timeStamp.ToString(XmlUtils.data_datetime_format));
+                return (timeStamp.ToString(XmlUtils.data_datetime_format, CultureInfo.InvariantCulture));
             }
             set {
                 timeStamp = DateTime.ParseExact(value, XmlUtils.data_datetime_format, CultureInfo.InvariantCulture);
