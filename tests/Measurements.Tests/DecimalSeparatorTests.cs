@@ -1,6 +1,9 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Threading;
+using Measurements.Common;
+using Measurements.Twist;
 using Measurements.Utilities.Xml;
 using Xunit;
 
@@ -52,6 +55,21 @@ namespace Measurements.Tests
             {
                 Assert.Equal(new[] { 21.5 }, InCulture(culture, () => new FlatnessXml().Load(f.Path)).Temperature);
             }
+        }
+
+        [Fact]
+        public void DetectorTimeStamp_SavedAndLoadedUnderThaiCalendar()
+        {
+            DateTime time = new DateTime(2020, 1, 2, 3, 4, 5);
+            Func<TwistAxis> axis = () => new TwistAxis { first = new GeoDetectorValue { timeStamp = time }, middle = new GeoDetectorValue(), last = new GeoDetectorValue() };
+            Twist.Twist twist = new Twist.Twist { FirstAxis = axis(), SecondAxis = axis() };
+            string path = Path.GetTempFileName();
+            try
+            {
+                Twist.Twist read = InCulture("th-TH", () => { TwistXml.SaveToFile(twist, path); return TwistXml.LoadFromFile(path); });
+                Assert.Equal(time, read.FirstAxis.first.timeStamp);
+            }
+            finally { File.Delete(path); }
         }
     }
 }
