@@ -103,6 +103,19 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void Squareness_HorizontalChannelFlags_AngleFromHorizontalAfterLoad()
+        {
+            var sq = new SquarenessFull { Distance1_2 = 1000, Distance3_4 = 500, UsingHChannelOnPSDforXaxis = true, UsingHChannelOnPSDforYaxis = true };
+            sq.Value1 = Geo(0.2, 0.4); sq.Value2 = Geo(0, 0); sq.Value3 = Geo(0.1, 0.3); sq.Value4 = Geo(0, 0);
+            sq.Tolerances = new GeoTolerance(ToleranceType.Custom, 300, 0.01);
+
+            var read = (SquarenessFull)new SquarnessXml().LoadFromString(Save(sq));
+
+            // 0.4 / 1000 + 0.3 / 500 from the horizontal channel.
+            Assert.Equal(0.001, read.Angle, 12);
+        }
+
+        [Fact]
         public void Spindle_RoundTripKeepsPoints_MissingErrorElementFallsBackToLegacy()
         {
             var sp = new SpindleFull { IsMirrored = true, Tolerances = new GeoTolerance(ToleranceType.Custom, 300, 0.015) };
