@@ -1,4 +1,5 @@
 using System;
+using Measurements.Shaft;
 using Measurements.Shaft.Horizontal;
 using Measurements.Shaft.Train;
 using Measurements.Utilities.Xml;
@@ -106,6 +107,26 @@ namespace Measurements.Tests
                 Assert.Equal(-0.1, c.CouplingOffsetAngle.HorizontalOffset, 9);
                 Assert.Equal(0.015, c.CouplingOffsetAngle.HorizontalAngle, 9);
             }
+        }
+
+        static ShaftAlignmentMeasurementPoint Point(double angle, double s, double m)
+        {
+            return new ShaftAlignmentMeasurementPoint { Stationary = new ShaftPoint { Angle = angle, PsdY = s }, Movable = new ShaftPoint { Angle = angle, PsdY = m } };
+        }
+
+        [Fact]
+        public void OffsetAngle_LiveAt3SolvesHorizontal_ClearAllDropsPosition()
+        {
+            // SM 246 leaves 200 between the fixtures; the fit starts centred.
+            OffsetAngle oa = new OffsetAngle(new ShaftDistances { DistanceS = -123, DistanceM = 123 });
+            oa.AddMeasurementPoint(Point(-90, 0, 0), Point(0, 0, 0), Point(90, 0, 0));
+
+            // A reading is -X sin(a) + Y cos(a) + Dr, so M reading -0.2 at 90 degrees is X 0.2.
+            oa.SetLiveAt3(Point(90, 0, -0.2));
+            Assert.Equal(0.001, oa.HorizontalAngle, 9);
+
+            oa.ClearAll();
+            Assert.False(oa.HaveAllData);
         }
     }
 }
