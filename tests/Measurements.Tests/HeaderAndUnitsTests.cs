@@ -58,6 +58,18 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void CopyTo_ReplacesTargetTemperatures()
+        {
+            Measurement source = new Measurement(), target = new Measurement();
+            source.AddTemperature(20);
+            target.AddTemperature(30);
+
+            source.CopyTo(target);
+
+            Assert.Equal(20, target.AverageTemperature);
+        }
+
+        [Fact]
         public void Load_FileWithoutHeader_IsRejected()
         {
             using (var f = new TestFile("<measurements><measurement/></measurements>"))
