@@ -15,8 +15,7 @@ namespace Measurements.Utilities.Xml
     {
         public Squarness.Squarness LoadFromString(string str)
         {
-            // Non-ASCII characters become '?' through the ASCII encoding.
-            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(stream);
             }
@@ -24,7 +23,7 @@ namespace Measurements.Utilities.Xml
 
         public Squarness.Squarness Load(string filename)
         {
-            using (FileStream stream = new FileStream(filename, FileMode.Open))
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 Squarness.Squarness p = LoadFromStream(stream);
                 p.FilePath = filename;
