@@ -14,8 +14,7 @@ namespace Measurements.Utilities.Xml
     {
         public Plumbline.Plumbline LoadFromString(string str)
         {
-            // Non-ASCII characters become '?' through the ASCII encoding.
-            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(stream);
             }
@@ -23,7 +22,7 @@ namespace Measurements.Utilities.Xml
 
         public Plumbline.Plumbline Load(string filename)
         {
-            using (FileStream stream = new FileStream(filename, FileMode.Open))
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 Plumbline.Plumbline p = LoadFromStream(stream);
                 p.FilePath = filename;
