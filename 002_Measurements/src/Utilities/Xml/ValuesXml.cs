@@ -14,13 +14,13 @@ namespace Measurements.Utilities.Xml
 #region FILENAMES
 
 		/// <summary>
-		/// The string is encoded as ASCII, so any non-ASCII character reaches the parser as '?'.
+		/// The string is encoded as UTF-8 before parsing.
 		/// </summary>
 		public ValuesAligment LoadFromString(string str)
 		{
 			ValuesAligment myData;
 
-			using (MemoryStream MyStream = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+			using (MemoryStream MyStream = new MemoryStream(Encoding.UTF8.GetBytes(str)))
 			{
 				myData = LoadFromStream(MyStream);
 			}
@@ -35,7 +35,7 @@ namespace Measurements.Utilities.Xml
 		{
 			ValuesAligment myData;
 
-			using (FileStream MyStream = new FileStream(filename, FileMode.Open))
+			using (FileStream MyStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			{
 				myData = LoadFromStream(MyStream);
 				myData.FilePath = filename;
