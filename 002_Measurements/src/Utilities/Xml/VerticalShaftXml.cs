@@ -20,12 +20,11 @@ namespace Measurements.Utilities.Xml
     public class VerticalShaftXml : XmlUtils
     {
         /// <summary>
-        /// The string is encoded as ASCII, so any character outside ASCII reaches the parser as
-        /// '?'.
+        /// The string is encoded as UTF-8 before parsing.
         /// </summary>
         public static QUABETRO_ShaftAlignmentFlangeMounted LoadFromString(string str)
         {
-            using (MemoryStream ms = new MemoryStream(ASCIIEncoding.ASCII.GetBytes(str)))
+            using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(ms);
             }
@@ -37,7 +36,7 @@ namespace Measurements.Utilities.Xml
         /// </summary>
         public static QUABETRO_ShaftAlignmentFlangeMounted Load(string filename)
         {
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 QUABETRO_ShaftAlignmentFlangeMounted m = LoadFromStream(fs);
                 m.FilePath = filename;
