@@ -46,9 +46,7 @@ namespace Measurements.Utilities.Xml
 
             public ShaftAlignmentCardan LoadFromString(string str)
             {
-                // ASCII encoding turns any non-ASCII character in the string into '?' before it is
-                // parsed.
-                using (MemoryStream myMemoryStream = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+                using (MemoryStream myMemoryStream = new MemoryStream(Encoding.UTF8.GetBytes(str)))
                 {
                     return LoadFromStream(myMemoryStream);
                 }
@@ -57,7 +55,7 @@ namespace Measurements.Utilities.Xml
 
             public ShaftAlignmentCardan Load(string filename)
             {
-                using (FileStream myFileStream = new FileStream(filename, FileMode.Open))
+                using (FileStream myFileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     ShaftAlignmentCardan myData = LoadFromStream(myFileStream);
                     myData.FilePath = filename;
