@@ -222,12 +222,12 @@ namespace Measurements.Utilities.Xml
         }
 
         /// <summary>
-        /// The string is encoded as ASCII, so non-ASCII characters become '?' before parsing.
+        /// The string is encoded as UTF-8 before parsing.
         /// </summary>
         public BTA.BTA LoadFromString(string str)
         {
             BTA.BTA myData = null;
-            using (MemoryStream MyStream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream MyStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
             {
                 myData = LoadFromStream(MyStream);
             }
