@@ -229,7 +229,7 @@ namespace Measurements.Utilities.Xml
 
         public Flatness LoadFromString(string str)
         {
-            using (MemoryStream myMemoryStream = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream myMemoryStream = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(myMemoryStream);
             }
