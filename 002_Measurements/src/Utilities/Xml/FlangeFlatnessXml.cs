@@ -50,11 +50,11 @@ namespace Measurements.Utilities.Xml
         private string taper;
 
         /// <summary>
-        /// Encodes the text as ASCII, so any non-ASCII character becomes '?' before XML parsing.
+        /// Encodes the text as UTF-8 before XML parsing.
         /// </summary>
         public FlangeFlatness LoadFromString(string str)
         {
-            using (MemoryStream stream = new MemoryStream(Encoding.ASCII.GetBytes(str)))
+            using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(str)))
             {
                 return LoadFromStream(stream);
             }
