@@ -169,7 +169,7 @@ namespace Measurements.Utilities.Xml
         public void LoadFile(String filename)
         {
             XmlTextReader objXml = null;
-            using (FileStream fs = new FileStream(filename, FileMode.Open))
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 objXml = new XmlTextReader(fs);
                 objXml.XmlResolver = null;
