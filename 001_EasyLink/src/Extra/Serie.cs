@@ -46,7 +46,7 @@ namespace EasyLink.Extra
 
 		public void Load(string filename)
 		{
-			using (FileStream fs = new FileStream(filename, FileMode.Open))
+			using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
 			{
 				LoadFromStream(fs);
 			}
