@@ -186,7 +186,7 @@ namespace EasyLink.Extra
         /// </summary>
         public void Load(string filename)
         {
-            using (FileStream stream = new FileStream(filename, FileMode.Open))
+            using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 LoadFromStream(stream);
             }
