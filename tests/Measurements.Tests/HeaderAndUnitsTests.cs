@@ -48,6 +48,20 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void SavedStraightness_KeepsImperialUnitSystem()
+        {
+            string xml = StraightnessTests.StraightnessFile().Replace("<name>line</name>", "<name>line</name><unit_system>inch</unit_system>");
+            using (var f = new TestFile(xml))
+            using (var saved = new TestFile(""))
+            {
+                var s = new StraightnessMeasurementPointSingleXml();
+                s.Save(s.Load(f.Path), saved.Path);
+
+                Assert.Equal(UnitConverter.UnitSystems.Imperial, MeasurementXml.Load(saved.Path).UnitConverter.UnitSystem);
+            }
+        }
+
+        [Fact]
         public void UnitConverter_TemperatureAndMissingValue()
         {
             UnitConverter c = new UnitConverter { TemperatureUnit = UnitConverter.TemperatureUnits.Fahrenheit };
