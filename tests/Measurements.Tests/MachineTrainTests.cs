@@ -117,6 +117,22 @@ namespace Measurements.Tests
             }
         }
     
+        [Fact]
+        public void SaveAsXML_KeepsClockAnglesWhenALaterMeasurementIsNotClock()
+        {
+            // Measurement 1 is a clock reading with inclinometer angles; measurement 2, read last, is auto.
+            string xml = File().Replace("method='auto'", "method='clock'").Replace("angle='90' y=", "angle='90' inc_angle='88.5' y=")
+                .Replace("</measurement></coupling>", "</measurement><measurement id='2' comp='NoAdjustment' method='auto'>" + Data(0, 0, 0) + "</measurement></coupling>");
+            using (var f = new TestFile(xml))
+            using (var saved = new TestFile(""))
+            {
+                TrainMeasurementXml.LoadFromFile(f.Path, null).SaveAsXML("tag", saved.Path, "copy");
+
+                CouplingMeasurement clock = TrainMeasurementXml.LoadFromFile(saved.Path, null).Train.Machines[0].measurements[0];
+                Assert.Equal(88.5, clock.Pairs[2].MUnit.inc_angle);
+            }
+        }
+
         [Theory]
         [InlineData("offset='0.2' angle='0.02'", true)]
         [InlineData("offset='0.05' angle='0.02'", false)]      // offsets 0.1 exceed 0.05
