@@ -64,6 +64,14 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void Parallelity_LoadFromString_KeepsNonAsciiName()
+        {
+            ParalellityAligment p = new ParalellityXml().LoadFromString(ParallelityFile(16).Replace("roll B", "r\u00f6ll B"));
+
+            Assert.Equal("r\u00f6ll B", p[1].name);
+        }
+
+        [Fact]
         public void Parallelity_FileOfOtherProgram_IsRejected()
         {
             using (var f = new TestFile(ParallelityFile(13)))
