@@ -117,6 +117,21 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void Roundness_ReferenceDiameterOfEarlierFile_IsNotKept()
+        {
+            var reader = new StraightnessMeasurementPointSingleXml();
+            using (var first = new TestFile(RoundnessFile()))
+            using (var second = new TestFile(RoundnessFile().Replace("<reference_diameter>100</reference_diameter>", "")))
+            {
+                reader.Load(first.Path);
+                StraightnessCalculations c = reader.Load(second.Path).samples;
+
+                // Without a reference diameter the mean diameter stays relative to the first position.
+                Assert.Equal(-0.02, c.GetMeanDiameter(1), 9);
+            }
+        }
+
+        [Fact]
         public void PointsOfOtherProgram_AreNotStored()
         {
             // A flatness program id: points are read but not kept.
