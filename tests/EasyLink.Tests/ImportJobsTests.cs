@@ -70,6 +70,8 @@ namespace EasyLink.Tests
         [InlineData("Vibrometer", DCF_ApplicationID.AppId_Vibrometer, new[] { "Vibration level HP: 1.5", "Bearing condition: 0.3" })]
         [InlineData("Squareness", DCF_ApplicationID.AppId_Squareness, new[] { "1000 1000 0.05" })]
         [InlineData("Spindle", DCF_ApplicationID.AppId_SpindleDirection, new[] { "H 0.10", "V 0.20" })]
+        // Text after the flatness grid's closing rule is not read as grid points.
+        [InlineData("Flatness", DCF_ApplicationID.AppId_Flatness, new[] { "1 1 0.10", "1 2 0.20", "______________", "Flatness within tolerance" })]
         public void DSerieDump_BecomesMeasurementFile_WithItsHeader(string program, DCF_ApplicationID appId, string[] data)
         {
             HeadDbox head = new HeadDbox();
@@ -148,6 +150,44 @@ namespace EasyLink.Tests
             Assert.Equal("pump2", s.MeasurementName);
             Assert.Equal(0.001, s.VerticalAngle, 9);
             Assert.Equal(0.002, s.HorizontalAngle, 9);
+        }
+
+        [Fact]
+        public void OldDatabaseParallelismLine_KeepsEveryPoint()
+        {
+            HeadCSD head = new HeadCSD();
+            bool isXml;
+            Assert.True(head.Clean("db,1,par1,PAR,20.01.02,03:04,mm,1234 / D1,20,,,1,1000,0.25,roll A,0,1200,-0.5,roll B", dir, out isXml));
+
+            Measurements.Parallelity.ParalellityAligment p = new ParalellityXml().Load(Write(head));
+
+            Assert.Equal(2, p.Count);
+            Assert.Equal("roll B", p[1].name);
+            Assert.Equal(1200, p[1].width, 9);
+        }
+
+        [Fact]
+        public void OldDatabasePlumblineLine_ReadsEachPointAfterTheCount()
+        {
+            HeadCSD head = new HeadCSD();
+            bool isXml;
+            Assert.True(head.Clean("db,1,plu1,PLU,20.01.02,03:04,mm,1234 / D1,20,,,9-3,2,1,0,0,0.0,0.2,0,2,0,100,0.0,0.4,0", dir, out isXml));
+
+            Measurements.Plumbline.Plumbline p = new PlumblineXml().Load(Write(head));
+
+            // 9 o'clock reads 0 and 3 o'clock 0.2 and 0.4, so the deviations are 0.1 and 0.2.
+            double[] v = p.Line93.Plumbline();
+            Assert.Equal(2, v.Length);
+            Assert.Equal(0.1, v[0], 9);
+            Assert.Equal(0.2, v[1], 9);
+        }
+
+        [Fact]
+        public void Head_ReadsLowercaseTemperatureUnit()
+        {
+            Head head = new Head();
+            head.SetTemperature("68f");
+            Assert.Equal(20, head.GetDetectorTemperature(0), 9);
         }
 
         [Fact]

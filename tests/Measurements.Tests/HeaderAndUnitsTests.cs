@@ -48,6 +48,20 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void SavedStraightness_KeepsImperialUnitSystem()
+        {
+            string xml = StraightnessTests.StraightnessFile().Replace("<name>line</name>", "<name>line</name><unit_system>inch</unit_system>");
+            using (var f = new TestFile(xml))
+            using (var saved = new TestFile(""))
+            {
+                var s = new StraightnessMeasurementPointSingleXml();
+                s.Save(s.Load(f.Path), saved.Path);
+
+                Assert.Equal(UnitConverter.UnitSystems.Imperial, MeasurementXml.Load(saved.Path).UnitConverter.UnitSystem);
+            }
+        }
+
+        [Fact]
         public void UnitConverter_TemperatureAndMissingValue()
         {
             UnitConverter c = new UnitConverter { TemperatureUnit = UnitConverter.TemperatureUnits.Fahrenheit };
@@ -55,6 +69,18 @@ namespace Measurements.Tests
             Assert.Equal(68, c.ToOutput(UnitType.Temperature, 20.0), 9);
             Assert.Null(c.ToOutput(UnitType.Temperature, (double?)null));
             Assert.Equal("", c.ToOutputString(UnitType.Temperature, (double?)null));
+        }
+
+        [Fact]
+        public void CopyTo_ReplacesTargetTemperatures()
+        {
+            Measurement source = new Measurement(), target = new Measurement();
+            source.AddTemperature(20);
+            target.AddTemperature(30);
+
+            source.CopyTo(target);
+
+            Assert.Equal(20, target.AverageTemperature);
         }
 
         [Fact]
