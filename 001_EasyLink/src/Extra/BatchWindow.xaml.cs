@@ -122,26 +122,24 @@ namespace EasyLink.Extra
                 {
                     Monitor.PulseAll(_locker);
                 }
+                if (CountDown.Dispatcher.CheckAccess())
                 {
-                    if (CountDown.Dispatcher.CheckAccess())
+                    CountDown.Content = "";
+                    if (value > -1) CountDown.Content = value.ToString();
+
+                    Action EmptyDelegate = delegate () { };
+                    CountDown.Dispatcher.Invoke(EmptyDelegate, System.Windows.Threading.DispatcherPriority.Render, null);
+                }
+                else
+                {
+                    CountDown.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                     {
                         CountDown.Content = "";
                         if (value > -1) CountDown.Content = value.ToString();
 
                         Action EmptyDelegate = delegate () { };
                         CountDown.Dispatcher.Invoke(EmptyDelegate, System.Windows.Threading.DispatcherPriority.Render, null);
-                    }
-                    else
-                    {
-                        CountDown.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
-                        {
-                            CountDown.Content = "";
-                            if (value > -1) CountDown.Content = value.ToString();
-
-                            Action EmptyDelegate = delegate () { };
-                            CountDown.Dispatcher.Invoke(EmptyDelegate, System.Windows.Threading.DispatcherPriority.Render, null);
-                        }));
-                    }
+                    }));
                 }
             }
         }
