@@ -264,9 +264,9 @@ namespace Measurements.Flatness
                 HTH1[i, 0] = points[i].Z;
             }
 
-            double[] ccccc = Matrix.Regress(HTH, HTH1);
+            double[] coefficients = Matrix.Regress(HTH, HTH1);
             
-            this._plane.SetInclinedZPlane(ccccc[0], ccccc[1], ccccc[2]);
+            this._plane.SetInclinedZPlane(coefficients[0], coefficients[1], coefficients[2]);
             _mode = ReferencePlaneMode.BestFit;
             _bestFitMode = bestFitMode;
             _point1 = _point2 = _point3 = _pendingSelection = null;
