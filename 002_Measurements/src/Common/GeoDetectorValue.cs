@@ -1,5 +1,4 @@
 using YAXLibCE;
-using APair = Measurements.Common.Detectors;
 
 namespace Measurements.Common
 {
@@ -15,7 +14,7 @@ namespace Measurements.Common
         /// Derived from detectorType each time it is read, so changing the type changes the offset.
         /// </summary>
         public double PsdFixtureOffset {
-            get { return APair.PsdFixtureOffset(base.detectorType); }
+            get { return Detectors.PsdFixtureOffset(base.detectorType); }
         }
         [YAXSerializableField]
         [YAXAttributeFor("data/unit")]
