@@ -7,10 +7,10 @@ namespace Measurements.Shaft.Train {
         public string resource;
         public bool needmirror;
 
-        public ImageResource(string a, bool b)
+        public ImageResource(string resource, bool needmirror)
         {
-            resource = a;
-            needmirror = b;
+            this.resource = resource;
+            this.needmirror = needmirror;
         }
     }
 }
