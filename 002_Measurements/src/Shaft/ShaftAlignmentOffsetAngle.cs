@@ -347,9 +347,9 @@ namespace Measurements.Shaft
             compensationY = compY1 + compY2;
         }
 
-        public TranslatedCircle(List<double> listRadius, List<double> listAngles, double _radiusPSD) : base(listRadius, listAngles)
+        public TranslatedCircle(List<double> listRadius, List<double> listAngles, double radiusPSD) : base(listRadius, listAngles)
         {               
-            this.RadiusPSD = _radiusPSD;
+            this.RadiusPSD = radiusPSD;
         }
 
         // calculates translated circle intersection                
