@@ -599,23 +599,23 @@ namespace Measurements.Shaft
 
 		public static void LoadUserTolerances()
 		{
-			RegistryKey _toleranceTolerance;
+			RegistryKey userTolerances;
 			try
 			{
 				// CreateSubKey on LocalMachine may fail without administrator rights. In that
 				// case, only the presets are loaded.
-				_toleranceTolerance = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Jaldevo\\User Tolerances");
+				userTolerances = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Jaldevo\\User Tolerances");
 			}
 			catch
 			{
 				return;
 			}
 
-			foreach (var toleranceName in _toleranceTolerance.GetSubKeyNames())
+			foreach (var toleranceName in userTolerances.GetSubKeyNames())
 			{
-				LoadUserProfile(_toleranceTolerance.OpenSubKey(toleranceName));
+				LoadUserProfile(userTolerances.OpenSubKey(toleranceName));
 			}
-			_toleranceTolerance.Close();
+			userTolerances.Close();
 
 		}
 
@@ -652,8 +652,8 @@ namespace Measurements.Shaft
 				if (p == null)
 					return;
 
-				RegistryKey are = p.CreateSubKey("User tolerances");
-				RegistryKey key = are.CreateSubKey(tolerance.Name);
+				RegistryKey userTolerances = p.CreateSubKey("User tolerances");
+				RegistryKey key = userTolerances.CreateSubKey(tolerance.Name);
 
 				// A double is stored as a string value (its ToString in the current culture), which
 				// LoadUserProfile casts and parses back.
