@@ -149,14 +149,14 @@ namespace Measurements.RollParallelity
         /// </summary>
         public double GetVerticalAngle(IRoll roll)
         {
-            double lensValue = 0;
+            double refValue = 0;
             if (_referenceRoll != null)
-                lensValue = _referenceRoll.VerticalAngle;
+                refValue = _referenceRoll.VerticalAngle;
 
-            if (double.IsNaN(lensValue))
-                lensValue = 0;
+            if (double.IsNaN(refValue))
+                refValue = 0;
 
-            return roll.VerticalAngle - lensValue;
+            return roll.VerticalAngle - refValue;
         }
 
         public double GetVerticalAngle(int index)
