@@ -225,8 +225,7 @@ namespace Measurements.FlangeFlatness
                 {
                     for (int k = 0; k < _config.OverlapNumber; k++)
                     {
-                        double tmp = Math.Abs(_errorsNonlinear[i][j, k]);
-                        absError[index++] = tmp;
+                        absError[index++] = Math.Abs(_errorsNonlinear[i][j, k]);
                     }
                 }
             }
@@ -247,8 +246,7 @@ namespace Measurements.FlangeFlatness
                 double sum = 0;
                 for (int i = 0; i < absError.Length; i++)
                 {
-                    double tmp = absError[i];
-                    sum += tmp;
+                    sum += absError[i];
                 }
                 // An empty list makes this 0/0, which gives NaN rather than an exception.
                 sum /= absError.Length;
@@ -1286,8 +1284,7 @@ namespace Measurements.FlangeFlatness
                         // Which three those are depends on the candidate left out.
                         Splice2SectionsIdeal3Points(sect1, sect2);
 
-                        double fm = GetFigureOfMerit1Splice(overlappersA, overlappersB);
-                        fmValues[j, k] = fm;
+                        fmValues[j, k] = GetFigureOfMerit1Splice(overlappersA, overlappersB);
                     }
                 }
 
@@ -1414,8 +1411,7 @@ namespace Measurements.FlangeFlatness
                 50000,
                 funct.FigureOfMerit);
 
-            double retVal = funct.FigureOfMerit(1, 2);
-            return retVal;
+            return funct.FigureOfMerit(1, 2);
         }
 
         private void Splice2SectionsIdeal3Points(FlangeSection thisSection, FlangeSection nextSection)
