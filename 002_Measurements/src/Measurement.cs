@@ -254,9 +254,7 @@ namespace Measurements
                 {
                     return "";
                 }
-                string result = extension.Remove(0, 1);
-
-                return result;
+                return extension.Remove(0, 1);
             }
         }
         /// <summary>

@@ -158,8 +158,7 @@ namespace Measurements.FlangeFlatness {
 		/// </summary>
 		public double[] CalculateWaviness ( int length ) {
 			var copy = new FlangeCircle ( this );
-			var base_waviness = Measurements.Utilities.Calculations.Statistics.WavinessMeltelio ( copy.MeasuredValues, length );
-			return base_waviness;
+			return Measurements.Utilities.Calculations.Statistics.WavinessMeltelio ( copy.MeasuredValues, length );
 		}
 
 		/// <summary>

@@ -428,8 +428,7 @@ namespace Measurements.FlangeFlatness
             get 
             {
                 // Clones the config so callers cannot change this measurement's config through it.
-                FlangeConfig clone = (FlangeConfig)_config.Clone();
-                return clone;
+                return (FlangeConfig)_config.Clone();
             }
         }
 

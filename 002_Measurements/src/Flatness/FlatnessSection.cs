@@ -417,8 +417,7 @@ namespace Measurements.Flatness
         /// <param name="mode">The best-fit mode</param>
         public void SetBestFit(BestFitMode mode)
         {
-            ReferencePlane<FlatnessPoint> rh = this._referenceHandler;
-            rh.SetBestFit(this.ToArray(), mode);
+            _referenceHandler.SetBestFit(this.ToArray(), mode);
         }
 
         public void SetBestReference(BestReferenceMode bestReferenceMode)

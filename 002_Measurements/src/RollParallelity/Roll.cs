@@ -271,8 +271,7 @@ namespace Measurements.RollParallelity
                     liveDiff = PSDfar_live.vertical - FarDetectorValue.vertical;
             }
             // 계산
-            double liveAngle = HorizontalAngle + liveDiff / GetLiveAdjustmentLength();
-            return liveAngle;
+            return HorizontalAngle + liveDiff / GetLiveAdjustmentLength();
         }
 
         /// <summary>
@@ -308,8 +307,7 @@ namespace Measurements.RollParallelity
                     liveDiff = CloseDetectorValue.vertical - PSDclose_live.vertical;
             }
             // 계산
-            double liveAngle = HorizontalAngle + liveDiff / GetLiveAdjustmentLength();
-            return liveAngle;
+            return HorizontalAngle + liveDiff / GetLiveAdjustmentLength();
         }
 
         /// <summary>

@@ -57,9 +57,8 @@ namespace Measurements.RollParallelity
             } 
             set
             {
-                List<RollLens> list = value;
                 List<IRoll> rolls = new List<IRoll>();
-                foreach (RollLens l in list)
+                foreach (RollLens l in value)
                     rolls.Add(l);
                 _rolls = rolls;
             }

@@ -92,9 +92,8 @@ namespace Measurements.RollParallelity
             }
             set
             {
-                List<RollPrism> list = value;
                 List<IRoll> rolls = new List<IRoll>();
-                foreach (RollPrism l in list)
+                foreach (RollPrism l in value)
                     rolls.Add(l);
                 _rolls = rolls;
             }

@@ -309,8 +309,7 @@ namespace Measurements.Shaft.Train
                     if (cm.Pairs.Length > 2)
                         measurementlist.Add(cm);
                 }
-                IList<CouplingMeasurement> l = measurementlist;
-                return l.Count;
+                return measurementlist.Count;
             }
         }
 
