@@ -258,7 +258,7 @@ namespace Measurements.FlangeFlatness {
 		public void RemoveUnsusedDiameters(int circleCount) {
 			List<string> keysToRemove = new List<string>();
 			foreach ( var c in _circles )
-				if ( ( (int)( c.Key.ToCharArray()[0] - 65 ) ) >= circleCount )
+				if ( ( c.Key.ToCharArray()[0] - 65 ) >= circleCount )
 					keysToRemove.Add ( c.Key );
 			foreach ( var k in keysToRemove )
 				_circles.Remove ( k );
