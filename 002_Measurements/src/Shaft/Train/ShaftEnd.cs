@@ -132,10 +132,10 @@ namespace Measurements.Shaft.Train
                     {
                         if (current.ActiveFeetpair > 0)
                         { // only if the machine itself is affecting those measurements
-                            // Value -3 is the length to the next coupling, -1 the distance to the
-                            // coupling centre and -2 to the next machine; the centre is not added
+                            // FS is the length to the next coupling, SC the distance to the
+                            // coupling centre and SM to the next machine; the centre is not added
                             // to the running offset.
-                            if (current.Values.TryGetValue(-3, out tmp))
+                            if (current.Values.TryGetValue(Machine.FS_INDEX, out tmp))
                             {
                                 offset += tmp;
                                 ref_len.Add(offset);
@@ -150,7 +150,7 @@ namespace Measurements.Shaft.Train
                             ref_len.Add(offset);
                         }
 
-                        if (current.Values.TryGetValue(-1, out tmp))
+                        if (current.Values.TryGetValue(Machine.SC_INDEX, out tmp))
                         {
                             ref_sc.Add(offset + tmp);
                         }
@@ -158,7 +158,7 @@ namespace Measurements.Shaft.Train
                         {
                             return false;
                         }
-                        if (current.Values.TryGetValue(-2, out tmp))
+                        if (current.Values.TryGetValue(Machine.SM_INDEX, out tmp))
                         {
                             offset += tmp;
                             ref_sm.Add(offset);
@@ -251,14 +251,14 @@ namespace Measurements.Shaft.Train
                     {
                         if (current.ActiveFeetpair > 0)
                         { // only if the machine itself is affecting those measurements
-                            if (current.Values.TryGetValue(-3, out tmp))
+                            if (current.Values.TryGetValue(Machine.FS_INDEX, out tmp))
                             {
                                 offset += tmp;
                                 ref_len.Add(offset);
                             }
                             else
                             {
-                                result.Add(v.coupling_value_missing(i, -3));
+                                result.Add(v.coupling_value_missing(i, Machine.FS_INDEX));
                             }
                         }
                         else
@@ -266,22 +266,22 @@ namespace Measurements.Shaft.Train
                             ref_len.Add(offset);
                         }
 
-                        if (current.Values.TryGetValue(-1, out tmp))
+                        if (current.Values.TryGetValue(Machine.SC_INDEX, out tmp))
                         {
                             ref_sc.Add(offset + tmp);
                         }
                         else
                         {
-                            result.Add(v.coupling_value_missing(i, -1));
+                            result.Add(v.coupling_value_missing(i, Machine.SC_INDEX));
                         }
-                        if (current.Values.TryGetValue(-2, out tmp))
+                        if (current.Values.TryGetValue(Machine.SM_INDEX, out tmp))
                         {
                             offset += tmp;
                             ref_sm.Add(offset);
                         }
                         else
                         {
-                            result.Add(v.coupling_value_missing(i, -2));
+                            result.Add(v.coupling_value_missing(i, Machine.SM_INDEX));
                         }
                     }
                 }
