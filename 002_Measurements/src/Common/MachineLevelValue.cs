@@ -6,7 +6,7 @@ namespace Measurements.Common
     public class MachineLevelValue : DetectorValueBase, ICopyable<MachineLevelValue>
     {
         /// <summary>
-        /// Unlike LensDetectorValue, this copy also carries the three 180 angles, though none of
+        /// Like LensDetectorValue, this copy also carries the three 180 angles, though none of
         /// them is saved to XML.
         /// </summary>
         public MachineLevelValue Copy() {
