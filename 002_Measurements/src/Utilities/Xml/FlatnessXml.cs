@@ -63,7 +63,7 @@ namespace Measurements.Utilities.Xml
 		/// maxYIndex-1) must have at least one point, otherwise it throws. Duplicate points for one
 		/// cell are all written, and the last one written wins, assuming SetPoint replaces.
 		/// </summary>
-		private Flatness CreaTeFlatnessData(Measurement myMeasurement)
+		private Flatness CreateFlatnessData(Measurement myMeasurement)
 		{
 			bool found = false;
 			int refcnt = 0;
@@ -301,7 +301,7 @@ namespace Measurements.Utilities.Xml
 
 			// Points, grid size and distances gathered on this instance are added to any earlier
 			// load. On a reused instance, tpList is not cleared first.
-			return CreaTeFlatnessData(tempMeasurement);
+			return CreateFlatnessData(tempMeasurement);
 		}
 
 
@@ -414,7 +414,7 @@ namespace Measurements.Utilities.Xml
 
 
                             // The largest index read sets the grid size, so one stray large index
-                            // makes the grid check in CreaTeFlatnessData fail.
+                            // makes the grid check in CreateFlatnessData fail.
                             if (XIndex > maxXIndex)
                                 maxXIndex = XIndex;
 
@@ -564,7 +564,7 @@ namespace Measurements.Utilities.Xml
 			}
 			// The value measurement is used as the source of the common header fields copied into
 			// the Flatness.
-			f = CreaTeFlatnessData(myOrgData);
+			f = CreateFlatnessData(myOrgData);
 			f.FilePath = "";
 			f.AppId = DCF_ApplicationID.AppId_Flatness;
 			Save(f, fileName);
