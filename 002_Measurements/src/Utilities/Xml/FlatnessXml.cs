@@ -622,8 +622,8 @@ namespace Measurements.Utilities.Xml
 			Boolean isref = false;
 
 			// Indices are written counting from 1, which matches the reader that subtracts 1.
-			AddToNode(xdoc, Point, "index_x", ((int)(myP.XIndex + 1)).ToString(), true);
-			AddToNode(xdoc, Point, "index_y", ((int)(myP.YIndex + 1)).ToString(), true);
+			AddToNode(xdoc, Point, "index_x", (myP.XIndex + 1).ToString(), true);
+			AddToNode(xdoc, Point, "index_y", (myP.YIndex + 1).ToString(), true);
 
 			// A point is marked as a reference when its grid position matches any of the three
 			// reference points. The point object itself is not compared.

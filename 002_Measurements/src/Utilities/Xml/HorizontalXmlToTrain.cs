@@ -43,7 +43,7 @@ namespace Measurements.Utilities.Xml
         /// </summary>
         public TrainMeasurementXml LoadFromStream(System.IO.Stream stream, ITrainFactory f)
         {
-            TrainMeasurementXml myData = (TrainMeasurementXml)f.CreateTrainMeasurementXml();
+            TrainMeasurementXml myData = f.CreateTrainMeasurementXml();
             myData.Train = new MachineTrain();
             myData.Factory = f;
             // Both machines must exist before parsing, because header handlers write to Train[0]

@@ -78,7 +78,7 @@ namespace Measurements.Utilities.Xml
                     switch (myXmlReader.Name.Trim().ToLower())
                     {
                         case "header":
-                            MeasurementXml.ReadHeader(myXmlReader.ReadSubtree(), (Measurement)myData);
+                            MeasurementXml.ReadHeader(myXmlReader.ReadSubtree(), myData);
                             break;
                         case "measurement":
                             //Read id attribute

@@ -628,9 +628,8 @@ namespace Measurements.Utilities.Xml
             // The step is the whole length divided by the requested count, e.g. Distance 100 and
             // Points 10 give a step of 10, with the first point at 0. If the range was cut, the
             // last point falls short of Distance. Points of 0 makes the step infinite or NaN, but
-            // the loop then adds nothing. Integer types here are already converted to double by
-            // the division with Distance.
-            d = (double)(Distance / Points);
+            // the loop then adds nothing.
+            d = Distance / Points;
 
             for (int i = Offset; i < counter; i++)
             {
