@@ -136,7 +136,7 @@ namespace Measurements.Straightness
         /// </summary>
         public double VerticalAverage
         {
-            get { var vals = _measurementPoints.VerticalValues; return Mean(vals); }
+            get { return Mean(_measurementPoints.VerticalValues); }
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace Measurements.Straightness
         /// </summary>
         public double HorizontalAverage
         {
-            get { var vals = _measurementPoints.HorizontalValues;  return Mean(vals); }
+            get { return Mean(_measurementPoints.HorizontalValues); }
         }
 
         public double[] HorizontalWaviness(int wavinessLength)

@@ -490,8 +490,7 @@ namespace Measurements.Utilities.Xml
                             break;
 
                         case "detector_software_version":
-                            var version = ReadString(myXmlReader);
-                            value.detectorSoftwareVersion = version;
+                            value.detectorSoftwareVersion = ReadString(myXmlReader);
                             break;
 
                         case "angle":

@@ -63,8 +63,7 @@ namespace Measurements.Utilities.Xml
 
         public static object DeserializeFromFile(string filePath, Type objectType)
         {
-            string _xml = FileUtils.ReadAllText(filePath);
-            return DeserializeFromString(_xml, objectType);
+            return DeserializeFromString(FileUtils.ReadAllText(filePath), objectType);
         }
     }
 }
