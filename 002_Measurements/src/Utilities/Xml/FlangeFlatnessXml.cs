@@ -122,7 +122,6 @@ namespace Measurements.Utilities.Xml
             flatness = new FlangeFlatness(flangeConfig);
             // Rewinds so the second reader starts again at the beginning of the document.
             stream.Position = 0;
-            new Measurement();
             MeasurementXml.LoadFromStream(stream).CopyTo(flatness);
             flatness.BoxSerial = this.BoxSerial;
 
