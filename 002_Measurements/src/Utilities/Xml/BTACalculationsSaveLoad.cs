@@ -101,7 +101,7 @@ namespace Measurements.Utilities.Xml
 
         public void SaveToDefaultFile(BTA.BTA calculations) 
         {
-            SaveToFile(calculations, @"SD Card\Jaldevo\archive\default_save_bta.xml");
+            SaveToFile(calculations, _savePath + _defaultSaveName + ".xml");
         }
 
         #endregion
@@ -218,7 +218,7 @@ namespace Measurements.Utilities.Xml
 
         public BTA.BTA LoadDefaultFile()
         {
-            return LoadFile(@"SD Card\Jaldevo\archive\default_save_bta.xml");
+            return LoadFile(_savePath + _defaultSaveName + ".xml");
         }
 
         /// <summary>
