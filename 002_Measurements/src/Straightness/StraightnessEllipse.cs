@@ -52,8 +52,7 @@ namespace Measurements.Straightness
             double calpha = Math.Cos(alpha);
             double salpha = Math.Sin(alpha);
 
-            // Equals a_dummy squared (10000^2), so the a-axis term matches the base radius.
-            double a = 100000000.0;
+            double a = a_dummy * a_dummy;
             double b = (a_dummy + ab_diff) * (a_dummy + ab_diff);
 
             double X = calpha * calpha / a + salpha * salpha / b;
