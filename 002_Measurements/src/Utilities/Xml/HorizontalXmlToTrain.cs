@@ -361,9 +361,9 @@ namespace Measurements.Utilities.Xml
                             double angle = 0;
 
                             // Both attributes are required; if either is missing, Trim throws.
-                            string a = position.Trim().ToLower();
-                            string s = machine.Trim().ToLower();
-                            switch (a)
+                            string clockPosition = position.Trim().ToLower();
+                            string machineId = machine.Trim().ToLower();
+                            switch (clockPosition)
                             {
                                 case "vertical":
                                     doubleValue = ReadDoubleNullable(ReadStringAttribute("vAngle", myXmlReader));
@@ -388,21 +388,21 @@ namespace Measurements.Utilities.Xml
                             const string MachineMovable = "m";
                             const string MachineStationary = "s";
 
-                            if (s.Equals(MachineMovable) && a.Equals("horizontal"))
+                            if (machineId.Equals(MachineMovable) && clockPosition.Equals("horizontal"))
                             {
                                 // Adding a second entry for the same kind probably throws if
                                 // Compensation is a dictionary.
                                 myData.Train[0].Compensation.Add(KindOFCompensation.Mhorizontal, th);
                             }
-                            else if (s.Equals(MachineMovable) && a.Equals("vertical"))
+                            else if (machineId.Equals(MachineMovable) && clockPosition.Equals("vertical"))
                             {
                                 myData.Train[0].Compensation.Add(KindOFCompensation.Mvertical, th);
                             }
-                            else if (s.Equals(MachineStationary) && a.Equals("horizontal"))
+                            else if (machineId.Equals(MachineStationary) && clockPosition.Equals("horizontal"))
                             {
                                 myData.Train[0].Compensation.Add(KindOFCompensation.Shorizontal, th);
                             }
-                            else if (s.Equals(MachineStationary) && a.Equals("vertical"))
+                            else if (machineId.Equals(MachineStationary) && clockPosition.Equals("vertical"))
                             {
                                 myData.Train[0].Compensation.Add(KindOFCompensation.Svertical, th);
                             }
