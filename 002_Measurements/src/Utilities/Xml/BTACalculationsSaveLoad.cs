@@ -323,10 +323,10 @@ namespace Measurements.Utilities.Xml
                         case "measurement":
                             if (myXmlReader.HasAttributes)
                             {
-                                string uri = myXmlReader.GetAttribute("id");
-                                if (uri != null)
+                                string id = myXmlReader.GetAttribute("id");
+                                if (id != null)
                                 {
-                                    myData.MeasurementID = uri;
+                                    myData.MeasurementID = id;
                                 }
                             }
                             LoadMeasurement(myXmlReader.ReadSubtree(), ref myData);
