@@ -362,54 +362,54 @@ namespace Measurements.Squarness
 		{
 			UpdateBestFit();
 
-			GeoDetectorValue vx = new GeoDetectorValue();
-			GeoDetectorValue xy = new GeoDetectorValue();
+			GeoDetectorValue value1 = new GeoDetectorValue();
+			GeoDetectorValue value2 = new GeoDetectorValue();
 
 			// The measuring direction decides which end of the line maps to Value1 or Value2,
 			// which keeps the sign of the slope consistent between outward and inward runs.
 			if (DirectionX == MeasDirection.Outwards)
 			{
-				vx.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.First().Distance);
-				xy.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.Last().Distance);
+				value1.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.First().Distance);
+				value2.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.Last().Distance);
 
-				vx.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.First().Distance);
-				xy.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.Last().Distance);
+				value1.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.First().Distance);
+				value2.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.Last().Distance);
 			}
 			else
 			{
-				xy.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.First().Distance);
-				vx.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.Last().Distance);
+				value2.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.First().Distance);
+				value1.vertical = ValuesX.GetIdealPSDyValueFromBestFit(ValuesX.Last().Distance);
 
-				xy.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.First().Distance);
-				vx.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.Last().Distance);
+				value2.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.First().Distance);
+				value1.horizontal = ValuesX.GetIdealPSDxValueFromBestFit(ValuesX.Last().Distance);
 			}
 			// Only positive serial numbers are stored. The parameterless overload passes -1 to
 			// leave the serial unset.
 			if (detectorSerialNumber > 0)
-				vx.serialNumber = detectorSerialNumber;
-			Value1 = vx;
-			Value2 = xy;
+				value1.serialNumber = detectorSerialNumber;
+			Value1 = value1;
+			Value2 = value2;
 
-			GeoDetectorValue vy = new GeoDetectorValue();
-			GeoDetectorValue yx = new GeoDetectorValue();
+			GeoDetectorValue value3 = new GeoDetectorValue();
+			GeoDetectorValue value4 = new GeoDetectorValue();
 			if (DirectionY == MeasDirection.Outwards)
 			{
-				vy.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.First().Distance);
-				yx.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.Last().Distance);
+				value3.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.First().Distance);
+				value4.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.Last().Distance);
 
-				vy.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.First().Distance);
-				yx.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.Last().Distance);
+				value3.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.First().Distance);
+				value4.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.Last().Distance);
 			}
 			else
 			{
-				yx.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.First().Distance);
-				vy.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.Last().Distance);
+				value4.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.First().Distance);
+				value3.vertical = ValuesY.GetIdealPSDyValueFromBestFit(ValuesY.Last().Distance);
 
-				yx.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.First().Distance);
-				vy.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.Last().Distance);
+				value4.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.First().Distance);
+				value3.horizontal = ValuesY.GetIdealPSDxValueFromBestFit(ValuesY.Last().Distance);
 			}
-			Value3 = vy;
-			Value4 = yx;
+			Value3 = value3;
+			Value4 = value4;
 		}
 		/// <summary>
 		/// The least-squares lines must be refreshed before the ideal PSD values are read from
