@@ -137,12 +137,12 @@ namespace Measurements.Straightness
                     // The ISO limit is taken as a full band centred on zero, so the value may
                     // deviate by half of it each way, e.g. 0.020 allows ±0.010. This check is
                     // inclusive.
-                    double arb = ISOLimit / 2;
+                    double halfLimit = ISOLimit / 2;
                     // NaN means the table is larger than the largest entry in the ISO table.
-                    if (double.IsNaN(arb))
+                    if (double.IsNaN(halfLimit))
                         return ToleranceResult.Invalid;
                     else
-                        return (Math.Abs(value) <= arb) ? ToleranceResult.Within: ToleranceResult.Outside;
+                        return (Math.Abs(value) <= halfLimit) ? ToleranceResult.Within: ToleranceResult.Outside;
                 default:
                     return ToleranceResult.NotSet;
             }
