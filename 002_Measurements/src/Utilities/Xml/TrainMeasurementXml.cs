@@ -202,14 +202,14 @@ namespace Measurements.Utilities.Xml
         /// </summary>
         private static bool CustomRefLinesOk(MachineTrain mt)
         {
-            bool res = false;
+            bool horizOk = false;
             bool vertOk = (mt.CustomVerticalReferenceLineP1.X != 0 && mt.CustomVerticalReferenceLineP1.Y != 0) |
                           (mt.CustomVerticalReferenceLineP2.X != 0 && mt.CustomVerticalReferenceLineP2.Y != 0);
 
-            res = mt.CustomHorizontalReferenceLineP1.X != 0 && mt.CustomHorizontalReferenceLineP1.Y != 0;
-            res |= mt.CustomHorizontalReferenceLineP2.X != 0 && mt.CustomHorizontalReferenceLineP2.Y != 0;
+            horizOk = mt.CustomHorizontalReferenceLineP1.X != 0 && mt.CustomHorizontalReferenceLineP1.Y != 0;
+            horizOk |= mt.CustomHorizontalReferenceLineP2.X != 0 && mt.CustomHorizontalReferenceLineP2.Y != 0;
 
-            return vertOk && res;
+            return vertOk && horizOk;
         }
 
         private void LoadHeader(XmlNode header)
@@ -407,7 +407,7 @@ namespace Measurements.Utilities.Xml
             }
         }
 
-        private UnitPair LoadData(XmlNode data, IFormatProvider t)
+        private UnitPair LoadData(XmlNode data, IFormatProvider format)
         {
             UnitPair pair = new UnitPair();
             XmlNodeList unitNodes = data.SelectNodes("unit");
@@ -419,9 +419,9 @@ namespace Measurements.Utilities.Xml
                 unit.detectorType = (DetectorTypes)Convert.ToInt32(unitNode.Attributes["internal_type"].Value);
                 unit.PsdFixtureOffset = this.PSDFixureOffset(unit.detectorType);
                 string unitType = unitNode.Attributes["type"].Value;
-                unit.serialNumber = int.Parse(unitNode.Attributes["serial"].Value, t);
+                unit.serialNumber = int.Parse(unitNode.Attributes["serial"].Value, format);
                 unit.detectorSoftwareVersion = unitNode.Attributes["detector_software_version"].Value;
-                unit.angle = double.Parse(unitNode.Attributes["angle"].Value, t);
+                unit.angle = double.Parse(unitNode.Attributes["angle"].Value, format);
 
                 // this one is unique for CLOCK measurements
                 // this is for support for legacy files (2.0.1)
@@ -429,24 +429,24 @@ namespace Measurements.Utilities.Xml
 
                 // A missing inc_angle is stored as NaN, which is how the encoder tells that the
                 // value is absent.
-                if (angle != null) { unit.inc_angle = double.Parse(angle.Value, t); }
+                if (angle != null) { unit.inc_angle = double.Parse(angle.Value, format); }
                 else { unit.inc_angle = double.NaN; }
 
-                unit.vertical = double.Parse(unitNode.Attributes["y"].Value, t);
+                unit.vertical = double.Parse(unitNode.Attributes["y"].Value, format);
                 
                 // this one is unique for TRIM measurements
                 XmlAttribute horizontal = unitNode.Attributes["x"];
                 
                 // A missing x is replaced with 1000000, which is stored as the horizontal value.
                 if (horizontal != null)
-                    unit.horizontal = double.Parse(horizontal.Value, t);
+                    unit.horizontal = double.Parse(horizontal.Value, format);
                 else
                     unit.horizontal = 1000000;
 
-                unit.batteryLevel = double.Parse(unitNode.Attributes["battery_level"].Value, t);
-                unit.boxTemperature = double.Parse(unitNode.Attributes["box_temperature"].Value, t);
-                unit.boxBatteryLevel = double.Parse(unitNode.Attributes["box_battery_level"].Value, t);
-                unit.temperature = double.Parse(unitNode.Attributes["detector_temperature"].Value, t);
+                unit.batteryLevel = double.Parse(unitNode.Attributes["battery_level"].Value, format);
+                unit.boxTemperature = double.Parse(unitNode.Attributes["box_temperature"].Value, format);
+                unit.boxBatteryLevel = double.Parse(unitNode.Attributes["box_battery_level"].Value, format);
+                unit.temperature = double.Parse(unitNode.Attributes["detector_temperature"].Value, format);
 
                 // Only the first M and the first S unit in a data element are kept; extra or
                 // unknown types are ignored, and a missing type leaves that unit null.
