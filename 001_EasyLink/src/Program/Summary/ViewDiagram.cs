@@ -297,7 +297,7 @@ namespace EasyLink.Program.Summary
                     {
                         if (circleQuery.ElementAt(circleCount).Points[count].IsMeasured || circleQuery.ElementAt(circleCount).Points[count].IsInterpolated)
                         {
-                            LBar[localIndex].Value[count] = unitConverter.ToOutput(unitType, (double)circleQuery.ElementAt(circleCount).Points[count].Value, angleParameter);
+                            LBar[localIndex].Value[count] = unitConverter.ToOutput(unitType, circleQuery.ElementAt(circleCount).Points[count].Value, angleParameter);
                             if (LBar[localIndex].Value[count] > valtmpMax) valtmpMax = LBar[localIndex].Value[count];
                             if (LBar[localIndex].Value[count] < valtmpMin) valtmpMin = LBar[localIndex].Value[count];
                         }

@@ -269,7 +269,7 @@ namespace EasyLink.Program.Summary.BTA
 
                                 if (calculatedOutPut != null)
                                 {
-                                    viewChart.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, (double)Limit1, (double)Limit2, CalculatedOutPutUnitType, myUnitConverter, double.NaN);
+                                    viewChart.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, Limit1, Limit2, CalculatedOutPutUnitType, myUnitConverter, double.NaN);
 
                                     System.Drawing.Bitmap inmemImage = viewChart.GetImage();
 

@@ -426,7 +426,7 @@ namespace EasyLink.Program.Summary.Flatness {
                     for (int n = 0; n < myDataSection.N; n++) {
                         for (int m = 0; m < myDataSection.M; m++) {
                             double mV = flatnessPoints[n, m].Z;
-                            if (!Double.IsNaN(mV)) this.calculatedOutPut[index1++] = (double) mV;
+                            if (!Double.IsNaN(mV)) this.calculatedOutPut[index1++] = mV;
                             else this.calculatedOutPut[index1++] = 0.0;
                         }
                     }
@@ -471,7 +471,7 @@ namespace EasyLink.Program.Summary.Flatness {
                     for (int n = 0; n < sectionTmp.N; n++) {
                         for (int m = 0; m < sectionTmp.M; m++) {
                             double mV = flatnessPointsTmp[n, m].Value;
-                            if (!Double.IsNaN(mV)) this.calculatedOutPut[index1Tmp++] = (double) mV;
+                            if (!Double.IsNaN(mV)) this.calculatedOutPut[index1Tmp++] = mV;
                             else this.calculatedOutPut[index1Tmp++] = 0.0;
                         }
                     }

@@ -462,7 +462,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
                                 }
 
-                                HorizontalShaftAx3Visual drawChart = new HorizontalShaftAx3Visual(myData, (int)DiagramSizeX, (int)DiagramSizeY);
+                                HorizontalShaftAx3Visual drawChart = new HorizontalShaftAx3Visual(myData, DiagramSizeX, DiagramSizeY);
 
                                 // When imageType is None no bitmap is made and nothing is pasted,
                                 // but the cell still reports success.
@@ -470,7 +470,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                 {
                                     case ImageType.Distance:
                                         toThisBmp = drawChart.GetImage(
-                                            (int)DiagramSizeX, (int)DiagramSizeY,
+                                            DiagramSizeX, DiagramSizeY,
                                             BKGC,
                                             Measurements.UnitType.LargeDistance,
                                             HorizontalShaftAx3Visual.CHARTYPE.DISTANCE, 
@@ -479,7 +479,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                         break;
                                     case ImageType.Horizontal:
                                         toThisBmp = drawChart.GetImage(
-                                            (int)DiagramSizeX, (int)DiagramSizeY,
+                                            DiagramSizeX, DiagramSizeY,
                                             BKGC,
                                             CalculatedOutPutUnitType,
                                             HorizontalShaftAx3Visual.CHARTYPE.COUPLINGHORIZONTAL, 
@@ -488,7 +488,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                         break;
                                     case ImageType.Vertical:
                                         toThisBmp = drawChart.GetImage(
-                                            (int)DiagramSizeX, (int)DiagramSizeY,
+                                            DiagramSizeX, DiagramSizeY,
                                             BKGC,
                                             CalculatedOutPutUnitType,
                                             HorizontalShaftAx3Visual.CHARTYPE.COUPLINGVERTICAL, 

@@ -24,7 +24,7 @@ namespace EasyLink.Program.Summary.Paralellity
         {
             myDataOriginal = newMyData;
             myData = myDataOriginal;
-            SetMeasureData((RollingMillBase)myDataOriginal);
+            SetMeasureData(myDataOriginal);
         }
         /// <summary>
         /// Resets every mode to its default before reading the token, so switches from a previous

@@ -1014,7 +1014,7 @@ namespace EasyLink.Program.Summary.Straightness
 							img = diag.GetImage(DiagramSizeX, DiagramSizeY, BKGC, StraightnessVisual.CHARTYPE.ALL);
 							if (img != null)
 							{
-								Clipboard.SetDataObject((System.Drawing.Bitmap)img, true);
+								Clipboard.SetDataObject(img, true);
 								sheet.Paste(range, Type.Missing);
 								if (img != null)
 								{

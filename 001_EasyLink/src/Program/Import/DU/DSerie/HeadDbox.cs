@@ -553,13 +553,13 @@ namespace EasyLink.Program.Import.DU.DSerie
 
                             if ((byteID[0] >= byteA[0]) && (!(byteID[0] > byteZ[0])))
                             {
-                                int val = (int)(byteID[0] - byteA[0]);
+                                int val = byteID[0] - byteA[0];
                                 index = -1;
                                 if (MAC.M != null)
 
                                     for (i = 0; i < MAC.M.Length; i++)
                                     {
-                                        if (MAC.M[i].id.Trim().ToLower().Equals((byte)byteID[0]))
+                                        if (MAC.M[i].id.Trim().ToLower().Equals(byteID[0]))
                                         {
                                             index = i;
                                             break;
