@@ -178,7 +178,7 @@ namespace EasyLink.Program.Import.VBDB
             try
             {
                 bool ok;
-                string foos;
+                string line;
                 string filename;
                 string earlierdbdir = "";
 
@@ -220,24 +220,24 @@ namespace EasyLink.Program.Import.VBDB
                 int CountMax = 0;
                 // First pass only counts lines for the progress total. Counting stops at the first
                 // empty line, and an empty file throws here because ReadLine returns null.
-                foos = myfile.ReadLine();
-                while (foos.Length > 0)
+                line = myfile.ReadLine();
+                while (line.Length > 0)
                 {
                     CountMax++;
-                    foos = myfile.ReadLine();
-                    if (foos == null)
-                        foos = "";
+                    line = myfile.ReadLine();
+                    if (line == null)
+                        line = "";
                 }
                 myfile.Close();
                 myfile = new StreamReader(csdp);
-                foos = myfile.ReadLine();
-                while (foos.Length > 0)
+                line = myfile.ReadLine();
+                while (line.Length > 0)
                 {
                     HeadCSD myHead = new HeadCSD();
                     XmlDocument xdoc = new XmlDocument();
                     // A record is written only when Clean returns true, ok is set and Read fills
                     // the document; anything else is skipped without a message.
-                    if (myHead.Clean(foos, tempDir, out ok))
+                    if (myHead.Clean(line, tempDir, out ok))
                     {
                         if (ok)
                         {
@@ -256,10 +256,10 @@ namespace EasyLink.Program.Import.VBDB
                             }
                         }
                     }
-                    foos = myfile.ReadLine();
+                    line = myfile.ReadLine();
                     // Mapping end-of-file to "" ends the loop, the same way the first pass does.
-                    if (foos == null)
-                        foos = "";
+                    if (line == null)
+                        line = "";
                     // Progress is shown every tenth record, starting with record 0, e.g. 0/57,
                     // 10/57 and so on.
                     if ((Count % 10) == 0)
