@@ -655,13 +655,13 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     // A missing diameter is passed as 0, and the HaveDiameter flag
                                     // passed alongside it tells the formatter whether the diameter
                                     // is real.
-                                    double donote = (m1.HaveDiameter ? m1.Diameter : 0);
+                                    double diameter = (m1.HaveDiameter ? m1.Diameter : 0);
                                     range.Value2 = UnitStrings.GetAngleWithUnitStringShaft(
                                         AngleBase,
                                         myUnitConverter,
                                         DummyDoubleValue,
                                         m1.HaveDiameter,
-                                        donote,
+                                        diameter,
                                         AngleBaseLength
                                         );
                                 }
@@ -929,7 +929,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             else
                                             {
                                                 Machine m1 = myData.Train.Machines[0];
-                                                double donote = (m1.HaveDiameter ? m1.Diameter : 0);
+                                                double diameter = (m1.HaveDiameter ? m1.Diameter : 0);
                                                 // The double assignment writes the same string twice
                                                 // and has no other effect.
                                                 range.Value2 = range.Value2 = UnitStrings.GetAngleWithUnitStringShaft(
@@ -937,7 +937,7 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                                     myUnitConverter,
                                                     DummyDoubleValue,
                                                     m1.HaveDiameter,
-                                                    donote,
+                                                    diameter,
                                                     AngleBaseLength
                                                     );
                                             }
@@ -984,13 +984,13 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                             else
                                             {
                                                 Machine m1 = myData.Train.Machines[0];
-                                                double donote = (m1.HaveDiameter ? m1.Diameter : 0);
+                                                double diameter = (m1.HaveDiameter ? m1.Diameter : 0);
                                                 range.Value2 = UnitStrings.GetAngleWithUnitStringShaft(
                                                     AngleBase,
                                                     myUnitConverter,
                                                     DummyDoubleValue,
                                                     m1.HaveDiameter,
-                                                    donote,
+                                                    diameter,
                                                     AngleBaseLength
                                                     );
                                             }
@@ -1022,13 +1022,13 @@ namespace EasyLink.Program.Summary.HorizontalShaftAx3
                                     else if (toleranceType == ToleranceType.Angle)
                                     {
                                         Machine m1 = myData.Train.Machines[0];
-                                        double donote = (m1.HaveDiameter ? m1.Diameter : 0);
+                                        double diameter = (m1.HaveDiameter ? m1.Diameter : 0);
                                         range.Value2 = UnitStrings.GetAngleWithUnitStringShaft(
                                             AngleBase,
                                             myUnitConverter,
                                             myDataCalc.Couplings[0].Tolerances.AngularTolerance,
                                             m1.HaveDiameter,
-                                            donote,
+                                            diameter,
                                             AngleBaseLength
                                             );
                                     }
