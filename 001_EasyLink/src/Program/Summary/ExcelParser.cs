@@ -130,8 +130,8 @@ namespace EasyLink.Program.Summary
         {
             bool ShowAllSheets = true;
             int usedMaxRow;
-            int UsedColMax = -1;
-            int activeRowMax, activeColMax, cellError;
+            int UsedRowMax = -1;
+            int activeRowMax, activeColMax, cellCount;
             double Count = 0;
             string text = "";
 
@@ -193,7 +193,7 @@ namespace EasyLink.Program.Summary
                     xlWorkSheet.Activate();
                     if (range != null) releaseObject(range);
                     range = null;
-                    UsedColMax = -1;
+                    UsedRowMax = -1;
                     if (range != null) releaseObject(range);
                     range = null;
                     range = xlWorkSheet.Cells;
@@ -240,8 +240,8 @@ namespace EasyLink.Program.Summary
                     activeRowMax = last.Row;
                     activeColMax = last.Column;
                     // The total cell count of the used area is the progress maximum.
-                    cellError = activeRowMax * activeColMax;
-                    myProgressWindow.SetProgressLimit(0, cellError);
+                    cellCount = activeRowMax * activeColMax;
+                    myProgressWindow.SetProgressLimit(0, cellCount);
                     if (range != null)
                     {
                         releaseObject(range);
@@ -258,9 +258,9 @@ namespace EasyLink.Program.Summary
                         for (int Row = 1; Row <= activeRowMax; Row++)
                         {
                             // Progress runs column by column. With 10 rows, column 2 row 3 gives
-                            // (2-1)*10+3 = 13. The value is capped at cellError because
+                            // (2-1)*10+3 = 13. The value is capped at cellCount because
                             // activeRowMax can grow after the limit was set.
-                            Count = Math.Round(Math.Min((Convert.ToDouble(((Col - 1) * activeRowMax) + Row)), cellError));
+                            Count = Math.Round(Math.Min((Convert.ToDouble(((Col - 1) * activeRowMax) + Row)), cellCount));
 
                             myProgressWindow.Show();
                             myProgressWindow.SetProgressValue(Count);
@@ -283,8 +283,8 @@ namespace EasyLink.Program.Summary
 
                                 if (Row > addED)
                                     addED = Row;
-                                if (Row > UsedColMax)
-                                    UsedColMax = Row;
+                                if (Row > UsedRowMax)
+                                    UsedRowMax = Row;
                                 break;
                             }
 
@@ -294,14 +294,14 @@ namespace EasyLink.Program.Summary
                                 ShowAllSheets = true;
                                 if (Row > addED)
                                     addED = Row;
-                                if (Row > UsedColMax)
-                                    UsedColMax = Row;
+                                if (Row > UsedRowMax)
+                                    UsedRowMax = Row;
                                 // Setting both counters to their maximum and continuing ends the
                                 // row and column loops once they increment, so the rest of the
                                 // sheet is not scanned.
                                 Col = activeColMax;
                                 Row = activeRowMax;
-                                myProgressWindow.SetProgressValue(cellError);
+                                myProgressWindow.SetProgressValue(cellCount);
                                 continue;
                             }
 
@@ -311,14 +311,14 @@ namespace EasyLink.Program.Summary
                                 ShowAllSheets = true;
                                 if (Row > addED)
                                     addED = Row;
-                                if (Row > UsedColMax)
-                                    UsedColMax = Row;
+                                if (Row > UsedRowMax)
+                                    UsedRowMax = Row;
                                 Col = activeColMax;
                                 Row = activeRowMax;
                                 // Setting the sheet index to the count makes the outer loop stop
                                 // after this sheet, so #WORKBOOKEND skips all later sheets.
                                 xlWorkSheetIndex = xlWorkBook.Worksheets.Count;
-                                myProgressWindow.SetProgressValue(cellError);
+                                myProgressWindow.SetProgressValue(cellCount);
                                 continue;
                             }
 
@@ -343,21 +343,21 @@ namespace EasyLink.Program.Summary
                             // Tracks the last row holding non-blank text, which is where
                             // trailing-row deletion starts.
                             if (!text.Trim().Equals(""))
-                                if (Row >= UsedColMax)
-                                    UsedColMax = Row;
+                                if (Row >= UsedRowMax)
+                                    UsedRowMax = Row;
                         }
 
                         if (addED > -1)
                         {
                             if (range != null) releaseObject(range);
-                            if (UsedColMax > 1)
+                            if (UsedRowMax > 1)
                             {
                                 range = xlWorkSheet.Cells.SpecialCells(XlCellType.xlCellTypeLastCell, Type.Missing);
                                 // Deletes cells in the scanned column from the last used row down
                                 // to one past the sheet's last row, shifting the cells below
                                 // upward. Afterwards the row limit is re-read because it has
                                 // shrunk.
-                                string RanInit = CreateCellRef(UsedColMax, CountToStop);
+                                string RanInit = CreateCellRef(UsedRowMax, CountToStop);
                                 string RanEnd = CreateCellRef(range.Row + 1, CountToStop);
                                 range = xlWorkSheet.get_Range(RanInit, RanEnd);
                                 range.Delete(Microsoft.Office.Interop.Excel.XlDirection.xlUp);
@@ -375,7 +375,7 @@ namespace EasyLink.Program.Summary
                         range = xlWorkSheet.Cells.SpecialCells(XlCellType.xlCellTypeLastCell, Type.Missing);
                         // The same trimming is applied to the two columns right of the last
                         // scanned column. It only runs when more than one column was scanned.
-                        string RanInit = CreateCellRef(UsedColMax, CountToStop + 1);
+                        string RanInit = CreateCellRef(UsedRowMax, CountToStop + 1);
                         string RanEnd = CreateCellRef(range.Row + 1, CountToStop + 2);
                         range = xlWorkSheet.get_Range(RanInit, RanEnd);
                         range.Delete(Microsoft.Office.Interop.Excel.XlDirection.xlUp);
