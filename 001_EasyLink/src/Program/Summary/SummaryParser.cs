@@ -1349,7 +1349,7 @@ namespace EasyLink.Program.Summary
                 {
                     sheet.Cells[dlgbox.StartDlg2Row, dlgbox.StartDlg2Col].Value2 = dlgbox.comboVal[dlgbox.comboSelectIndex];
 
-                    for (int ii = 0; ii < 40; ii++)
+                    for (int ii = 0; ii < UserDialogbBox.MAXNROFCOMBOBOXITEM; ii++)
                     {
                         if (dlgbox.comboTabel[dlgbox.comboSelectIndex, ii] != null)
                         {
