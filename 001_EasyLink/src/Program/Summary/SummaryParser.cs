@@ -525,7 +525,7 @@ namespace EasyLink.Program.Summary
         /// strings.Unknown.
         /// </summary>
         private string GetMinMaxTemperature() {
-            string tmp, Min = strings.Unknown, Max = strings.Unknown, unitText = "℃";
+            string Min = strings.Unknown, Max = strings.Unknown, unitText = "℃";
             
             if (this.myUnitConverter.TemperatureUnit == UnitConverter.TemperatureUnits.Fahrenheit)
             {
@@ -540,8 +540,7 @@ namespace EasyLink.Program.Summary
             if (this.myMeasurementData.MaxTemperature > double.MinValue)
                 Min = myUnitConverter.ToOutputString(UnitType.Temperature, myMeasurementData.MaxTemperature);
 
-            tmp = Max + " / " + Min + " " + unitText;
-            return tmp;
+            return Max + " / " + Min + " " + unitText;
         }
 
         /// <summary>

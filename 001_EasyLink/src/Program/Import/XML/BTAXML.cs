@@ -50,7 +50,6 @@ namespace EasyLink.Program.Import.XML
                 double Hang = myHead.BTA.HAng;
                 double Offset = myHead.BTA.Offset;
 
-                double tx1,tx2,tx3;
                 // Converts degrees to radians: 57.29577951308232 is 180/π.
                 double tangH = Hang / 57.29577951308232;
                 double tangV = Vang / 57.29577951308232;
@@ -64,8 +63,7 @@ namespace EasyLink.Program.Import.XML
 
                 // With Offset 1, HAng 0 and VAng 0, every reading is 1; a 1° HAng adds about 0.698
                 // to x2 and x3 (40·tan 1°).
-                tx1 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
-                x1 = tx1;
+                x1 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
 
                 Apos = 40;
                 Bpos = 20;
@@ -73,8 +71,7 @@ namespace EasyLink.Program.Import.XML
                 tox1 = Apos / Math.Cos(tangH);
                 tox2 = Bpos / Math.Cos(tangV);
 
-                tx2 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
-                x2 = tx2;
+                x2 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
 
                 Apos = 40;
                 Bpos = -20;
@@ -82,8 +79,7 @@ namespace EasyLink.Program.Import.XML
                 tox1 = Apos / Math.Cos(tangH);
                 tox2 = Bpos / Math.Cos(tangV);
 
-                tx3 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
-                x3 = tx3;
+                x3 = Offset + tox1 * Math.Sin(tangH) + tox2 * Math.Sin(tangV);
 
                 //check math
                 Measurements.BTA.BTA M = new Measurements.BTA.BTA();
