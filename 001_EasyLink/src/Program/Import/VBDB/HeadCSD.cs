@@ -483,43 +483,43 @@ namespace EasyLink.Program.Import.VBDB {
 								PLU.P[pluPosi].nrOfPoint = int.Parse(Temp[i++].Trim());
 								PLU.P[pluPosi].Point = new Head.PLU_t.PLUPoint_t.Point_t[PLU.P[pluPosi].nrOfPoint];
 								
-								int aDist;
+								int pointIndex;
 								
 								for (k = 0; k < PLU.P[pluPosi].nrOfPoint; k++) {
 									// The stored point number places the point, so points may
 									// arrive in any order; a number above the count throws and
 									// fails the record.
-									aDist = int.Parse(Temp[i++].Trim()) - 1;
-									PLU.P[pluPosi].Point[aDist].number = aDist + 1;
-									PLU.P[pluPosi].Point[aDist].isRef = false;
-									PLU.P[pluPosi].Point[aDist].Distance = 0.0;
-									PLU.P[pluPosi].Point[aDist].Pos_1 = 0.0;
-									PLU.P[pluPosi].Point[aDist].Pos_2 = 0.0;
-									PLU.P[pluPosi].Point[aDist].Pos_3 = 0.0;
+									pointIndex = int.Parse(Temp[i++].Trim()) - 1;
+									PLU.P[pluPosi].Point[pointIndex].number = pointIndex + 1;
+									PLU.P[pluPosi].Point[pointIndex].isRef = false;
+									PLU.P[pluPosi].Point[pointIndex].Distance = 0.0;
+									PLU.P[pluPosi].Point[pointIndex].Pos_1 = 0.0;
+									PLU.P[pluPosi].Point[pointIndex].Pos_2 = 0.0;
+									PLU.P[pluPosi].Point[pointIndex].Pos_3 = 0.0;
 									
 									if (Temp[i++].Trim().ToLower().StartsWith("1")) {
-										PLU.P[pluPosi].Point[aDist].isRef = true;
+										PLU.P[pluPosi].Point[pointIndex].isRef = true;
 									}
-									PLU.P[pluPosi].Point[aDist].Distance = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.LONGDIST);
-									PLU.P[pluPosi].Point[aDist].Pos_1 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
-									PLU.P[pluPosi].Point[aDist].Pos_2 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
-									PLU.P[pluPosi].Point[aDist].Pos_3 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
+									PLU.P[pluPosi].Point[pointIndex].Distance = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.LONGDIST);
+									PLU.P[pluPosi].Point[pointIndex].Pos_1 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
+									PLU.P[pluPosi].Point[pointIndex].Pos_2 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
+									PLU.P[pluPosi].Point[pointIndex].Pos_3 = GetValueInMetric(Temp[i++].Trim(), NUMTYPE.SHORTDIST);
 								}
 								
 								// Stored distances are gaps between consecutive points; they are
 								// summed in point-number order into distances from the start.
 								// Example: gaps 100, 50, 25 give 100, 150, 175.
 								double dist = 0.0;
-								aDist = 0;
-								for (aDist = 0; aDist < PLU.P[pluPosi].nrOfPoint; aDist++) {
-									if (PLU.P[pluPosi].Point[aDist].number == 1) dist = PLU.P[pluPosi].Point[aDist].Distance;
+								pointIndex = 0;
+								for (pointIndex = 0; pointIndex < PLU.P[pluPosi].nrOfPoint; pointIndex++) {
+									if (PLU.P[pluPosi].Point[pointIndex].number == 1) dist = PLU.P[pluPosi].Point[pointIndex].Distance;
 								}
 								for (j = 2; j < PLU.P[pluPosi].nrOfPoint + 1; j++) {
-									aDist = 0;
-									for (aDist = 0; aDist < PLU.P[pluPosi].nrOfPoint; aDist++) {
-										if (PLU.P[pluPosi].Point[aDist].number == j) {
-											dist += PLU.P[pluPosi].Point[aDist].Distance;
-											PLU.P[pluPosi].Point[aDist].Distance = dist;
+									pointIndex = 0;
+									for (pointIndex = 0; pointIndex < PLU.P[pluPosi].nrOfPoint; pointIndex++) {
+										if (PLU.P[pluPosi].Point[pointIndex].number == j) {
+											dist += PLU.P[pluPosi].Point[pointIndex].Distance;
+											PLU.P[pluPosi].Point[pointIndex].Distance = dist;
 										}
 									}
 								}
