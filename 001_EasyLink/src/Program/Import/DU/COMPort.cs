@@ -511,9 +511,9 @@ namespace EasyLink.Program.Import.DU
                         port.Dispose();
                     }
                 }
-                catch (Exception sss)
+                catch (Exception exc)
                 {
-                    LogFile.PrintToLogFile("########## ScanForCOMPortsThread  32 " + COMPort + "     " + sss.ToString());
+                    LogFile.PrintToLogFile("########## ScanForCOMPortsThread  32 " + COMPort + "     " + exc.ToString());
                 }
                 port = null;
                 par = null;
