@@ -21,8 +21,8 @@ namespace EasyLink.Program.Export.ExportCSV
          string currentLine = "";
 
          Measurements.Values.ValuesAligment myMeasurement = null;
-         Measurements.Utilities.Xml.ValuesXml one = new Measurements.Utilities.Xml.ValuesXml();
-         myMeasurement = one.Load(FilePath);
+         Measurements.Utilities.Xml.ValuesXml myXml = new Measurements.Utilities.Xml.ValuesXml();
+         myMeasurement = myXml.Load(FilePath);
 
          // The base class keeps the loaded measurement, which is presumably used later for header
          // or unit output.
