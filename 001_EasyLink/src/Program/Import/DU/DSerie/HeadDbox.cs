@@ -744,7 +744,7 @@ namespace EasyLink.Program.Import.DU.DSerie
         #region Plumbline 
         bool ReadD500_PLU(string[] Temp)
         {
-            bool a = false;
+            bool lineFound = false;
             int i, j, pi, mi, nrPoint;
             nrPoint = 0;
             string[] itemVal;
@@ -772,7 +772,7 @@ namespace EasyLink.Program.Import.DU.DSerie
                     {
                         PLU.P[0].id = "9-3";
                         pi = 0;
-                        a = true;
+                        lineFound = true;
                     }
                     else
                     {
@@ -780,13 +780,13 @@ namespace EasyLink.Program.Import.DU.DSerie
                         {
                             PLU.P[1].id = "6-12";
                             pi = 1;
-                            a = true;
+                            lineFound = true;
                         }
                     }
                 }
 
                 //Is plumbline
-                if (a)
+                if (lineFound)
                 {
                     x += 2;
                     if (x >= Temp.Count()) return false;
@@ -848,7 +848,7 @@ namespace EasyLink.Program.Import.DU.DSerie
                     }
                 }
 
-                a = false;
+                lineFound = false;
                 x++;
             }
 
