@@ -52,14 +52,14 @@ namespace EasyLink.Program.UI
                         // The correction is 0.5*cih*(sqrt2*sin(|a|+45) - 1 - sin a). For a = 30 it
                         // is 0.5*cih*(1.366 - 1 - 0.5), or about -0.067*cih. When mirrored with
                         // flipCompensation, ciy is negated.
-                        topposition = (-ciy - (0.5) * (cih) * ((Math.Sqrt((double)2.0) * Math.Sin((Math.Abs(angle) + 45) * Math.PI / 180) - 1
+                        topposition = (-ciy - (0.5) * (cih) * ((Math.Sqrt(2.0) * Math.Sin((Math.Abs(angle) + 45) * Math.PI / 180) - 1
                             - Math.Sin(angle * Math.PI / 180))));
 
                     }
 
                     else
                     {
-                        topposition = (ciy - (0.5) * (cih) * ((Math.Sqrt((double)2.0) * Math.Sin((Math.Abs(angle) + 45) * Math.PI / 180) - 1
+                        topposition = (ciy - (0.5) * (cih) * ((Math.Sqrt(2.0) * Math.Sin((Math.Abs(angle) + 45) * Math.PI / 180) - 1
                             - Math.Sin(angle * Math.PI / 180))));
                     }
                     Canvas.SetTop(ImageCanvas, topposition);
