@@ -364,8 +364,7 @@ namespace EasyLink.Program.UI
             BitmapImage tempImage = new BitmapImage();
             try
             {
-                string sQuality = (string)sT;
-                string sImagePath = sQuality + System.IO.Path.DirectorySeparatorChar + fs;
+                string sImagePath = sT + System.IO.Path.DirectorySeparatorChar + fs;
                 tempImage.BeginInit();
                 // sT must be an absolute folder, since the Uri is absolute. Any load failure is
                 // swallowed and returns an empty, uninitialised-source image whose Width and
