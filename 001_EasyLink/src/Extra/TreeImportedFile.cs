@@ -722,11 +722,7 @@ namespace EasyLink.Extra
 
         public TreeEasyLink AddItem(TreeEasyLink fromNode, TreeEasyLink parentNode, string path, TreeEasyLink.LEVELTYPE newDUType)
         {
-            TreeEasyLink rt = null;
-
-            rt=AddItemItemHelp(fromNode, parentNode, path, newDUType);
-
-            return rt;
+            return AddItemItemHelp(fromNode, parentNode, path, newDUType);
         }
 
         public void EraseItem(TreeEasyLink mt)

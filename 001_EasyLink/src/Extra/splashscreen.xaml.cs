@@ -128,8 +128,7 @@ namespace EasyLink.Extra
                         // chance of being picked.
                         t = ra.Next(bki.Count());
                         if ((t < 0) || (t >= bki.Count())) t = 0;
-                        BitmapImage b_n_i = new BitmapImage(new Uri(bki.ElementAt(t), UriKind.Absolute));
-                        return b_n_i;
+                        return new BitmapImage(new Uri(bki.ElementAt(t), UriKind.Absolute));
                     }
                 }
             }

@@ -196,9 +196,7 @@ namespace EasyLink.Information
 
         public static System.Windows.Media.Color standardColour()
         {
-            System.Windows.Media.Color res = new System.Windows.Media.Color();
-            res = System.Windows.Media.Color.FromRgb(255, 204, 1);
-            return res;
+            return System.Windows.Media.Color.FromRgb(255, 204, 1);
         }
 
 

@@ -139,8 +139,7 @@ namespace EasyLink.Program.UI
         {
             Vector3D v0 = new Vector3D(p1.X - p0.X, p1.Y - p0.Y, p1.Z - p0.Z);
             Vector3D v1 = new Vector3D(p2.X - p0.X, p2.Y - p0.Y, p2.Z - p0.Z);
-            Vector3D cp = Vector3D.CrossProduct(v0, v1);
-            return cp;
+            return Vector3D.CrossProduct(v0, v1);
         }
 
         public static Vector3D Normalize(Vector3D norm)
