@@ -76,8 +76,7 @@ namespace EasyLink.Extra
 			LogoImage.Source = (ImageSource)Information.Directories.GetLogoImage();                   
 			LogoImage.Stretch = System.Windows.Media.Stretch.Uniform; 
 
-			Brush DialogBackgroundIMAGE = new ImageBrush(Information.Directories.GetBackgroundImage());
-			this.Background = DialogBackgroundIMAGE;
+			this.Background = new ImageBrush(Information.Directories.GetBackgroundImage());
 		}
 		/*
 		 * local variables

@@ -60,8 +60,7 @@ namespace EasyLink.Extra
 			myP=newmyP;
 			InitializeComponent();
 
-			Brush DialogBackgroundIMAGE = new ImageBrush(Information.Directories.GetBackgroundImage());
-			this.Background = DialogBackgroundIMAGE;
+			this.Background = new ImageBrush(Information.Directories.GetBackgroundImage());
 		}
 		
 		/// <summary>Set the position of the window</summary>
