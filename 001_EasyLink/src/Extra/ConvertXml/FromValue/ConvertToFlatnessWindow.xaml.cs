@@ -103,13 +103,13 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             pressedButton = RESULTBUTTON.CANCEL;
             SetUpDefaultValues();
             //Fill selection
-            string nn = "";
+            string itemText = "";
             for (int i = 0; i < myData.samples.Count; i++)
             {
-                nn = strings.DetectorSerial + ": " + myData.samples[i].DetectorSerialNumber + " " + strings.Vertical;
-                ConvertComboBox.Items.Add(nn);
-                nn = strings.DetectorSerial + ": " + myData.samples[i].DetectorSerialNumber + " " + strings.Horizontal;
-                ConvertComboBox.Items.Add(nn);
+                itemText = strings.DetectorSerial + ": " + myData.samples[i].DetectorSerialNumber + " " + strings.Vertical;
+                ConvertComboBox.Items.Add(itemText);
+                itemText = strings.DetectorSerial + ": " + myData.samples[i].DetectorSerialNumber + " " + strings.Horizontal;
+                ConvertComboBox.Items.Add(itemText);
             }
             // Selecting index 0 fires ConvertComboBox_SelectionChanged, which fills the size list
             // for the first line.
@@ -141,9 +141,9 @@ namespace EasyLink.Extra.ConvertXml.FromValue
         }
         private void ConvertComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            int  cc = 0;
-            int  nn = 0;
-            string  changeLogLang = "";
+            int  direction = 0;
+            int  pointCount = 0;
+            string  itemText = "";
             // The chosen line is found by rebuilding each entry's text and comparing, so the texts
             // here must match those built in ShowMe exactly.
             string  s = (string)ConvertComboBox.SelectedValue;
@@ -152,32 +152,32 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             {
                 // -1 marks that this detector holds no matching entry; only a match updates the
                 // chosen line.
-                nn = -1;
-                changeLogLang = strings.DetectorSerial + ": " + myData.samples[ i].DetectorSerialNumber + " " + strings.Vertical;
-                if (changeLogLang.Equals(s))
+                pointCount = -1;
+                itemText = strings.DetectorSerial + ": " + myData.samples[ i].DetectorSerialNumber + " " + strings.Vertical;
+                if (itemText.Equals(s))
                 {
-                    cc = 0;
-                    nn = myData.samples[ i].MeasurementPoints.VerticalValues.Count();
+                    direction = 0;
+                    pointCount = myData.samples[ i].MeasurementPoints.VerticalValues.Count();
                 }
-                changeLogLang = strings.DetectorSerial + ": " + myData.samples[ i].DetectorSerialNumber + " " + strings.Horizontal;
-                if (changeLogLang.Equals(s))
+                itemText = strings.DetectorSerial + ": " + myData.samples[ i].DetectorSerialNumber + " " + strings.Horizontal;
+                if (itemText.Equals(s))
                 {
-                    cc = 1;
-                    nn = myData.samples[ i].MeasurementPoints.HorizontalValues.Count();
+                    direction = 1;
+                    pointCount = myData.samples[ i].MeasurementPoints.HorizontalValues.Count();
                 }
-                if (nn > -1)
+                if (pointCount > -1)
                 {
-                    NrOfPoint = nn;
+                    NrOfPoint = pointCount;
                     ChosenLine = i;
-                    ChosenDirection = cc;
-                    SizeLabel.Content =  strings.MeasurementConsistOf + " " + nn.ToString() + " " + strings.Point;
+                    ChosenDirection = direction;
+                    SizeLabel.Content =  strings.MeasurementConsistOf + " " + pointCount.ToString() + " " + strings.Point;
                     SizeSelectionComboBox.Items.Clear();
                     //ComboBoxes
-                    for (int  j = 2; j < nn; j++)
+                    for (int  j = 2; j < pointCount; j++)
                     {
-                        for (int  k = 2; k < nn; k++)
+                        for (int  k = 2; k < pointCount; k++)
                         {
-                            if ((j * k) == nn)
+                            if ((j * k) == pointCount)
                             {
                                 SizeSelectionComboBox.Items.Add(j.ToString() + "x" + k.ToString());
                             }
@@ -185,19 +185,19 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                     }
                     // Second pass adds k x j only if not yet listed. The first pass already lists
                     // both orders, so this adds nothing for any count.
-                    for (int  j = 2; j < nn; j++)
+                    for (int  j = 2; j < pointCount; j++)
                     {
-                        for (int  k = 2; k < nn; k++)
+                        for (int  k = 2; k < pointCount; k++)
                         {
-                            if ((k * j) == nn)
+                            if ((k * j) == pointCount)
                             {
                                 bool  FinnsRedan = true;
-                                changeLogLang = k.ToString() + "x" + j.ToString();
+                                itemText = k.ToString() + "x" + j.ToString();
                                 for (int  l = 0; l < SizeSelectionComboBox.Items.Count; l++)
                                 {
                                     string  s1 = "";
                                     s1 = (string)SizeSelectionComboBox.Items.GetItemAt(l);
-                                    if (s1.Equals(changeLogLang))
+                                    if (s1.Equals(itemText))
                                     {
                                         FinnsRedan = false;
                                     }
@@ -212,7 +212,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 }
                 // No factor pair exists (for example a prime count or fewer than 4 points), so
                 // conversion is blocked and the user is told.
-                if (nn > -1 && SizeSelectionComboBox.Items.Count < 1)
+                if (pointCount > -1 && SizeSelectionComboBox.Items.Count < 1)
                 {
                     ConvertButton.IsEnabled = false;
                     SizeLabel.Content =  strings.MeasurementConsistOf + " " + strings.Unknown;
@@ -220,7 +220,7 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                     return;
                     //Ingen CB är tillgänglig och konvertering går inte att göra.
                 }
-                else if (nn > -1)
+                else if (pointCount > -1)
                 {
                     // Selecting the first size fires SizeSelectionComboBox_SelectionChanged, which
                     // sets XPoint and YPoint and enables Convert.
