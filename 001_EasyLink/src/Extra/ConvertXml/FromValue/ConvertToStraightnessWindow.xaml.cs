@@ -49,18 +49,18 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             try
             {
                 // A start or end value that cannot be parsed falls back to point 1.
-                int tofs = 1;
-                int tt = 1;
+                int startPoint = 1;
+                int endPoint = 1;
                 try
                 {
-                    tofs = int.Parse(StartPointTextBox.Text);
+                    startPoint = int.Parse(StartPointTextBox.Text);
                 }
                 catch
                 {
                 }
                 try
                 {
-                    tt = int.Parse(EndPointTextBox.Text);
+                    endPoint = int.Parse(EndPointTextBox.Text);
                 }
                 catch
                 {
@@ -72,8 +72,8 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 Distance = double.Parse(distStr);
                 // Offset is zero-based and NrOfPoint counts both ends. For example, start 3 and
                 // end 10 give Offset 2 and 8 points.
-                Offset = tofs - 1;
-                NrOfPoint = tt - tofs + 1;
+                Offset = startPoint - 1;
+                NrOfPoint = endPoint - startPoint + 1;
                 Close();
             }
             catch (Exception)
