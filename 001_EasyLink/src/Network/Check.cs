@@ -180,7 +180,7 @@ namespace EasyLink.Network
             int version_rev = 0;
             int pub_version = 0;
 
-            string url = null;
+            string version_str = null;
             string userValue;
             string pub_version_str = "";
             string pub_url = "";
@@ -216,8 +216,8 @@ namespace EasyLink.Network
                 pub_version = RevString2Int(pub_version_str);
             }
 
-            url = Default.GetApplicationVersion();
-            version_rev = RevString2Int(url);
+            version_str = Default.GetApplicationVersion();
+            version_rev = RevString2Int(version_str);
 
             fullURL = pub_url + 
                 "?pv=1" +
@@ -236,7 +236,7 @@ namespace EasyLink.Network
                 foundUpdate = true;
    
                 Stdout.PrintNormal(strings.NewVersionExist, CHANNEL.STDOUTGUI);
-                Stdout.PrintNormal(strings.YourVersion + ": " + url + "    " + strings.NewVersion + ": " + pub_version_str, CHANNEL.STDOUTGUI);
+                Stdout.PrintNormal(strings.YourVersion + ": " + version_str + "    " + strings.NewVersion + ": " + pub_version_str, CHANNEL.STDOUTGUI);
                 Stdout.PrintNormal(strings.GoToURL + " " + pub_url, CHANNEL.STDOUTGUI);
 
                 if (useGUI)
