@@ -438,13 +438,13 @@ namespace EasyLink.Information
 
                 if (returnValue.Length > 0)
                 {
-                    string subDirChar = "";
-                    subDirChar = GetCleanFilename(Information.Info.get("applicationname", "", null), '_');
+                    string subDirName = "";
+                    subDirName = GetCleanFilename(Information.Info.get("applicationname", "", null), '_');
                     // GetCleanFilename has already turned whitespace into '_', so this only
                     // matters if that behaviour changes.
-                    subDirChar = subDirChar.Replace(' ', '_');
+                    subDirName = subDirName.Replace(' ', '_');
 
-                    returnValue = returnValue + Path.DirectorySeparatorChar + subDirChar;
+                    returnValue = returnValue + Path.DirectorySeparatorChar + subDirName;
                 }
             }
             catch
