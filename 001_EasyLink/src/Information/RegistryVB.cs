@@ -145,9 +145,9 @@ namespace EasyLink.Information
                     if (TempStringSplitArr.Length > 1)
                     {
                         SProgram = "";
-                        for (int xtf1 = 1; xtf1 < TempStringSplitArr.Length - 1; xtf1++)
+                        for (int i = 1; i < TempStringSplitArr.Length - 1; i++)
                         {
-                            SProgram += TempStringSplitArr[xtf1].Trim();
+                            SProgram += TempStringSplitArr[i].Trim();
                         }
                     }
                     else
