@@ -28,10 +28,10 @@ namespace EasyLink.CommandLine
                     // "/key=" returns an empty string.
                     if (clarg.IndexOf("=") > 0)
                     {
-                        string[] ss2 = null;
-                        ss2 = clarg.Split(new char[] { '=' }, System.StringSplitOptions.RemoveEmptyEntries);
-                        if (ss2.Length > 1)
-                            return ss2[1];
+                        string[] parts = null;
+                        parts = clarg.Split(new char[] { '=' }, System.StringSplitOptions.RemoveEmptyEntries);
+                        if (parts.Length > 1)
+                            return parts[1];
                         else
                             return "";
                     }
@@ -42,18 +42,18 @@ namespace EasyLink.CommandLine
                         if ((i + 1 < cc) &&
                             !(clarg.StartsWith("--" + key) || clarg.StartsWith("/" + key)))
                         {
-                            string kk = "";
+                            string nextArg = "";
                             try
                             {
-                                kk = CLARGS.GetValue(i + 1).ToString();
+                                nextArg = CLARGS.GetValue(i + 1).ToString();
                             }
                             catch (Exception e)
                             {
                               Stdout.PrintCritical("ERROR: CL1, Array seems to be wrong" + e.ToString(), CHANNEL.STDOUTGUI);
                             }
-                            if (!kk.StartsWith("--") || !kk.StartsWith("/"))
+                            if (!nextArg.StartsWith("--") || !nextArg.StartsWith("/"))
                             {
-                                return kk;
+                                return nextArg;
                             }
                             else
                                 return "";
