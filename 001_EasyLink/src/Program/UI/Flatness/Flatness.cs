@@ -1008,15 +1008,15 @@ namespace EasyLink.Program.UI.Flatness
         public override bool GenerateReport(String sourceF, String templatePath)
         {
             ExcelParser parser = new ExcelParser(StatusTextBox);
-            FlatnessParser flanigeParser = new FlatnessParser();
+            FlatnessParser flatnessParser = new FlatnessParser();
             ShowMessageToUser(strings.CreatedFile + " " + Path.GetFileName(sourceF));
-            flanigeParser.SetRecord(myVisual.myTopData);
-            flanigeParser.SetMyUserReferencePoints(myVisual.myRefPoints);
-            flanigeParser.SetFilePath(sourceF);
-            flanigeParser.SetTemplate(templatePath);
+            flatnessParser.SetRecord(myVisual.myTopData);
+            flatnessParser.SetMyUserReferencePoints(myVisual.myRefPoints);
+            flatnessParser.SetFilePath(sourceF);
+            flatnessParser.SetTemplate(templatePath);
             // The report is written by passing the flatness parser's replace callback to the Excel
             // parser for the file at sourceF; its result is returned as the report result.
-            return parser.readAndReplace(new ExcelParser.replace(flanigeParser.replace), sourceF);
+            return parser.readAndReplace(new ExcelParser.replace(flatnessParser.replace), sourceF);
         }
 
         /// <summary>

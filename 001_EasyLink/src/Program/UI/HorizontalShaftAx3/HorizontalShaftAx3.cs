@@ -844,15 +844,15 @@ namespace EasyLink.Program.UI.HorizontalShaftAx3
         public override bool GenerateReport(string sourceF, string templatePath)
         {
             ExcelParser myParser = new ExcelParser(StatusTextBox);
-            Summary.HorizontalShaftAx3.HorizontalShaftAx3Parser p2 = new Summary.HorizontalShaftAx3.HorizontalShaftAx3Parser();
+            Summary.HorizontalShaftAx3.HorizontalShaftAx3Parser shaftParser = new Summary.HorizontalShaftAx3.HorizontalShaftAx3Parser();
             ProgramTopWindow.ShowMessageToUser(strings.CreatedFile + " " + Path.GetFileName(sourceF));
 
             // Set parameter
-            p2.SetFilePath(sourceF);
+            shaftParser.SetFilePath(sourceF);
             // Needs a loaded record; this runs only after a file was read.
-            p2.SetRecord(this.myVisual.myData);
-            p2.SetTemplate(templatePath);
-            return myParser.readAndReplace(new ExcelParser.replace(p2.replace), sourceF);
+            shaftParser.SetRecord(this.myVisual.myData);
+            shaftParser.SetTemplate(templatePath);
+            return myParser.readAndReplace(new ExcelParser.replace(shaftParser.replace), sourceF);
         }
         #endregion
 

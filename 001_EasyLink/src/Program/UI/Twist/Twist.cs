@@ -105,17 +105,17 @@ namespace EasyLink.Program.UI.Twist
         /// </summary>
         public override bool GenerateReport(string sourceF, string templatePath)
         {
-            EasyLink.Program.Summary.ExcelParser myP;
+            EasyLink.Program.Summary.ExcelParser excelParser;
             Summary.Twist.TwistParser parser;
 
-            myP = new EasyLink.Program.Summary.ExcelParser(StatusTextBox);
+            excelParser = new EasyLink.Program.Summary.ExcelParser(StatusTextBox);
             parser = new EasyLink.Program.Summary.Twist.TwistParser();
 
             ProgramTopWindow.ShowMessageToUser(strings.CreatedFile + " " + System.IO.Path.GetFileName(sourceF));
             parser.SetFilePath(sourceF);
             parser.SetRecord(myVisual.myData);
             parser.SetTemplate(templatePath);
-            return myP.readAndReplace(parser.replace, sourceF);
+            return excelParser.readAndReplace(parser.replace, sourceF);
         }
     }
 

@@ -1028,15 +1028,15 @@ namespace EasyLink.Program.UI.Value
             // The report fills the template through the value parser, which reads its texts back
             // through this window's public getters.
             Summary.ExcelParser excelParser = new Summary.ExcelParser(StatusTextBox);
-            Summary.Value.ValueParser pp = new Summary.Value.ValueParser(this);
+            Summary.Value.ValueParser valueParser = new Summary.Value.ValueParser(this);
 
             ShowMessageToUser(strings.CreatedFile + " " + Path.GetFileName(sourceF));
 
-            pp.SetFilePath(sourceF);
-            pp.SetRecord(myVisual.myData);
-            pp.SetTemplate(templatePath);
+            valueParser.SetFilePath(sourceF);
+            valueParser.SetRecord(myVisual.myData);
+            valueParser.SetTemplate(templatePath);
 
-            return excelParser.readAndReplace(new Summary.ExcelParser.replace(pp.replace), sourceF);
+            return excelParser.readAndReplace(new Summary.ExcelParser.replace(valueParser.replace), sourceF);
         }
 
         public override void ViewPortGridMouseMove(object sender, MouseEventArgs e)
