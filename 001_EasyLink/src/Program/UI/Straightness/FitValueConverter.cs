@@ -55,18 +55,18 @@ namespace EasyLink.Program.UI.Straightness
                 myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
             // Resolution
 
-            double tempint;
-            string sint = Information.Info.get("resolution", "0.01");
-            tempint = 0.01;
+            double resValue;
+            string resString = Information.Info.get("resolution", "0.01");
+            resValue = 0.01;
             try
             {
                 // Commas are turned into dots so both "0,01" and "0.01" parse under the invariant
                 // culture; unparsable text keeps 0.01.
-                sint = sint.Replace(',', '.');
-                tempint = double.Parse(sint, System.Globalization.CultureInfo.InvariantCulture);
+                resString = resString.Replace(',', '.');
+                resValue = double.Parse(resString, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch { }
-            myUnitConverter.Resolution = tempint;
+            myUnitConverter.Resolution = resValue;
         }
     }
 }

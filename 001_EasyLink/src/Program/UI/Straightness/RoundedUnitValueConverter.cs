@@ -60,18 +60,18 @@ namespace EasyLink.Program.UI.Straightness
                 myUnitConverter.UnitSystem = Measurements.UnitConverter.UnitSystems.Metric;
             // Resolution
 
-            double tempint;
+            double resValue;
             // Commas become dots before parsing; a value that still fails to parse leaves the
             // resolution at 0.01.
-            string sint = Information.Info.get("resolution", "0.01");
-            tempint = 0.01;
+            string resString = Information.Info.get("resolution", "0.01");
+            resValue = 0.01;
             try
             {
-                sint = sint.Replace(',', '.');
-                tempint = double.Parse(sint, System.Globalization.CultureInfo.InvariantCulture);
+                resString = resString.Replace(',', '.');
+                resValue = double.Parse(resString, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch { }
-            myUnitConverter.Resolution = tempint;            
+            myUnitConverter.Resolution = resValue;            
         }
     }
 }
