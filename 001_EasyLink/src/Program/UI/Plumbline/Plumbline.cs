@@ -217,15 +217,15 @@ namespace EasyLink.Program.UI.Plumbline
         /// </summary>
         private TabItem getTabItem(string Name, string Header, Brush mb)
         {
-            TabItem CommandGrid = new TabItem();
-            Grid SC = new Grid();
+            TabItem myTab = new TabItem();
+            Grid myGrid = new Grid();
 
-            CommandGrid.Name = Name;
-            CommandGrid.Header = Header;
-            CommandGrid.Foreground = mb;
-            CommandGrid.Content = SC;
+            myTab.Name = Name;
+            myTab.Header = Header;
+            myTab.Foreground = mb;
+            myTab.Content = myGrid;
 
-            return CommandGrid;
+            return myTab;
         }
 
         public override void RadioButtonUnChecked(object sender, RoutedEventArgs e)
