@@ -241,9 +241,9 @@ namespace EasyLink.Extra
                                 {
                                 }
                             }
-                            var pngTemp = new TreeFile();
-                            pngTemp.AddDataToChild(path, TreeEasyLink.TREEICON.FILE);
-                            newData = pngTemp;
+                            var mtFile = new TreeFile();
+                            mtFile.AddDataToChild(path, TreeEasyLink.TREEICON.FILE);
+                            newData = mtFile;
                             break;
                         }
 
@@ -259,18 +259,18 @@ namespace EasyLink.Extra
                                 {
                                 }
                             }
-                            var pngTemp = new TreeLevel();
-                            pngTemp.AddDataToChild(path, TreeEasyLink.TREEICON.DIRECTORY, newDUType);
-                            newData = pngTemp;
+                            var mtLevel = new TreeLevel();
+                            mtLevel.AddDataToChild(path, TreeEasyLink.TREEICON.DIRECTORY, newDUType);
+                            newData = mtLevel;
                             break;
                         }
 
                     case TreeEasyLink.LEVELTYPE.DSERIE:
                     case TreeEasyLink.LEVELTYPE.ESERIE:
                         {
-                            var pngTemp = new TreeLevel();
-                            pngTemp.AddDataToChild(path, TreeEasyLink.TREEICON.DISPLAYUNIT, newDUType);
-                            newData = pngTemp;
+                            var mtLevel = new TreeLevel();
+                            mtLevel.AddDataToChild(path, TreeEasyLink.TREEICON.DISPLAYUNIT, newDUType);
+                            newData = mtLevel;
                             break;
                         }
                 }
