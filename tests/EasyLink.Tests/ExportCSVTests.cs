@@ -6,8 +6,8 @@ using EasyLink.Program.Export;
 namespace EasyLink.Tests
 {
     /// <summary>
-    /// Batch CSV export (jobs.md A4): ExportCSV.Save turns one measurement file into the header
-    /// and the line of its type.
+    /// Batch CSV export: ExportCSV.Save turns one measurement file into the header and the line
+    /// of its type.
     /// </summary>
     public class ExportCSVTests : IDisposable
     {
