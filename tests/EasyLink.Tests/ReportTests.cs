@@ -66,10 +66,10 @@ namespace EasyLink.Tests
         }
 
         // Twelve points 30 degrees apart on one flange circle. The adjusting points of a three-point
-        // reference are the points nearest 0, 240 and 120 degrees. The parser's calculation also
+        // reference are the points nearest 0, 120 and 240 degrees. The parser's calculation also
         // loads the WPF views, which do not run here, so the step is called on its own.
         [Fact]
-        public void FlangeAdjustingPointsAreTheNearestTo0_240And120Degrees()
+        public void FlangeAdjustingPointsAreTheNearestTo0_120And240Degrees()
         {
             TestEnvironment.Prepare();
             string units = "";
@@ -86,7 +86,7 @@ namespace EasyLink.Tests
                 var parser = new Program.Summary.Flange.FlangeFlatnessParser();
                 parser.SetRecord(new FlangeFlatnessXml().Load(path));
                 typeof(Program.Summary.Flange.FlangeFlatnessParser).GetMethod("CalculateADJPos", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(parser, null);
-                Assert.Equal(new[] { 0, 8, 4 }, parser.AdjPos);
+                Assert.Equal(new[] { 0, 4, 8 }, parser.AdjPos);
             }
             finally { File.Delete(path); }
         }

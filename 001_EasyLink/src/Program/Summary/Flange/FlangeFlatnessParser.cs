@@ -231,9 +231,6 @@ namespace EasyLink.Program.Summary.Flange
                 FlangePointValue = circleQuery.ElementAt(circleQuery.Count() - 1).Points[i].Angle;
                 if (FlangePointValue < 0) FlangePointValue += 360;
                 FlangePointValue %= 360;
-                // Here the normalised angle is shifted by 120 before its distance from 120 is
-                // taken. For example 250 becomes 130, giving a distance of 10.
-                FlangePointValue -= 120;
                 FlangePointValue = Math.Abs(120 - FlangePointValue);
                 if (FlangePointValue < adjdeg1) { adjdeg1 = FlangePointValue; adjpos1 = i; }
             }
@@ -244,9 +241,7 @@ namespace EasyLink.Program.Summary.Flange
             // check for 240
             for (int i = 0; i < circleQuery.ElementAt(circleQuery.Count() - 1).Points.Count; i++)
             {
-                // This time 120 is added before normalising, and the distance is taken from
-                // 240. For example 130 becomes 250, giving a distance of 10.
-                FlangePointValue = circleQuery.ElementAt(circleQuery.Count() - 1).Points[i].Angle + 120;
+                FlangePointValue = circleQuery.ElementAt(circleQuery.Count() - 1).Points[i].Angle;
                 if (FlangePointValue < 0) FlangePointValue += 360;
                 FlangePointValue %= 360;
                 FlangePointValue = Math.Abs(240 - FlangePointValue);
