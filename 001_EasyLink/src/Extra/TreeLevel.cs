@@ -72,12 +72,12 @@ namespace EasyLink.Extra
             return USlaveVersion;
         }
         /// <summary>
-        /// This cast only works while Header is a string, which happens only when SetPanel fell
-        /// back. Otherwise Header is a StackPanel and the cast throws.
+        /// The shown label, which the header holds as text whether it is a panel or, when
+        /// SetPanel fell back, a plain string.
         /// </summary>
         public String getULevel()
         {
-            return (String)(this.Header);
+            return LIdName;
         }
         string _iconImageFileName = "";
         public string IconImageFileName
