@@ -814,9 +814,8 @@ namespace EasyLink.Extra
 
         }
         /// <summary>
-        /// Copies the files of fromNode flatly into toNode, and the files of its subfolders land in
-        /// toNode too, because the folder structure is not recreated. A file node that has no
-        /// children is copied on its own.
+        /// Copies the files of fromNode into toNode, and each subfolder into the folder of the same
+        /// name under toNode. A file node that has no children is copied on its own.
         /// </summary>
         private static void CopyFileHelp(Window myWindow, TreeEasyLink fromNode, TreeEasyLink toNode)
         {
@@ -826,7 +825,8 @@ namespace EasyLink.Extra
                 {
                     if (newfromNode.IsDirectoryItem())
                     {
-                        CopyFileHelp(myWindow, newfromNode, toNode);
+                        string path = toNode.LPath + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(newfromNode.LPath);
+                        CopyFileHelp(myWindow, newfromNode, GetSubDisplayNode((TreeLevel)toNode, Path.GetFileName(path)) ?? AddItem(null, toNode, path, TreeEasyLink.LEVELTYPE.DIRECTORY));
                     } else if (newfromNode.IsFileItem())
                     {
                         string path =toNode.LPath +  System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(newfromNode.LPath);

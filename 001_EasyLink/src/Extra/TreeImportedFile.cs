@@ -1065,7 +1065,9 @@ namespace EasyLink.Extra
             {
                 if (child.IsDirectoryItem())
                 {
-                    CopyFileHelp(myWindow, child, toNode);
+                    // A subfolder is copied into the folder of the same name under toNode.
+                    toFilePath=toNode.LPath+System.IO.Path.DirectorySeparatorChar+System.IO.Path.GetFileName(child.LPath);
+                    CopyFileHelp(myWindow, child, GetNode(toNode, toFilePath) ?? AddItem(null, toNode, toFilePath, TreeEasyLink.LEVELTYPE.DIRECTORY));
                 }
                 else if (child.IsFileItem())
                 {
