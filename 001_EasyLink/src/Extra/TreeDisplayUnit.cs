@@ -573,14 +573,14 @@ namespace EasyLink.Extra
         private static TreeFile myPrintNode = null;
         private static TreeLevel myPrintUnitNode = null;
         /// <summary>
-        /// The index of the next child to print; Print sets it to the child after the first one
-        /// printed.
+        /// The index, among the unit's file children, of the next file to print; Print sets it to
+        /// the file after the first one printed. Folder children are not printed.
         /// </summary>
         private static int myPrintNodeCnt = 0;
 
         /// <summary>
         /// Prints the unit, followed by one block per file, starting at fromNode when it is a file.
-        /// The unit is the file's parent. For a unit, printing starts at its first child.
+        /// The unit is the file's parent. For a unit, printing starts at its first file.
         /// </summary>
         public static void Print(TreeEasyLink fromNode)
         {
@@ -595,14 +595,14 @@ namespace EasyLink.Extra
             {
                 myPrintUnitNode = (TreeLevel)fromNode.Parent;
                 myPrintNode = (TreeFile)fromNode;
-                myPrintNodeCnt = myPrintUnitNode.Items.IndexOf(fromNode) + 1;
+                myPrintNodeCnt = myPrintUnitNode.Items.OfType<TreeFile>().ToList().IndexOf(myPrintNode) + 1;
             } else
             {
                 myPrintUnitNode = (TreeLevel)fromNode;
                 myPrintNode = null;
                 if ( myPrintUnitNode.Items.Count> 0)
                 {
-                    myPrintNode = (TreeFile)myPrintUnitNode.Items.GetItemAt(0);
+                    myPrintNode = myPrintUnitNode.Items.OfType<TreeFile>().FirstOrDefault();
                 }
                 myPrintNodeCnt = 1;
             }
@@ -683,7 +683,7 @@ namespace EasyLink.Extra
 
         /// <summary>
         /// PrintPage handler. It writes blocks until the next one would leave fewer than six lines
-        /// of room and sets HasMorePages while children remain. The unit header is repeated on
+        /// of room and sets HasMorePages while files remain. The unit header is repeated on
         /// every page.
         /// </summary>
         public static void PrintHelper(object sender, System.Drawing.Printing.PrintPageEventArgs e)
@@ -740,11 +740,11 @@ namespace EasyLink.Extra
                    
                     yPrint += yPrintStep;
                     yPrint += yPrintStep;
-                    // myPrintNodeCnt is the index of the next child to print. The cast assumes
-                    // every child of the unit is a TreeFile.
-                    if (myPrintUnitNode.Items.Count > myPrintNodeCnt)
+                    // myPrintNodeCnt is the index of the next file to print among the unit's
+                    // file children; folder children are skipped.
+                    if (myPrintUnitNode.Items.OfType<TreeFile>().Count() > myPrintNodeCnt)
                     {
-                        myPrintNode = (TreeFile)myPrintUnitNode.Items.GetItemAt(myPrintNodeCnt++);
+                        myPrintNode = myPrintUnitNode.Items.OfType<TreeFile>().ElementAt(myPrintNodeCnt++);
                         e.HasMorePages = true;
                         if (yPrint+( 6*yPrintStep) > pageSize.Height)
                         {
