@@ -733,6 +733,8 @@ namespace EasyLink.Extra
                     }
                     e.Graphics.DrawString(myPrintNode.FBarcode , myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
                     left += sepWidth;
+                    // The file has no ID to print, so its column stays empty.
+                    left += sepWidth;
                     e.Graphics.DrawString(myPrintNode.FBoxID , myPrintFont, System.Drawing.Brushes.Black, left, yPrint);
 
                     left += sepWidth;

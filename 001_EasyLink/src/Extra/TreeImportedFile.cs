@@ -952,6 +952,8 @@ namespace EasyLink.Extra
                     }
                     e.Graphics.DrawString(myPrintNode.FBarcode, myPrintFont, Brushes.Black, xPos, yPrint);
                     xPos+=width;
+                    // The file has no ID to print, so its column stays empty.
+                    xPos+=width;
                     e.Graphics.DrawString(myPrintNode.FBoxID, myPrintFont, Brushes.Black, xPos, yPrint);
                     xPos+=width;
 
