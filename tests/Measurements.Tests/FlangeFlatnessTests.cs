@@ -196,6 +196,16 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void TaperTolerance_FollowsTaperTypeNotGlobalType()
+        {
+            var def = new FlangeFlatnessToleranceDefinition(FlangeFlatnessToleranceType.Custom, 2.5, 0);
+
+            Assert.True(def.IsWithinTaperTolerance(1));
+            def.TaperToleranceType = FlangeFlatnessToleranceType.Custom;
+            Assert.False(def.IsWithinTaperTolerance(1));
+        }
+
+        [Fact]
         public void SectionedFile_MoreSectionsThanConfigured_Throws()
         {
             string xml = SectionedFile().Replace("<sections>", "<sections><section><section_measurement/></section>");

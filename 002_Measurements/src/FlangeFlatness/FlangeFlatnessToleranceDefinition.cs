@@ -61,11 +61,11 @@ namespace Measurements.FlangeFlatness {
 		public FlangeFlatnessToleranceDefinition () : this ( FlangeFlatnessToleranceType.None, 0, 0 ) { }
 
 		/// <summary>
-		/// The check uses ToleranceType. With None, or with a NaN taper, it returns true. The
+		/// The check uses TaperToleranceType. With None, or with a NaN taper, it returns true. The
 		/// limits are inclusive.
 		/// </summary>
 		public bool IsWithinTaperTolerance ( double taperValue ) {
-			if ( double.IsNaN ( taperValue ) || ToleranceType == FlangeFlatnessToleranceType.None )
+			if ( double.IsNaN ( taperValue ) || TaperToleranceType == FlangeFlatnessToleranceType.None )
 				return true;
 			return ( taperValue <= TaperMaxLimit && taperValue >= TaperMinLimit );
 		}
