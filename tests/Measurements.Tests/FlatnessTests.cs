@@ -93,6 +93,19 @@ namespace Measurements.Tests
             }
         }
 
+        [Fact]
+        public void ToleranceDefinitionCopy_EditsDoNotReachSource()
+        {
+            var source = new FlatnessToleranceIsoDefinition(Common.ToleranceType.Custom, 500, 0.02, 300, 0.01);
+
+            FlatnessToleranceIsoDefinition copy = source.Copy();
+            copy.GlobalToleranceList.Add(new FlatnessTolerance(800, 0.03));
+            copy.LocalTolerance.ToleranceValue = 0.05;
+
+            Assert.Single(source.GlobalToleranceList);
+            Assert.Equal(0.01, source.LocalTolerance.ToleranceValue);
+        }
+
         [Theory]
         [InlineData("")]                                    // no z: the point is dropped
         [InlineData("<z>1</z><index_x>3</index_x>")]        // index beyond the grid leaves holes

@@ -133,9 +133,8 @@ namespace Measurements.Flatness
 
         public FlatnessToleranceIsoDefinition Copy()
         {
-            // The list and local tolerance are passed as the same objects, so the copy and the
-            // source share them.
-            return new FlatnessToleranceIsoDefinition(ToleranceType,GlobalToleranceList, LocalTolerance);
+            // The list and local tolerance are copied, so edits to the copy do not reach the source.
+            return new FlatnessToleranceIsoDefinition(ToleranceType,GlobalToleranceList.Select(x => x.Copy()).ToList(), LocalTolerance.Copy());
         }
     }
 
