@@ -41,9 +41,13 @@ namespace Measurements.Straightness
 
         class StraightnessReferenceInfo
         {
+            [YAXSerializableField]
             public T point1;
+            [YAXSerializableField]
             public T point2;
+            [YAXSerializableField]
             public StraightnessReferenceMode mode;
+            public StraightnessReferenceInfo() { }
             public StraightnessReferenceInfo(T p1, T p2, StraightnessReferenceMode mode)
             {
                 this.point1 = p1;
@@ -55,6 +59,7 @@ namespace Measurements.Straightness
         T startPoint;
         T finalPoint;
 
+        [YAXSerializableField]
         StraightnessReferenceInfo _referenceInfo;
         public void ClearReferences()
         {
