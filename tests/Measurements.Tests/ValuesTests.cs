@@ -51,6 +51,17 @@ namespace Measurements.Tests
         }
 
         [Fact]
+        public void Load_SecondFileOnSameInstance_StartsAtZero()
+        {
+            var xml = new ValuesXml();
+            xml.LoadFromString(File());
+
+            ValuesAligment v = xml.LoadFromString(File());
+
+            Assert.Equal(new[] { 0.0, 100, 200, 400 }, v.samples[0].MeasurementPoints.Distances);
+        }
+
+        [Fact]
         public void SaveFromValue_Flatness_WritesGridTheFlatnessLoaderReads()
         {
             using (var f = new TestFile(File()))

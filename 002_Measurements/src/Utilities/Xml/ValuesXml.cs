@@ -54,6 +54,9 @@ namespace Measurements.Utilities.Xml
 		public ValuesAligment LoadFromStream(Stream stream)
 		{
 			ValuesAligment myData = new ValuesAligment();
+			currTime = DateTime.Now;
+			Distance = 0;
+			DistanceStep = 1;
 			XmlTextReader myXmlReader = new XmlTextReader(stream);
 			while (myXmlReader.Read())
 			{
@@ -72,8 +75,8 @@ namespace Measurements.Utilities.Xml
 		}
 
 		/// <summary>
-		/// These fields carry state from one unit to the next and are never reset between loads.
-		/// Reusing an instance therefore continues Distance from where the previous load stopped.
+		/// These fields carry state from one unit to the next; LoadFromStream resets them, so each
+		/// load starts again at Distance 0.
 		/// </summary>
 		private DateTime currTime = DateTime.Now;
 		private double Distance;
