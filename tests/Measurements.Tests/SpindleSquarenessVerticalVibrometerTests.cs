@@ -106,6 +106,21 @@ namespace Measurements.Tests
             }
         }
 
+        [Theory]
+        [InlineData(false, 3)]
+        [InlineData(true, 2)]     // the first measurement ends on an unpaired S reading
+        public void VerticalShaft_TwoMeasurementElements_LoadsEveryPair(bool dropFirstM, int points)
+        {
+            string xml = VerticalFile();
+            if (dropFirstM)
+                xml = xml.Replace(VerticalUnit("M", -90, 0), "");
+            xml = xml.Insert(xml.IndexOf("<data", xml.IndexOf("<data") + 1), "</measurement><measurement id='4'>");
+            using (var f = new TestFile(xml))
+            {
+                Assert.Equal(points, VerticalShaftXml.Load(f.Path).MeasurementPoints);
+            }
+        }
+
         static string VibrometerFile(int position)
         {
             return "<?xml version='1.0' encoding='utf-8'?><measurements><header><name>vib</name><program>10</program></header>"

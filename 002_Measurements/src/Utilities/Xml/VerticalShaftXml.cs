@@ -173,10 +173,11 @@ namespace Measurements.Utilities.Xml
                 else if (reader.Name == "measurement")
                 {
                     // A sample that is still open when a new measurement element starts is queued
-                    // as it stands, even if it holds fewer than two records.
-                    if (data != null)
+                    // only if it holds a pair; an unpaired reading is left out, as at the end.
+                    if (data != null && data.measuringPoints.Count == 2)
                         cacheData.Add(data);
                     data = new DataSample();
+                    nSavedMeasurements = 0;
                     record = new ShaftMeasurementRecord();
                 } 
                 else if (reader.Name == "unit")
@@ -337,8 +338,7 @@ namespace Measurements.Utilities.Xml
                 foreach (DataSample v in cacheData)
                 {
                     // Index 0 is the stationary record and index 1 the movable one, because of the
-                    // Insert(0) above. A sample with fewer than two records throws
-                    // ArgumentOutOfRangeException here.
+                    // Insert(0) above. Only samples holding a pair are queued.
                     double stationaryAngle = v.measuringPoints[0].angle;
                     // Don't reset the angles to zero 
                     template.PushMeasurementPoint(
