@@ -62,6 +62,19 @@ namespace EasyLink.Tests
         }
 
         [Fact]
+        public void VerticalShaftWritesCouplingAnglesInTheAngleUnit()
+        {
+            string u = "<data><unit><type>S</type><angle>{0}</angle><y>0</y><detector_temperature>0</detector_temperature></unit>"
+                + "<unit><type>M</type><angle>{0}</angle><y>{1}</y><detector_temperature>0</detector_temperature></unit></data>";
+            string[] f = Save(Write("V2", 2, "",
+                "<Distance_SM>100</Distance_SM><Distance_SC>50</Distance_SC><Diameter_coupling>80</Diameter_coupling><Number_of_bolts>6</Number_of_bolts>"
+                + string.Format(u, "0", "0.2") + string.Format(u, "90", "0.1") + string.Format(u, "180", "-0.2")));
+
+            // 3-9 and 6-12 offset in mm, angle in mm per 100 mm as the shaft reports give it
+            Assert.Equal(new[] { "-0.05", "-0.19", "0.10", "0.37" }, new[] { f[15], f[16], f[17], f[18] });
+        }
+
+        [Fact]
         public void Values()
         {
             string[] f = Save(Write("VA1", 4, "",

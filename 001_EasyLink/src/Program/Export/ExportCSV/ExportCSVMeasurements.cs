@@ -99,11 +99,9 @@ namespace EasyLink.Program.Export.ExportCSV
          currentLine += ", " + myMeasurement.DiameterCoupling.ToString(); // ., Diameter of Coupling
          currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.DistanceSC);
          currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Offset3To9);
-         // The angle values go through the SmallDistance unit, the same as the offsets, so they
-         // get distance formatting.
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Angle3To9);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.AngleFractionShaftDefault, myMeasurement.Angle3To9);
          currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Offset6To12);
-         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.SmallDistance, myMeasurement.Angle6To12);
+         currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.AngleFractionShaftDefault, myMeasurement.Angle6To12);
 
          // bolts is raised to at least 8 but never read afterwards. The loop below is fixed at 8
          // columns.
