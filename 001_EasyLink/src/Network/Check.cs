@@ -177,8 +177,8 @@ namespace EasyLink.Network
         /// </summary>
         private static void LoadXmlUpdate(bool updateButtonPressed, XmlNode root, string langTag)
         {
-            int version_rev = 0;
-            int pub_version = 0;
+            int[] version_rev = new int[0];
+            int[] pub_version = new int[0];
 
             string version_str = null;
             string userValue;
@@ -211,7 +211,7 @@ namespace EasyLink.Network
 
             if (pub_version_str.Length > 0 && pub_url.Length > 0)
             {
-                // If either the version or the URL text is empty, pub_version stays 0 and no
+                // If either the version or the URL text is empty, pub_version stays empty and no
                 // update is ever offered.
                 pub_version = RevString2Int(pub_version_str);
             }
@@ -231,7 +231,7 @@ namespace EasyLink.Network
             // '&', so the '?' above must stay first.
             fullURL += Check.ProgramStartCollection();
 
-            if (pub_version > version_rev)
+            if (CompareRevisions(pub_version, version_rev) > 0)
             {
                 foundUpdate = true;
    
@@ -268,23 +268,37 @@ namespace EasyLink.Network
         }
 
         /// <summary>
-        /// Weights the dotted parts 1000, 100, 10, 1 and then 0, so "2.3.15" gives 2000 + 300 + 150
-        /// = 2450. A part of 10 or more spills into the next place, and a non-numeric part throws
-        /// FormatException.
+        /// Splits the dotted parts into numbers, so "2.3.15" gives 2, 3, 15. A non-numeric part
+        /// throws FormatException.
         /// </summary>
-        private static int RevString2Int(string rev)
+        private static int[] RevString2Int(string rev)
         {
-            int version = 0;
-            int mult = 1000;
             string[] revision = rev.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+            int[] version = new int[revision.Length];
 
-            foreach (string str in revision)
+            for (int i = 0; i < revision.Length; i++)
             {
-                version = version + (mult * int.Parse(str));
-                mult = mult / 10;
+                version[i] = int.Parse(revision[i]);
             }
 
             return version;
+        }
+
+        /// <summary>
+        /// Compares part by part, a missing part counting as 0, so "2.10" is above "2.9" and
+        /// "1.0.0.0.1" above "1.0.0.0".
+        /// </summary>
+        private static int CompareRevisions(int[] a, int[] b)
+        {
+            for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+            {
+                int partA = i < a.Length ? a[i] : 0;
+                int partB = i < b.Length ? b[i] : 0;
+                if (partA != partB)
+                    return partA.CompareTo(partB);
+            }
+
+            return 0;
         }
 
         
