@@ -349,9 +349,9 @@ namespace EasyLink.Program.Summary
 
                         if (addED > -1)
                         {
-                            if (range != null) releaseObject(range);
                             if (UsedRowMax > 1)
                             {
+                                if (range != null) releaseObject(range);
                                 range = xlWorkSheet.Cells.SpecialCells(XlCellType.xlCellTypeLastCell, Type.Missing);
                                 // Deletes cells in the scanned column from the last used row down
                                 // to one past the sheet's last row, shifting the cells below
