@@ -163,8 +163,9 @@ namespace EasyLink.Program.Summary
                 // or the loop never ends.
                 for (int i = 0; i < lb_values_cnt; i += HorizontalPCnt)
                 {
-                    // NegativeInfinity marks a missing sample, which gets no label.
-                    if (values[i] != double.NegativeInfinity)
+                    // NegativeInfinity marks a missing sample, which gets no label. Positions past
+                    // the end of LBar[0] belong to a longer series and are labelled.
+                    if (i >= values.Count() || values[i] != double.NegativeInfinity)
                     {
                         txt_left = num_left + (num_width * i);
                         ftmt = HorizontalLegendPrefix + (i + 1).ToString();
