@@ -273,7 +273,8 @@ namespace EasyLink.Program.Summary
             }
             if (LbCfg.ChartMode == 3 || LbCfg.ChartMode == 4)
             {//Linea Continua
-                double OldPY = 0;
+                // NaN until the first drawn point, so no visible line runs to it from the origin.
+                double OldPY = double.NaN;
                 double OldPX = 0;
                 double thickness = 2;
                 pstart_x = dox;
