@@ -66,11 +66,11 @@ namespace EasyLink.Extra.ConvertXml.FromValue
             SizeLabel.Content = strings.MeasurementConsistOf + " " + strings.Unknown;
             try
             {
-               // Commas become dots so "12,5" reads as 12.5, but Double.Parse still uses the
-               // current culture, so the result depends on its decimal separator.
+               // Commas become dots and the dot is read as the decimal point whatever the culture,
+               // so "12,5" and "12.5" both read as 12.5.
                XDistance = 
-                System.Double.Parse(DistanceXAxisTextBox.Text.Replace(',', '.'));
-               YDistance = System.Double.Parse(DistanceYAxisTextBox.Text.Replace(',', '.'));
+                System.Double.Parse(DistanceXAxisTextBox.Text.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+               YDistance = System.Double.Parse(DistanceYAxisTextBox.Text.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                 this.Close();
             }
             catch (Exception)
