@@ -58,6 +58,8 @@ namespace EasyLink.Tests
             // config, spare, SM, bolts, coupling, SC, 4 offsets/angles, always 8 bolt angles
             Assert.Equal(9 + 10 + 8, f.Length);
             Assert.Equal(new[] { "cw", "spare", "6", "80" }, new[] { f[9], f[10], f[12], f[13] });
+            // bolt 1 at pi radians, bolt 2 a sixth of a turn on
+            Assert.Equal(new[] { "3.14", "2.09" }, new[] { f[19], f[20] });
             Assert.Equal(new[] { "0", "0" }, new[] { f[25], f[26] });
         }
 

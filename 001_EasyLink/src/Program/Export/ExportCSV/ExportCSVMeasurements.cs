@@ -114,7 +114,7 @@ namespace EasyLink.Program.Export.ExportCSV
          {
             if (i < myMeasurement.FlangeBolts)
             {
-               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.None, myMeasurement.GetBoltAngle(i));
+               currentLine += ", " + myMeasurement.UnitConverter.ToOutputString(UnitType.None, myMeasurement.GetBoltAngle(i + 1));
             }else
             {
                currentLine += ", 0";
