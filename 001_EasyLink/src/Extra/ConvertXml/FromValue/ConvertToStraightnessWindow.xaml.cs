@@ -66,10 +66,10 @@ namespace EasyLink.Extra.ConvertXml.FromValue
                 {
                 }
                 String distStr = DistanceAxisTextBox.Text;
-                // A comma is accepted as the decimal separator by turning it into a point before
-                // parsing.
+                // A comma is accepted as the decimal separator by turning it into a point, which is
+                // read as the decimal point whatever the culture.
                 distStr = distStr.Replace(',', '.');
-                Distance = double.Parse(distStr);
+                Distance = double.Parse(distStr, System.Globalization.CultureInfo.InvariantCulture);
                 // Offset is zero-based and NrOfPoint counts both ends. For example, start 3 and
                 // end 10 give Offset 2 and 8 points.
                 Offset = startPoint - 1;
