@@ -351,9 +351,8 @@ namespace EasyLink.Program.Summary.Vibrometer
 							ViewDiagramLineBar obj1 = new ViewDiagramLineBar(BKGC, DiagramSizeX, DiagramSizeY, Gradient);
 							if (calculatedOutPut != null)
 							{
-								// The chart is always given the low-pass velocity unit, whatever
-								// unit type DoCalculations set.
-								obj1.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, Limit1, Limit2, UnitType.VibrationLevel, myUnitConverter, double.NaN);
+								// The chart takes the unit type DoCalculations set for the filter.
+								obj1.Create(calculatedOutPut, GraphLabel, ChartMode, MultiChart, Limit1, Limit2, CalculatedOutPutUnitType, myUnitConverter, double.NaN);
 								obj1.ShowLineLegend = false;
 								obj1.ShowZeroLine = false;
 								obj1.ShowLimitLine = false;
