@@ -996,15 +996,13 @@ namespace EasyLink.Program.Summary.Straightness
 								return true; //not senscritical
 							}
 
-							// The pairing of data and ScrMode here is the reverse of the other
-							// chart commands.
 							if (ScrMode == 0)
 							{
-								diag = new StraightnessVisual(myDataOriginal, DiagramSizeX, DiagramSizeY);
+								diag = new StraightnessVisual(myData, DiagramSizeX, DiagramSizeY);
 							}
 							else
 							{
-								diag = new StraightnessVisual(myData, DiagramSizeX, DiagramSizeY);
+								diag = new StraightnessVisual(myDataOriginal, DiagramSizeX, DiagramSizeY);
 							}
 							if (RefMode == 0)
 							{
