@@ -372,6 +372,7 @@ namespace EasyLink.Program.Summary.Value
 
                   break;
                 case DIRECTION.HOR:
+                case DIRECTION.HORVER:
                   for (int m = 0; m < this.myData.samples[multiChart].MeasurementPoints.Count; m++)
                   {
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
@@ -412,6 +413,7 @@ namespace EasyLink.Program.Summary.Value
 
                   break;
                 case DIRECTION.HOR:
+                case DIRECTION.HORVER:
                   for (int m = 0; m < this.myData.samples[multiChart].MeasurementPoints.Count; m++)
                   {
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
@@ -465,6 +467,7 @@ namespace EasyLink.Program.Summary.Value
 
                   break;
                 case DIRECTION.HOR:
+                case DIRECTION.HORVER:
                   for (int m = 0; m < this.myData.samples[multiChart].MeasurementPoints.Count; m++)
                   {
                     string s = this.myData.samples[multiChart].MeasurementPoints[m].MeasurementRecords.First().DetectorType;
