@@ -90,5 +90,22 @@ namespace EasyLink.Tests
             }
             finally { File.Delete(path); }
         }
+
+        // A record whose file cannot be read again (here it was never saved) is still the one reported.
+        [Fact]
+        public void ParsersKeepTheGivenRecordWhenItsFileCannotBeReloaded()
+        {
+            TestEnvironment.Prepare();
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            var shaft = new Measurements.Shaft.Vertical.QUABETRO_ShaftAlignmentFlangeMounted { FilePath = missing };
+            var vertical = new Program.Summary.VerticalShaft.VerticalShaftParser();
+            vertical.SetRecord(shaft);
+            var spindle = new Measurements.Spindle.Spindle { FilePath = missing };
+            var spindleParser = new Program.Summary.Spindle.SpindleParser();
+            spindleParser.SetRecord(spindle);
+            BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+            Assert.Same(shaft, vertical.GetType().GetField("myData", own).GetValue(vertical));
+            Assert.Same(spindle, spindleParser.GetType().GetField("myData", own).GetValue(spindleParser));
+        }
     }
 }

@@ -25,8 +25,8 @@ namespace EasyLink.Program.Summary.Spindle
         private Measurements.Spindle.Spindle myData;
 
         /// <summary>
-        /// The record is handed to the base class first. If reloading from file fails, myData keeps
-        /// its old value, possibly null.
+        /// The record is handed to the base class first. If reloading from file fails, the error is
+        /// logged and myData falls back to the passed record.
         /// </summary>
         public void SetRecord(Measurements.Spindle.Spindle newMyData)
         {
@@ -38,8 +38,10 @@ namespace EasyLink.Program.Summary.Spindle
                 myData = xmlLoad.Load(newMyData.FilePath);
                 myData.UnitConverter = newMyData.UnitConverter;
             }
-            catch
+            catch (Exception e)
             {
+                myData = newMyData;
+                AddExceptionToLogFile(e);
             }
         }
 

@@ -22,14 +22,17 @@ namespace EasyLink.Program.Summary.VerticalShaft
             try
             {
                 // The record is reloaded from its file so the calculations use the saved values;
-                // if loading fails the exception is swallowed and myData keeps its previous value,
-                // or stays null on first use.
+                // if loading fails the error is logged and myData falls back to the passed record.
                 myData = VerticalShaftXml.Load(newMyData.FilePath);
                 // The reloaded record takes the caller's unit converter so output follows the
                 // units already chosen in the application.
                 myData.UnitConverter = newMyData.UnitConverter;
             }
-            catch { }
+            catch (Exception e)
+            {
+                myData = newMyData;
+                AddExceptionToLogFile(e);
+            }
         }
 
         public override bool ScanForParameters()
