@@ -174,7 +174,7 @@ namespace EasyLink.Program.Summary.VerticalShaft
                         }
                         break;
                     // COUPLING only sets the unit type; calculatedOutPut stays null, so "#CHART"
-                    // draws nothing and "#TBL" fails on Count().
+                    // draws nothing and "#TBL" writes no rows.
                     case REFMODE.COUPLING:
                         if (AngleBase == ANGLEBASE.APPDEFAULT) CalculatedOutPutUnitType = Measurements.UnitType.AngleFractionShaftDefault;
                         else if (AngleBase == ANGLEBASE.GAP || AngleBase == ANGLEBASE.CUSTOM) CalculatedOutPutUnitType = Measurements.UnitType.AngleCustomRefLength;
@@ -336,6 +336,7 @@ namespace EasyLink.Program.Summary.VerticalShaft
 
                         if (DoCalculations())
                         {
+                            if (calculatedOutPut == null) break;
                             // Rows equal to the number of calculated values keep the table in line
                             // with the labels from "#NUM" for the same mode.
                             moveDown(range, calculatedOutPut.Count(), ref nextRow);
