@@ -275,7 +275,7 @@ namespace EasyLink.Program.Summary.VerticalShaft
                             if (RefMode == REFMODE.NUM)
                                 img = s.GetImage(DiagramSizeX, DiagramSizeY, BKGC, CalculatedOutPutUnitType, VerticalShaftVisual.CHARTYPE.DISTANCE, double.NaN);
                             else if (RefMode == REFMODE.SHIM)
-                                img = s.GetImage(DiagramSizeX, DiagramSizeY, BKGC, CalculatedOutPutUnitType, VerticalShaftVisual.CHARTYPE.SHIM, double.NaN);
+                                img = s.GetImage(DiagramSizeX, DiagramSizeY, BKGC, UnitType.SmallDistance, VerticalShaftVisual.CHARTYPE.SHIM, double.NaN);
                             else
                             {
                                 if (refDir == DIRECTION.HOR)
