@@ -216,9 +216,8 @@ namespace EasyLink.Extra
                                 {
                                     return null;
                                 }
-                                // Errors from creating the folder and from the copy are swallowed
-                                // on purpose. The node is still created for path even when nothing
-                                // was written to disk.
+                                // Errors from creating the folder are swallowed; the copy then
+                                // fails. A failed copy is logged and adds no node.
                                 if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(path)))
                                 {
                                     // Directory does not exist! Create it!
@@ -233,12 +232,14 @@ namespace EasyLink.Extra
                                 {
                                     // When the copy fails, fromNode keeps its touched state,
                                     // because the reset to NORMAL only runs after a successful
-                                    // copy.
-                                    if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+                                    // copy. The overwriting Copy replaces an existing target, which
+                                    // is kept when the copy fails.
                                     System.IO.File.Copy(fromNode.LPath, path,true);
                                     fromNode.SetTouchedType(TreeEasyLink.TOUCHEDTYPE.NORMAL);
-                                } catch
+                                } catch (Exception ex)
                                 {
+                                    EasyLink.Message.LogFile.PrintToLogFile("AddItemItemHelp: copy to '" + path + "' failed: " + ex.Message);
+                                    return null;
                                 }
                             }
                             var mtFile = new TreeFile();

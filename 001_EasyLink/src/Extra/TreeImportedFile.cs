@@ -643,20 +643,9 @@ namespace EasyLink.Extra
                                 catch { }
                             }
 
-                            // The target is deleted before the copy so that a read-only or locked
-                            // file fails here rather than inside Copy. Any failure is ignored, and
-                            // the overwriting Copy then decides the outcome.
-                            if (File.Exists(path))
-                            {
-                                try
-                                {
-                                    File.Delete(path);
-                                }
-                                catch { }
-                            }
-
-                            // If this throws, the outer catch returns null and no node is
-                            // inserted, so the tree only shows files that were actually copied.
+                            // The overwriting Copy replaces an existing target, which is kept when
+                            // the copy fails. If it throws, the outer catch returns null and no node
+                            // is inserted, so the tree only shows files that were actually copied.
                             File.Copy(fromNode.LPath, path, true);
 
                             fromNode.SetTouchedType(TreeEasyLink.TOUCHEDTYPE.NORMAL);
